@@ -1,0 +1,180 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Web;
+using Cda2Fhir.Core.Extension;
+using DevExpress.Xpo;
+using DevExpress.Xpo.DB;
+using EHR.DataService;
+using Inventec.Token.Core;
+using Common.Winforms;
+using Newtonsoft.Json;
+using Spark.Models;
+using MDB;
+using MedilinkHL7.SDK;
+using System.Diagnostics;
+using System.Web.Http;
+
+namespace Spark.Controllers
+{
+    public partial class EHRController : System.Web.Http.ApiController
+    {
+
+        #region api/EHR/GetDotVaoVienByMaDangKy
+
+        [Description("Lấy chi phí của bệnh nhân theo mã số đăng ký")]
+        [HttpGet]
+        [System.Web.Http.Route("api/EHR/GetDotVaoVienByMaDangKy")]
+        public CacLanVaoVien GetDotVaoVienByMaDangKy([FromUri] string MaDangKy)
+        {
+            CacLanVaoVien rs = null;
+            string key = Guid.NewGuid().ToString();
+            Stopwatch watch = new Stopwatch();
+            try
+            {
+                if (MaDangKy.IsNullOrEmpty())
+                    throw new Exception("Mã số đăng ký đang rỗng");
+                var t = GetLocator(MaDangKy);
+                foreach (var locator in t)
+                {
+                    this.Log("Start GetDotVaoVienByMaDangKy: '" + key + "'", 591, "GetDotVaoVienByMaDangKy");
+                    watch.Start();
+                    using (new MedilinkHL7.SDK.UnitOfWork())
+                    {
+                        try
+                        {
+                            if (Session.DefaultSession.IsConnected)
+                            {
+                                Session.DefaultSession.Disconnect();
+                            }
+                            string pass = Converter.Decrypt(locator.password);
+                            Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(locator.servername, locator.username, pass, locator.databasename);
+                            Session.DefaultSession.Connect();
+                            if (Session.DefaultSession.IsConnected)
+                            {
+                                if (!MaDangKy.Contains("','"))
+                                    MaDangKy = MaDangKy.Replace(",", @"','");
+                                MaDangKy = MaDangKy.Trim('\'').ToUpper();
+                                MaDangKy = string.Join("','", MaDangKy.Split(new[] { "','" }, StringSplitOptions.None).Select(v => v.Replace("'", "''")));
+                                if (!MaDangKy.StartsWith("'"))
+                                    MaDangKy = "'" + MaDangKy + "'";
+                                string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + MaDangKy + ") or g.cos_mathe in (" + MaDangKy + "))";
+                                var classInfo = Session.DefaultSession.GetClassInfo<BHYTEHR>();
+                                var query = Session.DefaultSession.GetObjectsFromQuery(classInfo, cmd);
+                                if (query != null && query.Count > 0)
+                                {
+                                    var RsL = query.Cast<BHYTEHR>().ToList();
+
+                                    var xx = RsL.Select(a => new z<string, string>(a.ma_cskcb, a.ma_bn)).Distinct();
+
+                                    var mers = xx.GroupBy(a => a.ma_cskcb).Select(gro => new z<string, string>(gro.Key, string.Join(",", gro.Select(x => "'" + x.ma_bn + "'").ToArray()).Trim(',')));
+                                    foreach (var mer in mers)
+                                    {
+                                        var value = GetDotVaoVienByMaBenhNhan(mer.ma_cskcb, mer.ma_bn);
+                                        if (rs == null)
+                                            rs = value;
+                                        else
+                                        {
+                                            rs.ThongTinVaoVien.AddRange(value.ThongTinVaoVien);
+                                        }
+                                    }
+
+
+                                }
+
+                            }
+                        }
+                        catch (Exception ex)
+                        {
+                            this.LogError(ex, 652, "GetDotVaoVienByMaDangKy");
+                        }
+                        finally
+                        {
+
+                            try
+                            {
+                                Tracking track = new Tracking()
+                                {
+                                    Computer = getHost(),
+                                    NoiDung = "GetPHRByMaDangKy from " + MaDangKy,
+                                    Ngay = DateTime.Now,
+                                    Key = key,
+
+                                };
+                                SaveTrackingAsync(track);
+                            }
+                            catch { }
+                            watch.Stop();
+                            this.Log("Stop GetDotVaoVienByMaDangKy: '" + key + "'. Total " + watch.ElapsedMilliseconds.ToString() + " ms", 669, "GetDotVaoVienByMaDangKy");
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                this.LogError(e, 676, "GetDotVaoVienByMaDangKy");
+            }
+            return rs;
+        }
+        #endregion
+        #region api/EHR/GetDotVaoVienByMaDangKy
+        [Description("Lấy chi phí của bệnh nhân theo mã số đăng ký")]
+        [HttpGet]
+        [System.Web.Http.Route("api/EHR/GetDotVaoVienByMaDangKy")]
+        public CacLanVaoVien GetDotVaoVienByMaDangKy([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string MaDangKy)
+        {
+            CacLanVaoVien rs = null;
+            try
+            {
+
+                if (!TokenIsValid(token, ApplicationCode))
+                {
+                    Exception e = new Exception("token không hợp lệ");
+                    throw e;
+                }
+                rs = GetDotVaoVienByMaDangKy(MaDangKy);
+
+            }
+            catch (Exception ex)
+            {
+                this.LogError(ex, 697, "GetDotVaoVienByMaDangKy");
+                throw ex;
+            }
+            finally
+            {
+                var json = "";
+                if (TokenList != null && TokenList.Count > 0)
+                {
+                    try
+                    {
+                        var kq = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
+                        if (kq != null)
+                            json = JsonConvert.SerializeObject(kq);
+
+                    }
+                    catch { }
+                }
+
+
+                try
+                {
+
+                    Tracking track = new Tracking()
+                    {
+                        User = json.IsNullOrEmpty() ? "token: " + token : json,
+                        Computer = getHost(),
+                        NoiDung = "GetPHRByMaDangKy from '" + MaDangKy + "'",
+                        Ngay = DateTime.Now,
+                        GhiChu = "ApplicationCode:" + ApplicationCode
+
+                    };
+                    SaveTrackingAsync(track);
+                }
+                catch { }
+            }
+            return rs;
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,86 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Web.Http;
+using System.Web.Http.Description;
+using System.Security.Principal;
+using System.Security.Claims;
+using Newtonsoft.Json;
+using System.Web;
+using System.Security.Cryptography;
+using System.Net.Http.Headers;
+using Spark.MetaStore;
+using Cda2Fhir.Core.Extension;
+using Spark.Models;
+using Spark.Mongo.Search.Common;
+using Spark.Mongo.Service;
+using Spark.Common;
+using MDB;
+using Spark.MongoDB.Extend;
+using Spark.Store.MongoDB.Core;
+using System.Net.Http.Formatting;
+using Spark.Service.Core;
+using Inventec.Token.Client;
+using Inventec.Token.Core;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.Options;
+using Microsoft.IdentityModel.Tokens;
+using Microsoft.AspNet.Identity;
+using System.ServiceModel.Configuration;
+using System.Web.Http.Cors;
+using Newtonsoft.Json.Bson;
+using MedilinkHL7.Core.Object.MedilinkConnectionObject;
+using Common.Winforms;
+using MedilinkHL7Server.Core.Object;
+using MedilinkHL7Server.Database.Table;
+using DataWareHouse.Library.MetaData;
+using Newtonsoft.Json.Serialization;
+using MongoDB.Driver;
+using EHR.DataService;
+
+namespace Spark.Controllers
+{
+    public partial class KhaoSatController : ApiController
+    {
+        [HttpGet]
+        [Route("api/KhaoSat/GetListHSSK_CNByAccount")]
+        [ResponseType(typeof(List<PHR_HSSK_CN>))]
+        public HttpResponseMessage GetListHSSK_CNByAccount([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string MaTinhThanhSoYTe, [FromUri] string UserName)
+        {
+            try
+            {
+                EHRController ehrCtrl = new EHRController();
+                // step 1: check if has local EHR
+                var EHRConn = ehrCtrl.GetConnectionStringEHR(MaTinhThanhSoYTe);
+
+                if (EHRConn.IsNullOrEmpty())
+                {
+                    Exception ex = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    ex.LogError(this, 3161, "GetListHSSK_CNByAccount");
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                }
+
+                using (EHREntities context = new EHREntities(EHRConn))
+                {
+                    var Tokens = context.HSSK_CN.Where(w => w.CreateBy.ToUpper() == UserName.ToUpper()).ToList();
+                    if (Tokens != null)
+                    {
+                        List<PHR_HSSK_CN> lstResult = Tokens.Select(o => o.Convert2PHRHSSKCN()).ToList();
+                        return Request.CreateResponse(System.Net.HttpStatusCode.OK, lstResult);
+                    }
+                    else
+                    {
+                        return Request.CreateResponse(System.Net.HttpStatusCode.OK, Tokens);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                ex.LogError(this, 3183, "GetListHSSK_CNByAccount");
+                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+            }
+        }
+    }
+}

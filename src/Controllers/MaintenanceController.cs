@@ -1,0 +1,26 @@
+using System;
+using System.Web.Mvc;
+
+using Spark.Store.Mongo;
+
+using Hl7.Fhir.Model;
+using Spark.Engine.Store.Interfaces;
+using Newtonsoft.Json;
+
+namespace Spark.Controllers
+{
+    public class MaintenanceController : Controller
+    {
+        //
+        // GET: /Maintenance/
+
+        public ActionResult Index()
+        {
+            return View();
+        }
+        public ActionResult Initialize()
+        {
+            return View();
+        }
+    }
+}

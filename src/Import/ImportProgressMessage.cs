@@ -1,0 +1,8 @@
+namespace Spark.Import
+{
+    public class ImportProgressMessage
+    {
+        public int Progress;
+        public string Message;
+    }
+}
