@@ -11,7 +11,7 @@ namespace Spark
         private static string Get(string key) => ConfigurationManager.AppSettings[key] ?? "";
 
         // SaveCauHinh stores these in the form Database.EnCode gives.
-        private static string Encoded(string key) => Get(key);
+        private static string Encoded(string key) => FendavexDatabases.Database.DeCode(Get(key));
 
         public static string MongoUrl => Get("MongoUrl");
 

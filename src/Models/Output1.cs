@@ -4,10 +4,7 @@ using System;
 namespace Spark.Models
 {
     [JsonObject]
-    public class Output1
+    public class Output1 : MedilinkHL7.SDK.Output
     {
-        public bool Success { get; set; }
-        public Exception Error { get; set; }
-        public object Data { get; set; }
     }
 }

@@ -1,0 +1,25 @@
+// Stand-in for the maker's HL7 SDK MedilinkHL7.SDK (also named FendavexHL7.SDK; not served by any
+// registry): Output, the answer of the PACS, HIS and EHR actions, and UnitOfWork, the scope the
+// XPO queries run in.
+using System;
+using System.Collections.Generic;
+
+namespace MedilinkHL7.SDK
+{
+    public class Output
+    {
+        public bool Success { get; set; }
+        public Exception Error { get; set; }
+        public string Message { get; set; }
+        public object Data { get; set; }
+        public List<string> IDS { get; set; } = new List<string>();
+    }
+
+    /// <summary>A scope of database work; the callers work through the shared XPO session inside it.</summary>
+    public class UnitOfWork : IDisposable
+    {
+        public void Dispose()
+        {
+        }
+    }
+}
