@@ -17,7 +17,6 @@ using System.Web.Http.Cors;
 
 namespace Spark.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public partial class EHRController : ApiController
     {
         /// <summary>
@@ -79,7 +78,7 @@ namespace Spark.Controllers
                 stopWatch.Start();
                 // Database work runs inside this unit of work, and the shared default session is
                 // reconfigured inside it.
-                using (new FendavexHL7.SDK.UnitOfWork())
+                using (new MedilinkHL7.SDK.UnitOfWork())
                 {
                     try
                     {

@@ -26,7 +26,7 @@ using System.Linq.Expressions;
 using Hl7.Fhir.Serialization;
 using static Cda2Fhir.Core.CDA2FHIRLibrary;
 using static Cda2Fhir.Core.Extension.LibraryExtension;
-using FendavexHL7.SDK;
+using MedilinkHL7.SDK;
 using MDB;
 using System.Net.Http.Headers;
 using EHR.DataService;
@@ -36,38 +36,6 @@ namespace Spark.Controllers
 {
     public partial class EHRController : ApiController
     {
-        /// <summary>
-        /// GetChiPhiByIDDotKhamChuaBenhAsync
-        /// 
-        /// KÝu: get-chi-phi
-        /// Chức năng: Truy vấn chi phí theo id đợt khám
-        /// Input là MaLk, Mã CSKCB
-        /// </summary>
-        /// <param name="token">Token</param>
-        /// <param name="ApplicationCode">HISBHYT2022 hoặc Cda2Fhir-Test</param>
-        /// <param name="IDDotKhamChuaBenh">ma_lk</param>
-        /// <param name="MaCSKCB">ma_cskcb</param>
-        [HttpGet]
-        [Route("api/EHR/GetChiPhiByIDDotKhamChuaBenhAsync")]
-        [ResponseType(typeof(ChiPhiBenhNhan))]
-        public async Task<HttpResponseMessage> GetChiPhiByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
-        {
-            #region Task main
-            Task<ChiPhiBenhNhan> task = Task.Run(() => GetChiPhiByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
-            #endregion
-
-            #region Task when End
-            /// 2022-04-11 KÝ ban hành HISBHYT2022 UUID v1.0.0.0 là 3. Nếu gửi HISBHYT2022 thì thành công và mặc định connectionstring (TrackingConnectionString) là EHRTL
-            if (!string.IsNullOrEmpty(ApplicationCode) && (ApplicationCode.Equals(HIS_TTTH) || ApplicationCode.StartsWith(HIS_TTTH_VER)))
-            {
-                return Spark.Controllers.ExceptionHandler.ValidOutput<ChiPhiBenhNhan>(task.Result, "get-chi-phi", HIS_TTTH, "Truy vấn chi phí theo id đợt khám");
-            }
-            else
-            {
-                return Spark.Controllers.ExceptionHandler.ValidOutput<ChiPhiBenhNhan>(task.Result, "get-chi-phi", API_INVALID, API_INVALID);
-            }
-            #endregion
-        }
 
         /// <summary>
         /// GetKQCLSByIDDotKhamChuaBenh
@@ -130,7 +98,7 @@ namespace Spark.Controllers
                     List<KetQuaCLS> kqclss = null;
                     this.Log("Start GetKQCLSByIDDotKhamChuaBenh: '" + log + "'");
                     stt.Start();
-                    using (FendavexHL7.SDK.UnitOfWork unitOfWork = new FendavexHL7.SDK.UnitOfWork())
+                    using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
                         try
                         {
@@ -278,22 +246,6 @@ namespace Spark.Controllers
             return null;
         }
 
-        /// <param name="token">Token</param>
-        /// <param name="ApplicationCode">
-        /// HISBHYT2022.
-        /// </param>
-        /// <param name="IDDotKhamChuaBenh">ma_lk</param>
-        /// <param name="MaCSKCB">ma_cs_kcb</param>
-        [HttpGet]
-        [Route("api/EHR/GetKQCLSByIDDotKhamChuaBenhAsync")]
-        [ResponseType(typeof(List<KetQuaCLS>))]
-        public async Task<HttpResponseMessage> GetKQCLSByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
-        {
-            Task<List<KetQuaCLS>> task = Task.Run(() => GetKQCLSByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
-
-            return Spark.Controllers.ExceptionHandler.ValidOutputByInNgoaiTru<List<KetQuaCLS>>(task.Result, "get-cls", HIS_TTTH, "Truy vấn kết quả cls của hs, gồm 3 API: Truy vấn chi phí theo id đợt khám, Truy vấn cls xn, Truy vấn cls cdha, Truy vấn cls pttt");
-        }
-
         /// <summary>
         /// GetPTTTByIDDotKhamChuaBenh
         /// </summary>
@@ -352,7 +304,7 @@ namespace Spark.Controllers
                 {
                     this.Log("Start GetPTTTByIDDotKhamChuaBenh: '" + log + "'");
                     stt.Start();
-                    using (FendavexHL7.SDK.UnitOfWork unitOfWork = new FendavexHL7.SDK.UnitOfWork())
+                    using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
                         try
                         {
@@ -426,41 +378,6 @@ namespace Spark.Controllers
                 return null;
             }
             return null;
-        }
-
-        /// <param name="token">Token</param>
-        /// <param name="ApplicationCode">
-        /// HISBHYT2022.
-        /// </param>
-        [HttpGet]
-        [Route("api/EHR/GetPTTTByIDDotKhamChuaBenhAsync")]
-        [ResponseType(typeof(List<KetQuaCLS>))]
-        public async Task<HttpResponseMessage> GetPTTTByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
-        {
-            Task<List<KetQuaCLS>> task = Task.Run(() => GetPTTTByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
-            return Spark.Controllers.ExceptionHandler.ValidOutputByInNgoaiTru<List<KetQuaCLS>>(task.Result, "get-cls", HIS_TTTH, "Truy vấn kết quả cls của hs, gồm 3 API: Truy vấn chi phí theo id đợt khám, Truy vấn cls xn, Truy vấn cls cdha, Truy vấn cls pttt");
-        }
-
-        [HttpPost]
-        [Route("api/EHR/GetHoSo831ByBoHanhChanhAsync")]
-        [ResponseType(typeof(Output))]
-        public async Task<HttpResponseMessage> GetHoSo831ByBoHanhChanhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string MaTinhThanhSoYTe, [FromBody] EHR.DataService.BoHanhChanhTimKiem BoHanhChinhTimKiem)
-        {
-            #region Task main
-            Task<Output> task = Task.Run(() => GetInforBoHoSo831ByBoHanhChanh(token, ApplicationCode, MaTinhThanhSoYTe, BoHanhChinhTimKiem));
-            #endregion
-
-            #region Task when End
-            /// 2022-04-11 KÝ ban hành HISBHYT2022 UUID v1.0.0.0 là 3. Nếu gửi HISBHYT2022 thì thành công và mặc định connectionstring (TrackingConnectionString) là EHRTL
-            if (!string.IsNullOrEmpty(ApplicationCode) && (ApplicationCode.Equals(HIS_TTTH) || ApplicationCode.StartsWith(HIS_TTTH_VER)))
-            {
-                return Spark.Controllers.ExceptionHandler.ValidOutputByInNgoaiTru<Output>(task.Result, "GetHoSo831ByBoHanhChanhAsync", HIS_TTTH, string.Format("{0}. All of {1}", "Truy vấn hs831 bằng BHC", string.Join(",", task.Result.IDS)));
-            }
-            else
-            {
-                return Spark.Controllers.ExceptionHandler.ValidOutput<Output>(task.Result, "get-hs831-bhc", API_INVALID, API_INVALID);
-            }
-            #endregion
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
+using System.Web.Http.Description;
 using System.Web.Http.Cors;
 using System.Web.Mvc;
 using EHR.DataService;
@@ -14,7 +15,7 @@ using EHR.DataService.Extend.ChuanThongTin;
 using EHR.DataService.Extend.HCKT;
 using EHR.DataService.Extend.TuVong;
 using EHR.DataService.QKTQ;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using MDB;
 using FendavexHL7.DAO;
 using FendavexHL7.Models;
@@ -100,9 +101,13 @@ namespace Spark.Controllers
             }
         }
         /// <summary>
+        /// Lưu hồ sơ SK - YTSK cua dan sứ
         /// Health risk factors arrive as a list and every saved entry is returned, not just the
         /// first.
         /// </summary>
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/EHR/SaveHSSK_YTSKAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_YTSK>))]
         public async Task<HttpResponseMessage> SaveHSSK_YTSKAsync(string token, string ApplicationCode, [FromBody] List<PHR_HSSK_YTSK> data, string MaTinhThanhSoYTe = null)
         {
             try
@@ -141,9 +146,13 @@ namespace Spark.Controllers
             }
         }
         /// <summary>
+        /// lưu hồ sơ khai thác các thiếu
         /// Disability records follow the same list pattern as risk factors, with their own field
         /// mapping.
         /// </summary>
+        [System.Web.Http.HttpPost]
+        [System.Web.Http.Route("api/EHR/SaveHSSK_KTATAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_KTAT>))]
         public async Task<HttpResponseMessage> SaveHSSK_KTATAsync(string token, string ApplicationCode, [FromBody] List<PHR_HSSK_KTAT> data, string MaTinhThanhSoYTe = null)
         {
             try

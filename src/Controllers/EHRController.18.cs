@@ -9,6 +9,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
+using System.Web.Http.Description;
 using System.Web.Http.Cors;
 
 namespace Spark.Controllers
@@ -17,9 +18,12 @@ namespace Spark.Controllers
     public partial class EHRController : ApiController
     {
         /// <summary>
+        /// luu hồ sơ thủ thuật
         /// Thêm mới bệnh án phẫu thuật
         /// </summary>
         [System.Web.Http.HttpPost]
+        [Route("api/EHR/SaveHSSK_PTHUATAsync")]
+        [ResponseType(typeof(List<HSSK_PTHUAT>))]
         public async Task<HttpResponseMessage> SaveHSSK_PTHUATAsync(string token, string ApplicationCode,
             string MaTinhThanhSoYTe, List<HSSK_PTHUAT> data)
         {
@@ -60,9 +64,12 @@ namespace Spark.Controllers
         }
 
         /// <summary>
+        /// luu hồ sơ sức khoẻ sinh sản
         /// Thêm mới bệnh án sản khoa
         /// </summary>
         [System.Web.Http.HttpPost]
+        [Route("api/EHR/SaveHSSK_SKSSAsync")]
+        [ResponseType(typeof(HSSK_SKSS))]
         public async Task<HttpResponseMessage> SaveHSSK_SKSSAsync(string token, string ApplicationCode,
             string MaTinhThanhSoYTe, HSSK_SKSS data)
         {
@@ -92,9 +99,12 @@ namespace Spark.Controllers
         }
 
         /// <summary>
+        /// Luu hồ sơ vân đề khác
         /// Thêm mới bệnh án khác
         /// </summary>
         [System.Web.Http.HttpPost]
+        [Route("api/EHR/SaveHSSK_VANDE_KHACAsync")]
+        [ResponseType(typeof(List<HSSK_VANDE_KHAC>))]
         public async Task<HttpResponseMessage> SaveHSSK_VANDE_KHACAsync(string token, string ApplicationCode,
             string MaTinhThanhSoYTe, List<HSSK_VANDE_KHAC> data)
         {
@@ -124,9 +134,12 @@ namespace Spark.Controllers
         }
 
         /// <summary>
+        /// Lưu hồ sơ sử dụng thuốc
         /// Thêm mới bệnh án dị ứng
         /// </summary>
         [System.Web.Http.HttpPost]
+        [Route("api/EHR/SaveHSSK_DIUNGAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_DIUNG>))]
         public async Task<HttpResponseMessage> SaveHSSK_DIUNGAsync(string token, string ApplicationCode,
             string MaTinhThanhSoYTe, List<PHR_HSSK_DIUNG> data)
         {
@@ -166,10 +179,13 @@ namespace Spark.Controllers
         }
 
         /// <summary>
+        /// Lưu hồ sơ sử dụng thuôs phối hợp thuốc
         /// Saves the family allergy entries. This follows the same reply rules as the personal
         /// allergy endpoint.
         /// </summary>
         [System.Web.Http.HttpPost]
+        [Route("api/EHR/SaveHSSK_DIUNG_GDAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_DIUNG_GD>))]
         public async Task<HttpResponseMessage> SaveHSSK_DIUNG_GDAsync(string token, string ApplicationCode,
             string MaTinhThanhSoYTe, List<PHR_HSSK_DIUNG_GD> data)
         {

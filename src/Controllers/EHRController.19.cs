@@ -6,14 +6,20 @@ using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Description;
+using EHR.DataService;
 namespace Spark.Controllers
 {
     public partial class EHRController : ApiController
     {
         /// <summary>
+        /// Lưu hồ sơ bệnh tật tiền sử bệnh bản thân
         /// Saves a patient's disability records submitted from the personal health app. Returns OK
         /// with the saved rows, or BadRequest when nothing comes back or the save throws.
         /// </summary>
+        [HttpPost]
+        [Route("api/EHR/SaveHSSK_BENHTATAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_BENHTAT>))]
         public async Task<HttpResponseMessage> SaveHSSK_BENHTATAsync(string token, string ApplicationCode, List<Spark.Models.PHR_HSSK_BENHTAT> data, string MaTinhThanhSoYTe )
         {
             try
@@ -58,9 +64,13 @@ namespace Spark.Controllers
             }
         }
         /// <summary>
+        /// luu hồ sơ bệnh tật chẩn đoán
         /// This endpoint takes the data-service entity type directly and returns the saved list
         /// without mapping. The response therefore exposes every property of HSSK_BENHTAT_GD.
         /// </summary>
+        [HttpPost]
+        [Route("api/EHR/SaveHSSK_BENHTAT_GDAsync")]
+        [ResponseType(typeof(List<HSSK_BENHTAT_GD>))]
         public async Task<HttpResponseMessage> SaveHSSK_BENHTAT_GDAsync(string token, string ApplicationCode, List<EHR.DataService.HSSK_BENHTAT_GD> data, string MaTinhThanhSoYTe)
         {
             try
@@ -84,8 +94,12 @@ namespace Spark.Controllers
 
 
         /// <summary>
+        /// Lưu hồ sơ sinh hoạt lối sống-tư vấn chung
         /// As with the family-history endpoint, the entities are accepted and returned unmapped.
         /// </summary>
+        [HttpPost]
+        [Route("api/EHR/SaveHSSK_TCHUNG_UVANAsync")]
+        [ResponseType(typeof(List<HSSK_TCHUNG_UVAN>))]
         public async Task<HttpResponseMessage> SaveHSSK_TCHUNG_UVANAsync(string token, string ApplicationCode, List<EHR.DataService.HSSK_TCHUNG_UVAN> data, string MaTinhThanhSoYTe)
         {
             try
@@ -107,6 +121,12 @@ namespace Spark.Controllers
             }
         }
 
+        /// <summary>
+        /// Lưu hồ sơ bảo hiểm y tế
+        /// </summary>
+        [HttpPost]
+        [Route("api/EHR/SaveHSSK_BHYTAsync")]
+        [ResponseType(typeof(List<PHR_BHYT>))]
         public async Task<HttpResponseMessage>SaveHSSK_BHYTAsync (string token, string ApplicationCode, List<Spark.Models.PHR_BHYT> data, string MaTinhThanhSoYTe)
         {
             try
@@ -150,6 +170,9 @@ namespace Spark.Controllers
         /// Reads the laboratory test catalogue for the given health department code. Nothing is
         /// saved here.
         /// </summary>
+        [HttpGet]
+        [Route("api/EHR/LoadDMXetNghiemAsync")]
+        [ResponseType(typeof(List<Models.dmxetnghiem>))]
         public async Task<HttpResponseMessage> LoadDMXetNghiemAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe)
         {
             try

@@ -177,4 +177,24 @@ namespace Spark.Controllers
         }
         #endregion
     }
+
+    /// <summary>
+    /// A clinic code and a patient code taken as one value: two pairs with equal parts are equal,
+    /// so Distinct drops repeats.
+    /// </summary>
+    public class z<T1, T2>
+    {
+        public z(T1 ma_cskcb, T2 ma_bn)
+        {
+            this.ma_cskcb = ma_cskcb;
+            this.ma_bn = ma_bn;
+        }
+
+        public T1 ma_cskcb { get; }
+        public T2 ma_bn { get; }
+
+        public override bool Equals(object obj) => obj is z<T1, T2> other && Equals(ma_cskcb, other.ma_cskcb) && Equals(ma_bn, other.ma_bn);
+
+        public override int GetHashCode() => (ma_cskcb, ma_bn).GetHashCode();
+    }
 }

@@ -5,23 +5,41 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Description;
 using System.Web.Http.Cors;
 using MDB;
 using Spark.Models;
 
 namespace Spark.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public partial class EHRController : ApiController
     {
+        /// <summary>The HIS application code: "Nếu gửi HISBHYT2022 thì thành công".</summary>
+        internal const string HIS_TTTH = "HISBHYT2022";
+        /// <summary>The start of a versioned HIS application code ("HISBHYT2022 ... v1.0.0.0").</summary>
+        internal const string HIS_TTTH_VER = HIS_TTTH + " v";
+        /// <summary>Code and description answered to any other application.</summary>
+        internal const string API_INVALID = "API không hợp lệ";
+
         #region CHI PHI  
 
         /// <summary>
         /// Returns one treatment episode's cost summary for the given MaCSKCB. The token is checked
         /// against ApplicationCode before any data is read.
+        /// GetChiPhiByIDDotKhamChuaBenhAsync
+        /// 
+        /// KÝu: get-chi-phi
+        /// Chức năng: Truy vấn chi phí theo id đợt khám
+        /// Input là MaLk, Mã CSKCB
         /// </summary>
+        /// <param name="token">Token</param>
+        /// <param name="ApplicationCode">HISBHYT2022 hoặc Cda2Fhir-Test</param>
+        /// <param name="IDDotKhamChuaBenh">ma_lk</param>
+        /// <param name="MaCSKCB">ma_cskcb</param>
         [HttpGet]
-        public async Task<HttpResponseMessage> GetChiPhiByIDDotKhamChuaBenhAsync(string token, string ApplicationCode, string IDDotKhamChuaBenh, string MaCSKCB)
+        [Route("api/EHR/GetChiPhiByIDDotKhamChuaBenhAsync")]
+        [ResponseType(typeof(ChiPhiBenhNhan))]
+        public async Task<HttpResponseMessage> GetChiPhiByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
         {
             try
             {
@@ -37,8 +55,21 @@ namespace Spark.Controllers
                 }
 
 
-                ChiPhiBenhNhan cpp = GetChiPhiByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, cpp));
+                #region Task main
+                Task<ChiPhiBenhNhan> task = Task.Run(() => GetChiPhiByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
+                #endregion
+
+                #region Task when End
+                /// 2022-04-11 KÝ ban hành HISBHYT2022 UUID v1.0.0.0 là 3. Nếu gửi HISBHYT2022 thì thành công và mặc định connectionstring (TrackingConnectionString) là EHRTL
+                if (!string.IsNullOrEmpty(ApplicationCode) && (ApplicationCode.Equals(HIS_TTTH) || ApplicationCode.StartsWith(HIS_TTTH_VER)))
+                {
+                    return Spark.Controllers.ExceptionHandler.ValidOutput<ChiPhiBenhNhan>(task.Result, "get-chi-phi", HIS_TTTH, "Truy vấn chi phí theo id đợt khám");
+                }
+                else
+                {
+                    return Spark.Controllers.ExceptionHandler.ValidOutput<ChiPhiBenhNhan>(task.Result, "get-chi-phi", API_INVALID, API_INVALID);
+                }
+                #endregion
 
             }
             catch (Exception e)
@@ -58,8 +89,16 @@ namespace Spark.Controllers
         /// <summary>
         /// Returns the episode's lab and imaging results as a list of KetQuaCLS.
         /// </summary>
+        /// <param name="token">Token</param>
+        /// <param name="ApplicationCode">
+        /// HISBHYT2022.
+        /// </param>
+        /// <param name="IDDotKhamChuaBenh">ma_lk</param>
+        /// <param name="MaCSKCB">ma_cs_kcb</param>
         [HttpGet]
-        public async Task<HttpResponseMessage> GetKQCLSByIDDotKhamChuaBenhAsync(string token, string ApplicationCode, string IDDotKhamChuaBenh, string MaCSKCB)
+        [Route("api/EHR/GetKQCLSByIDDotKhamChuaBenhAsync")]
+        [ResponseType(typeof(List<KetQuaCLS>))]
+        public async Task<HttpResponseMessage> GetKQCLSByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
         {
             string IDDotKhamChuaBenhold = IDDotKhamChuaBenh;
             Stopwatch stopWatch = new Stopwatch();
@@ -75,8 +114,9 @@ namespace Spark.Controllers
                     return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exx));
                 }
 
-                cls = GetKQCLSByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, cls));
+                Task<List<KetQuaCLS>> task = Task.Run(() => GetKQCLSByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
+
+                return Spark.Controllers.ExceptionHandler.ValidOutputByInNgoaiTru<List<KetQuaCLS>>(task.Result, "get-cls", HIS_TTTH, "Truy vấn kết quả cls của hs, gồm 3 API: Truy vấn chi phí theo id đợt khám, Truy vấn cls xn, Truy vấn cls cdha, Truy vấn cls pttt");
 
             }
             catch (Exception e1)
@@ -91,8 +131,14 @@ namespace Spark.Controllers
         /// Returns the episode's surgical procedure results, also as KetQuaCLS, so they share one
         /// shape with the lab results.
         /// </summary>
+        /// <param name="token">Token</param>
+        /// <param name="ApplicationCode">
+        /// HISBHYT2022.
+        /// </param>
         [HttpGet]
-        public async Task<HttpResponseMessage> GetPTTTByIDDotKhamChuaBenhAsync(string token, string ApplicationCode, string IDDotKhamChuaBenh, string MaCSKCB)
+        [Route("api/EHR/GetPTTTByIDDotKhamChuaBenhAsync")]
+        [ResponseType(typeof(List<KetQuaCLS>))]
+        public async Task<HttpResponseMessage> GetPTTTByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
         {
             string IDDotKhamChuaBenhold = IDDotKhamChuaBenh;
             Stopwatch stopWatch = new Stopwatch();
@@ -108,8 +154,8 @@ namespace Spark.Controllers
                     return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exx));
                 }
 
-                cls = GetPTTTByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, cls));
+                Task<List<KetQuaCLS>> task = Task.Run(() => GetPTTTByIDDotKhamChuaBenh(IDDotKhamChuaBenh, MaCSKCB));
+                return Spark.Controllers.ExceptionHandler.ValidOutputByInNgoaiTru<List<KetQuaCLS>>(task.Result, "get-cls", HIS_TTTH, "Truy vấn kết quả cls của hs, gồm 3 API: Truy vấn chi phí theo id đợt khám, Truy vấn cls xn, Truy vấn cls cdha, Truy vấn cls pttt");
 
             }
             catch (Exception e1)

@@ -4,11 +4,13 @@ using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
+using System.Web.Http;
+using System.Web.Http.Description;
 using Cda2Fhir.Core.Extension;
 using EHR.DataService;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using MDB;
-using FendavexHL7.SDK;
+using MedilinkHL7.SDK;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 using Spark.Services;
@@ -17,7 +19,10 @@ namespace Spark.Controllers
 {
     public partial class EHRController : System.Web.Http.ApiController
     {
-        public async Task<System.Net.Http.HttpResponseMessage> GetHoSo831ByBoHanhChanhAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, BoHanhChanhTimKiem BoHanhChinhTimKiem)
+        [HttpPost]
+        [Route("api/EHR/GetHoSo831ByBoHanhChanhAsync")]
+        [ResponseType(typeof(Output))]
+        public async Task<HttpResponseMessage> GetHoSo831ByBoHanhChanhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string MaTinhThanhSoYTe, [FromBody] EHR.DataService.BoHanhChanhTimKiem BoHanhChinhTimKiem)
         {
             if (!this.TokenIsValid(token, ApplicationCode))
             {
@@ -113,7 +118,7 @@ namespace Spark.Controllers
                 {
                     try
                     {
-                        var tokenData_CheckLogin = TokenList.Where(s => s.Token == token).FirstOrDefault();
+                        var tokenData_CheckLogin = TokenList.Where(s => s.TokenCode == token).FirstOrDefault();
                         if (tokenData_CheckLogin != null)
                         {
                             username = JsonConvert.SerializeObject(tokenData_CheckLogin);

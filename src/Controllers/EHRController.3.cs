@@ -4,7 +4,7 @@ using Hl7.Fhir.Model;
 using Hl7.Fhir.Rest;
 using Hl7.Fhir.Utility;
 using MDB;
-using FendavexHL7.SDK;
+using MedilinkHL7.SDK;
 using Spark.Engine.Core;
 using Spark.Engine.Extensions;
 using Spark.Engine.Utility;

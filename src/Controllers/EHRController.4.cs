@@ -16,7 +16,7 @@ using EHR.DataService;
 using static EHR.DataService.HSSKProvider;
 using Spark.Engine.Utility;
 using Cda2Fhir.Core.Extension;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 
 namespace Spark.Controllers
 {
@@ -223,9 +223,9 @@ namespace Spark.Controllers
                         Ngay = DateTime.Now,
                         GhiChu = "ApplicationCode:" + ApplicationCode
                     };
-                    // The tracking save is started but never awaited, so the response does not
-                    // wait for it; a failure after it starts is never observed here.
-                    _ = SaveTrackingAsync(trackingInfo);
+                    // SaveTrackingAsync writes the record before it returns, and logs its own
+                    // failures.
+                    SaveTrackingAsync(trackingInfo);
                 }
                 catch
                 {
@@ -497,7 +497,7 @@ namespace Spark.Controllers
                         GhiChu = "ApplicationCode: " + ApplicationCode,
                         Ngay = DateTime.Now
                     };
-                    _ = SaveTrackingAsync(trackingInfo);
+                    SaveTrackingAsync(trackingInfo);
                 }
                 catch
                 {
@@ -649,7 +649,7 @@ namespace Spark.Controllers
                         GhiChu = "ApplicationCode: " + ApplicationCode,
                         Ngay = DateTime.Now
                     };
-                    _ = SaveTrackingAsync(trackingInfo);
+                    SaveTrackingAsync(trackingInfo);
                 }
                 catch
                 {

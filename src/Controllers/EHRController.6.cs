@@ -14,7 +14,6 @@ using Spark.MetaStore;
 
 namespace Spark.Controllers
 {
-    [EnableCors("*", "*", "*")]
     public partial class EHRController : ApiController
     {
         #region private methods

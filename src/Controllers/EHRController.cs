@@ -42,7 +42,7 @@ namespace Spark.Controllers
             // controller instances.
             if (TokenList == null)
             {
-                TokenList = new List<Renvelio.Token.Core.TokenData>();
+                TokenList = new List<Inventec.Token.Core.TokenData>();
             }
 
             Common.Winforms.PublicVariables.IsDesktop = false;
@@ -352,7 +352,7 @@ namespace Spark.Controllers
                             var locate = data.locators.Where(s => s.hssk_id == hssk_id.ToString()).FirstOrDefault();
                             if (locate != null && !string.IsNullOrEmpty(locate.matinhthanh))
                             {
-                                var dmtt = LoadDMTinhThanh("", "");
+                                var dmtt = LoadDanhMuc<TINH>(data) as List<TINH>;
                                 if (dmtt != null && dmtt.Count > 0)
                                 {
                                     var tt = dmtt.Where(s => s.MA_TINH == locate.matinhthanh).FirstOrDefault();
@@ -406,8 +406,8 @@ namespace Spark.Controllers
 
             if (!string.IsNullOrEmpty(ConnectionStringPHR))
             {
-                // The context is opened but not queried; the lookups go through LoadDMCSKCB and
-                // LoadDMTinhThanh.
+                // The clinic list comes through LoadDMCSKCB, the province list from this context
+                // through the token-free LoadDanhMuc.
                 using (EHREntities data = new EHREntities(ConnectionStringPHR))
                 {
                     var lstCSKCB = LoadDMCSKCB("", "");
@@ -415,7 +415,7 @@ namespace Spark.Controllers
                     {
                         throw new Exception("Chưa khai báo danh mục cơ sở khám chữa bệnh");
                     }
-                    var lstTinhThanh = LoadDMTinhThanh("", "");
+                    var lstTinhThanh = LoadDanhMuc<TINH>(data) as List<TINH>;
                     if (lstTinhThanh == null || lstTinhThanh.Count == 0)
                     {
                         throw new Exception("Chưa khai báo danh mục tỉnh thành");
@@ -509,7 +509,7 @@ namespace Spark.Controllers
                             var locate = data.Database.SqlQuery<locator>(query, parameters).ToList();
                             if (locate != null)
                             {
-                                var dmtt = LoadDMTinhThanh("", "");
+                                var dmtt = LoadDanhMuc<TINH>(data) as List<TINH>;
                                 if (dmtt != null && dmtt.Count > 0)
                                 {
                                     List<EHREntities> ehrs = new List<EHREntities>();
@@ -588,7 +588,7 @@ namespace Spark.Controllers
                             var locate = data.Database.SqlQuery<locator>(query, parameters).ToList();
                             if (locate != null)
                             {
-                                var dmtt = LoadDMTinhThanh("", "");
+                                var dmtt = LoadDanhMuc<TINH>(data) as List<TINH>;
                                 if (dmtt != null && dmtt.Count > 0)
                                 {
                                     List<TINH> ehrs = new List<TINH>();

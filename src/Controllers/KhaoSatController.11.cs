@@ -115,7 +115,7 @@ namespace Spark.Controllers
                     {
                         // Lookup failures are swallowed so that auditing never replaces the
                         // response already chosen.
-                        var userData = EHRController.TokenList.Where(s => s.token == token).FirstOrDefault();
+                        var userData = EHRController.TokenList.Where(s => s.TokenCode == token).FirstOrDefault();
                         if (userData != null)
                         {
                             user = JsonConvert.SerializeObject(userData);

@@ -165,7 +165,7 @@ namespace Spark.Controllers
             try
             {
                 EHRController _ehrController = new EHRController();
-                var res = _ehrController.SaveHSSK_ENV(token, ApplicationCode, data, (NguonEHR)NguonTiepNhan.ThuCong, MaTinhThanhSoYTe);
+                var res = _ehrController.SaveHSSK_VANDE_KHAC(token, ApplicationCode, data, (NguonEHR)NguonTiepNhan.ThuCong, MaTinhThanhSoYTe);
                 if (res != null && res.Count > 0)
                 {
                     var lst = res as List<HSSK_VANDE_KHAC>;
