@@ -1,0 +1,138 @@
+// Stand-in for DevExpress XPO (DevExpress.Xpo, .Metadata, .DB), which no registry serves: only the
+// members the code calls. The default session runs raw SQL through the ADO.NET factory registered
+// as System.Data.SqlClient and fills one object per row, matching each column to the persistent
+// member of the same name, case aside.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data.Common;
+using System.Globalization;
+using System.Linq;
+using System.Reflection;
+using DevExpress.Xpo.Metadata;
+
+namespace DevExpress.Xpo
+{
+    public class Session
+    {
+        public static Session DefaultSession { get; } = new Session();
+
+        DbConnection connection;
+
+        public string ConnectionString { get; set; }
+
+        public bool IsConnected => connection != null && connection.State == System.Data.ConnectionState.Open;
+
+        public void Connect()
+        {
+            if (IsConnected) return;
+            var opened = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection();
+            opened.ConnectionString = ConnectionString;
+            try
+            {
+                opened.Open();
+            }
+            catch
+            {
+                opened.Dispose();
+                throw;
+            }
+            connection = opened;
+        }
+
+        public void Disconnect()
+        {
+            connection?.Dispose();
+            connection = null;
+        }
+
+        public XPClassInfo GetClassInfo<T>() => new XPClassInfo(typeof(T));
+
+        public ICollection GetObjectsFromQuery(XPClassInfo classInfo, string sql)
+        {
+            var objects = new List<object>();
+            using (var command = connection.CreateCommand())
+            {
+                command.CommandText = sql;
+                using (var reader = command.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        var item = classInfo.CreateObject(this);
+                        for (int i = 0; i < reader.FieldCount; i++)
+                        {
+                            var member = classInfo.FindMember(reader.GetName(i));
+                            var value = reader.GetValue(i);
+                            if (member != null && !(value is DBNull))
+                                member.SetValue(item, ToMemberType(value, member.PropertyType));
+                        }
+                        objects.Add(item);
+                    }
+                }
+            }
+            return objects;
+        }
+
+        static object ToMemberType(object value, Type type)
+        {
+            type = Nullable.GetUnderlyingType(type) ?? type;
+            if (type.IsInstanceOfType(value)) return value;
+            if (type == typeof(string)) return Convert.ToString(value, CultureInfo.InvariantCulture);
+            if (type == typeof(Guid)) return value is byte[] bytes ? new Guid(bytes) : Guid.Parse(value.ToString());
+            return Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
+        }
+    }
+
+    public class XPLiteObject
+    {
+        public XPLiteObject() { }
+        public XPLiteObject(Session session) { }
+    }
+
+    [AttributeUsage(AttributeTargets.Class | AttributeTargets.Property | AttributeTargets.Field)]
+    public class NonPersistentAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+    public class KeyAttribute : Attribute { }
+}
+
+namespace DevExpress.Xpo.Metadata
+{
+    public class XPClassInfo
+    {
+        readonly Type classType;
+        readonly Dictionary<string, PropertyInfo> members;
+
+        internal XPClassInfo(Type classType)
+        {
+            this.classType = classType;
+            // Persistent members: the public settable properties not marked [NonPersistent].
+            members = classType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
+                .Where(p => p.CanWrite && !p.IsDefined(typeof(NonPersistentAttribute), true))
+                .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+        }
+
+        internal PropertyInfo FindMember(string column) => members.TryGetValue(column, out var member) ? member : null;
+
+        internal object CreateObject(Session session) =>
+            classType.GetConstructor(new[] { typeof(Session) }) != null
+                ? Activator.CreateInstance(classType, session)
+                : Activator.CreateInstance(classType);
+    }
+}
+
+namespace DevExpress.Xpo.DB
+{
+    public class MSSqlConnectionProvider
+    {
+        public static string GetConnectionString(string server, string userId, string password, string database) =>
+            new DbConnectionStringBuilder
+            {
+                ["data source"] = server,
+                ["user id"] = userId,
+                ["password"] = password,
+                ["initial catalog"] = database,
+            }.ConnectionString;
+    }
+}
