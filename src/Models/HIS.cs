@@ -1,7 +1,7 @@
 using Hl7.Fhir.Model;
 using MDB;
 using FendavexDatabases;
-using FendavexHL7.SDK;
+using MedilinkHL7.SDK;
 using Newtonsoft.Json;
 using PMS.Access;
 using System;
