@@ -21,13 +21,20 @@ using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Controllers;
 using System.Web.Http.Cors;
+using System.Web.Http.Description;
 
 namespace Spark.Controllers
 {
     public partial class KhaoSatController : ApiController
     {
+        /// <summary>
+        /// Runs instead of the three-parameter action when the query also carries MaTinhThanh, because Web
+        /// API prefers the action whose parameters are all matched.
+        /// </summary>
         [HttpGet]
+        [Route("api/KhaoSat/LoadDMQuanHuyenAsync")]
         [Route("api/LoadDMQuanHuyen_KS")]
+        [ResponseType(typeof(List<QUAN_HUYEN>))]
         public async Task<HttpResponseMessage> LoadDMQuanHuyen_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, string MaTinhThanh)
         {
             string Id = Guid.NewGuid().ToString();
@@ -149,9 +156,13 @@ namespace Spark.Controllers
         /// This overload returns the department's full ward list, with no province or district
         /// filter, straight from LoadDanhMuc. The filtered overload calls it to fill its cache.
         /// Unlike that overload, it does not check the token here and records no tracking.
+        /// Shares its route with the next action. This one runs when neither MaTinhThanh nor
+        /// MaQuanHuyen is supplied.
         /// </summary>
         [HttpGet]
+        [Route("api/KhaoSat/LoadDMPhuongXaAsync")]
         [Route("api/LoadDMPhuongXa_KS")]
+        [ResponseType(typeof(List<PHUONG_XA>))]
         public async Task<HttpResponseMessage> LoadDMPhuongXa_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe)
         {
             EHRController ehrController = new EHRController();
@@ -190,9 +201,14 @@ namespace Spark.Controllers
         /// This is the same pattern as the district endpoint, but it filters by both province and
         /// district. The start message is logged before validation, so rejected calls also get a
         /// log entry.
+        /// Chosen only when both MaTinhThanh and MaQuanHuyen are in the query. Supplying just one
+        /// of them leaves this action unmatched, so the three-parameter action above runs and the
+        /// extra value is ignored.
         /// </summary>
         [HttpGet]
+        [Route("api/KhaoSat/LoadDMPhuongXaAsync")]
         [Route("api/LoadDMPhuongXa_KS")]
+        [ResponseType(typeof(List<PHUONG_XA>))]
         public async Task<HttpResponseMessage> LoadDMPhuongXa_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, string MaTinhThanh, string MaQuanHuyen)
         {
             string Id = Guid.NewGuid().ToString();
@@ -289,9 +305,8 @@ namespace Spark.Controllers
                 track.GhiChu = "Of Host: " + EHRController.EHRHost + ";database:" + EHRController.EHRDatabase + ";user:" + EHRController.EHRUserID + ";ApplicationCode=" + ApplicationCode;
                 track.Computer = ehrController.getHost();
                 track.Ngay = DateTime.Now;
-                // This uses the controller's own SaveTrackingAsync, while the district endpoint
-                // calls it on the EHRController instance. It is not awaited.
-                this.SaveTrackingAsync(track);
+                // As in the district endpoint, the save is not awaited.
+                ehrController.SaveTrackingAsync(track);
                 loginname = null;
                 track = null;
             }

@@ -17,13 +17,19 @@ using System.Threading.Tasks;
 using System.Web;
 using System.Web.Http;
 using System.Web.Http.Cors;
+using System.Web.Http.Description;
 
 namespace Spark.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public partial class KhaoSatController : ApiController
     {
+        /// <summary>
+        /// Saves the personal record header and returns the stored object. The body is bound from
+        /// JSON, so a missing or malformed body reaches the service as null.
+        /// </summary>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_CNAsync")]
+        [ResponseType(typeof(PHR_HSSK_CN))]
         public async Task<HttpResponseMessage> SaveHSSK_CN_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, [FromBody] PHR_HSSK_CN data)
         {
             try
@@ -65,6 +71,8 @@ namespace Spark.Controllers
         }
 
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_TT_LUC_SINHAsync")]
+        [ResponseType(typeof(HSSK_TT_LUC_SINH))]
         public async Task<HttpResponseMessage> SaveHSSK_TT_LUC_SINH_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, [FromBody] HSSK_TT_LUC_SINH data)
         {
             try
@@ -87,7 +95,13 @@ namespace Spark.Controllers
             }
         }
 
+        /// <summary>
+        /// List saves send the whole list in one call and return the list the service gives back.
+        /// An empty list is passed through unchanged, and its handling is left to the service.
+        /// </summary>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_YTSKAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_YTSK>))]
         public async Task<HttpResponseMessage> SaveHSSK_YTSK_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, [FromBody] List<PHR_HSSK_YTSK> data)
         {
             try
@@ -124,7 +138,13 @@ namespace Spark.Controllers
             }
         }
 
+        /// <summary>
+        /// Same pattern as the list save above: a list in the body and the list returned by the
+        /// service.
+        /// </summary>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_KTATAsync")]
+        [ResponseType(typeof(List<PHR_HSSK_KTAT>))]
         public async Task<HttpResponseMessage> SaveHSSK_KTAT_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, [FromBody] List<PHR_HSSK_KTAT> data)
         {
             try
@@ -165,7 +185,7 @@ namespace Spark.Controllers
             try
             {
                 EHRController _ehrController = new EHRController();
-                var res = _ehrController.SaveHSSK_ENV(token, ApplicationCode, data, (NguonEHR)NguonTiepNhan.ThuCong, MaTinhThanhSoYTe);
+                var res = _ehrController.SaveHSSK_VANDE_KHAC(token, ApplicationCode, data, (NguonEHR)NguonTiepNhan.ThuCong, MaTinhThanhSoYTe);
                 if (res != null && res.Count > 0)
                 {
                     var lst = res as List<HSSK_VANDE_KHAC>;

@@ -14,20 +14,20 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Cors;
+using System.Web.Http.Description;
 
 namespace Spark.Controllers
 {
-    /// <summary>
-    /// CORS allows any origin, header and method for every endpoint in this controller.
-    /// </summary>
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
-    public class KhaoSatController : ApiController
+    public partial class KhaoSatController : ApiController
     {
 
         /// <summary>
         /// Saves a list of other-issue entries for one province health office. Returns 200 with the
         /// saved list, or 400 when nothing comes back.
         /// </summary>
+        [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_VANDE_KHACAsync")]
+        [ResponseType(typeof(List<HSSK_VANDE_KHAC>))]
         public async Task<HttpResponseMessage> SaveHSSK_VANDE_KHAC_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<EHR.DataService.HSSK_VANDE_KHAC> data)
         {
             try
@@ -64,6 +64,12 @@ namespace Spark.Controllers
         }
 
 
+        /// <summary>
+        /// Same list save pattern, for the surgery section.
+        /// </summary>
+        [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_PTHUATAsync")]
+        [ResponseType(typeof(List<HSSK_PTHUAT>))]
         public async Task<HttpResponseMessage> SaveHSSK_PTHUAT_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<EHR.DataService.HSSK_PTHUAT> data)
         {
             try
@@ -91,6 +97,9 @@ namespace Spark.Controllers
         /// Takes a single reproductive-health record, not a list, and returns only the first saved
         /// record.
         /// </summary>
+        [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_SKSSAsync")]
+        [ResponseType(typeof(HSSK_SKSS))]
         public async Task<HttpResponseMessage> SaveHSSK_SKSS_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, EHR.DataService.HSSK_SKSS data)
         {
             try
@@ -122,6 +131,9 @@ namespace Spark.Controllers
         /// Takes and returns the Spark model type, while the service works with
         /// EHR.DataService.HSSK_DIUNG. The response shape matches the request shape.
         /// </summary>
+        [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_DIUNGAsync")]
+        [ResponseType(typeof(List<Spark.Models.PHR_HSSK_DIUNG>))]
         public async Task<HttpResponseMessage> SaveHSSK_DIUNG_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<Spark.Models.PHR_HSSK_DIUNG> data)
         {
             try
@@ -160,6 +172,9 @@ namespace Spark.Controllers
         /// Family-allergy entries. Same flow as the allergy endpoint, with NGUOI_MAC carried in
         /// both directions.
         /// </summary>
+        [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_DIUNG_GDAsync")]
+        [ResponseType(typeof(List<Spark.Models.PHR_HSSK_DIUNG_GD>))]
         public async Task<HttpResponseMessage> SaveHSSK_DIUNG_GD_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<Spark.Models.PHR_HSSK_DIUNG_GD> data)
         {
             try
@@ -193,56 +208,6 @@ namespace Spark.Controllers
             {
                 this.LogError(ex);
                 return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, "An error occurred while processing the request."));
-            }
-        }
-
-        /// <summary>
-        /// Disease entries. The response maps every listed service field back onto
-        /// PHR_HSSK_BENHTAT.
-        /// </summary>
-        public async Task<HttpResponseMessage> SaveHSSK_BENHTAT_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<Spark.Models.PHR_HSSK_BENHTAT> data)
-        {
-            {
-                try
-                {
-                    EHRController ehrHSSK = new EHRController();
-                    var s = ehrHSSK.SaveHSSK_BENHTAT(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
-                    if (s != null && s.Count > 0)
-                    {
-                        var data1 = s as List<EHR.DataService.HSSK_BENHTAT>;
-                        if (data1 != null)
-                        {
-                            // Fields not listed here are not returned, even if the service stored
-                            // them.
-                            var result = data1.Select(x => new Spark.Models.PHR_HSSK_BENHTAT
-                            {
-                                BENHTAT_Id = x.BENHTAT_Id,
-                                TenBenh = x.TenBenh,
-                                Type = x.Type,
-                                HSSK_Id = x.HSSK_Id,
-                                DANGBENH = x.DANGBENH,
-                                MAVACCINE = x.MAVACCINE,
-                                CACBENHDAMAC = x.CACBENHDAMAC,
-                                MABENH = x.MABENH,
-                                BENHMAN = x.BENHMAN,
-                                XULYVE = x.XULYVE,
-                                BENHVIEN = x.BENHVIEN,
-                                BACSICHIDINH = x.BACSICHIDINH,
-                                CHAMHONG = x.CHAMHONG,
-                                ngaynhap = x.ngaynhap,
-                                maynhap = x.maynhap,
-                                nguoinhap = x.nguoinhap
-                            }).ToList();
-                            return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, result));
-                        }
-                    }
-                    return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, DBNull.Value));
-                }
-                catch (Exception ex)
-                {
-                    this.LogError(ex);
-                    return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, "An error occurred while processing the request."));
-                }
             }
         }
         

@@ -10,10 +10,10 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
 using System.Web.Http.Cors;
+using System.Web.Http.Description;
 
 namespace Spark.Controllers
 {
-    [EnableCors(origins: "*", headers: "*", methods: "*")]
     public partial class KhaoSatController : ApiController
     {
         #region Dữ liệu nhập từ EHR, ứng dụng, phần mềm bên ngoài
@@ -25,7 +25,9 @@ namespace Spark.Controllers
         /// typed result gives 400 with DBNull.Value as the body.
         /// </summary>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_BENHTATAsync")]
         [Route("api/khaosat/SaveHSSK_BENHTAT_KS")]
+        [ResponseType(typeof(List<PHR_HSSK_BENHTAT>))]
 
         public async Task<HttpResponseMessage> SaveHSSK_BENHTAT_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<PHR_HSSK_BENHTAT> data)
         {
@@ -94,7 +96,9 @@ namespace Spark.Controllers
         /// <param name="data"></param>
         /// <returns></returns>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_BENHTAT_GDAsync")]
         [Route("api/khaosat/SaveHSSK_BENHTAT_GD_KS")]
+        [ResponseType(typeof(List<HSSK_BENHTAT_GD>))]
         public async Task<HttpResponseMessage> SaveHSSK_BENHTAT_GD_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<EHR.DataService.HSSK_BENHTAT_GD> data)
         {
             try
@@ -143,7 +147,9 @@ namespace Spark.Controllers
         /// <returns></returns>
 
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_TCHUNG_UVANAsync")]
         [Route("api/khaosat/SaveHSSK_TCHUNG_UVAN_KS")]
+        [ResponseType(typeof(List<HSSK_TCHUNG_UVAN>))]
         public async Task<HttpResponseMessage> SaveHSSK_TCHUNG_UVAN_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<EHR.DataService.HSSK_TCHUNG_UVAN> data)
         {
             try
@@ -189,7 +195,9 @@ namespace Spark.Controllers
         /// <param name="data"></param>
         /// <returns></returns>
         [HttpPost]
+        [Route("api/KhaoSat/SaveHSSK_BHYTAsync")]
         [Route("api/khaosat/SaveHSSK_BHYT_KS")]
+        [ResponseType(typeof(List<PHR_BHYT>))]
         public async Task<HttpResponseMessage> SaveHSSK_BHYTAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, List<PHR_BHYT> data)
         {
             try

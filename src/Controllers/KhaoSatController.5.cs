@@ -257,6 +257,12 @@ namespace Spark.Controllers
                 this.GetType().Log("Init ==> GetHoSo831ByHSSKCN_IDAsync");
 
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
@@ -316,6 +322,12 @@ namespace Spark.Controllers
                 this.GetType().Log("Init ==> GetHoSo831ByMaDangKyAsync");
 
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {

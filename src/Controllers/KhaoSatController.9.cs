@@ -8,43 +8,16 @@ using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web.Http;
+using System.Web.Http.Description;
 
 namespace Spark.Controllers
 {
     public partial class KhaoSatController : ApiController
     {
         #region Lay thong tin tu CDAR2
-        public async Task<HttpResponseMessage> LoadDMQuocGia_KSAsync
-            (string token, string ApplicationCode, string MaTinhThanhSoYTe)
-        {
-            try
-            {
-                HttpResponseMessage httpRequest = LoadDMQuocGia_KS(token, ApplicationCode, MaTinhThanhSoYTe);
-                if (httpRequest.IsSuccessStatusCode)
-                {
-                    // Blocking on .Result keeps the inner call synchronous; the surrounding method
-                    // awaits only already completed tasks.
-                    string jsonData = httpRequest.Content.ReadAsStringAsync().Result;
-                    List<QUOC_GIA> lstData = JsonConvert.DeserializeObject<List<QUOC_GIA>>(jsonData);
-                    // A JSON body of "null" deserializes to null, so a successful inner reply with
-                    // no list still ends as a bad request.
-                    if (lstData != null)
-                    {
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, lstData));
-                    }
-                }
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, DBNull.Value));
-            }
-            catch (Exception ex)
-            {
-                MDB.ExceptionExtend.LogError(this, ex, 2246, "LoadDMQuocGia_KSAsync");
-                // The reply carries the full exception text plus the department code so the caller
-                // can tell which department's list failed.
-                Exception exxx = new Exception(ex + "\nKhông load đươc danh mục quốc gia của Sở y tế '" + MaTinhThanhSoYTe + "'");
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exxx));
-            }
-        }
-
+        [HttpGet]
+        [Route("api/KhaoSat/LoadDMTinhThanhAsync")]
+        [ResponseType(typeof(List<TINH>))]
         public async Task<HttpResponseMessage> LoadDMTinhThanh_KSAsync
             (string token, string ApplicationCode, string MaTinhThanhSoYTe)
         {
@@ -72,6 +45,13 @@ namespace Spark.Controllers
             }
         }
 
+        /// <summary>
+        /// Shares its route with the overload that also takes MaTinhThanh. Web API picks between them by which query
+        /// parameters are present: without MaTinhThanh this one runs.
+        /// </summary>
+        [HttpGet]
+        [Route("api/KhaoSat/LoadDMQuanHuyenAsync")]
+        [ResponseType(typeof(List<QUAN_HUYEN>))]
         public async Task<HttpResponseMessage> LoadDMQuanHuyen_KSAsync
             (string token, string ApplicationCode, string MaTinhThanhSoYTe)
         {

@@ -29,6 +29,9 @@ using Spark.Services;
 using System.Web.Http.Results;
 namespace Spark.Controllers
 {
+    /// <summary>
+    /// CORS allows any origin, header and method for every endpoint in this controller.
+    /// </summary>
     [EnableCors(origins: "*", headers: "*", methods: "*")]
     public partial class KhaoSatController : ApiController
     {
