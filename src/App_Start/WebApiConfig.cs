@@ -11,6 +11,7 @@ namespace Spark
         {
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("ActionApi", "api/{controller}/{action}");
+            config.Routes.MapHttpRoute("Files", "Files/{action}/{*PathFile}", new { controller = "Files" });
             config.Formatters.Remove(config.Formatters.XmlFormatter);
         }
     }
