@@ -1,5 +1,5 @@
 using MongoDB.Bson.Serialization.Conventions;
-using FendavexHL7.SDK.Xml.Cda;
+using MedilinkHL7.SDK.Xml.Cda;
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
 using System.Linq;
