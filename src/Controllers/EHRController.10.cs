@@ -1,13 +1,11 @@
 using MongoDB.Driver;
 using MongoDB.Driver.Linq;
-using DataWareHouse.Library.Models.BaoCaoGiamDinh;
 using DataWareHouse.Library.Models.DongBo;
 using EHR.DataService;
 using Inventec.Token.Core;
 using MongoDB.Bson;
 using MongoDB.Driver.Builders;
 using Newtonsoft.Json;
-using PHR.Common.Helpers;
 using PHR.DataAccess.ADO;
 using Spark.Models;
 using System;
@@ -26,14 +24,11 @@ using System.Web.Http.Cors;
 using Cda2Fhir.Core.Extension;
 using Cda2Fhir.Core.Models;
 using Cda2Fhir.Core.Models.EHRDataPHR;
-using Cda2Fhir.Core.Models.MapPHR;
-using Cda2Fhir.Core.Models.PHRBaoCaoGiamDinh;
 using Cda2Fhir.Core.Models.PHRHSSK_TT_LUC_SINH;
-using Cda2Fhir.Core.Models.PHRHSSK_TT_SAN_PHU;
+using HSSK_CN = Cda2Fhir.Core.Models.EHRDataPHR.HSSK_CN;
+using HSSK_TT_LUC_SINH = Cda2Fhir.Core.Models.PHRHSSK_TT_LUC_SINH.HSSK_TT_LUC_SINH;
+using PHR_HSSK_CN = Cda2Fhir.Core.Models.EHRDataPHR.PHR_HSSK_CN;
 using MDB;
-using PMS.Utils;
-using DataWareHouse.Library.Filter;
-using DevExpress.Xpo.Helpers;
 
 namespace Spark.Controllers
 {
@@ -972,7 +967,7 @@ namespace Spark.Controllers
            [FromUri] string token,
            [FromUri] string ApplicationCode,
            [FromUri] string MaTinhThanhSoYTe,
-           [FromBody] EHR.DataService.HSSK_TT_LUC_SINH data
+           [FromBody] PHR_HSSK_TT_LUC_SINH data
             )
         {
             try
