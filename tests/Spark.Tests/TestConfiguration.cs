@@ -1,6 +1,11 @@
 using System.Configuration;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using Xunit;
+
+// Mono lets other threads run the tests' code while this module's initializer still runs, so the
+// tests run one at a time (they also share the data folder).
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace System.Runtime.CompilerServices
 {
@@ -15,7 +20,8 @@ namespace Spark.Tests
         /// <summary>
         /// Under Mono the first use of System.Web.Hosting (Entity Framework and the controllers make
         /// it) hands ConfigurationManager to ASP.NET's configuration, which outside a host has no
-        /// appSettings; the tests keep reading their own configuration, src/Web.config.
+        /// appSettings; the tests keep reading their own configuration, src/Web.config. And as
+        /// ASP.NET does before the application starts, the SQL Server stand-in registers its factory.
         /// </summary>
         [ModuleInitializer]
         internal static void Keep()
@@ -25,6 +31,7 @@ namespace Spark.Tests
             if (own == null) return;
             _ = System.Web.Hosting.HostingEnvironment.IsHosted;
             field.SetValue(null, own);
+            SqlServer.SqlServerFactory.Register();
         }
     }
 }
