@@ -58,6 +58,7 @@ namespace Spark.Models
                     DA.Fill(TB);
                     if (TB.IsNotNullOrEmpty()) return new Output()
                     {
+                        Data = TB,
                         Error = null,
                         Success = true,
                     };
@@ -178,7 +179,7 @@ namespace Spark.Models
                     try
                     {
                         FhirDateTime xhoantat = new FhirDateTime() { Value = NgayKham };
-                        TuNgay = xhoantat.ToDateTime().Value;
+                        TuNgay = xhoantat.ToDateTime().ToDateTimeOffset(TimeSpan.Zero).DateTime;
                     }
                     catch (System.Exception ex)
                     {
@@ -197,7 +198,7 @@ namespace Spark.Models
                     try
                     {
                         FhirDateTime xketthuc = new FhirDateTime() { Value = NgayKhamToi };
-                        DenNgay = xketthuc.ToDateTime().Value;
+                        DenNgay = xketthuc.ToDateTime().ToDateTimeOffset(TimeSpan.Zero).DateTime;
                     }
                     catch
                     {

@@ -11,12 +11,16 @@ namespace Spark.Models
     [JsonObject]
     public class ThongTinDatLich
     {
+        [JsonConverter(typeof(FhirResourceConverter))]
         public Patient patient { get; set; }
 
+        [JsonConverter(typeof(FhirResourceConverter))]
         public Location location { get; set; }
 
+        [JsonConverter(typeof(FhirResourceConverter))]
         public Appointment appointment { get; set; }
 
+        [JsonConverter(typeof(FhirResourceConverter))]
         public Coverage coverage { get; set; }
     }
 }
