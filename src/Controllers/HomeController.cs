@@ -8,25 +8,17 @@ using System.ServiceModel;
 using System.Configuration;
 using System.Runtime.Caching;
 
-using Microsoft.AspNet.SignalR;
 using MongoDB.Driver;
 
 using Spark.Store.Mongo;
 using Spark.MetaStore;
 using Spark.Models;
 using FendavexDatabases;
-using Model.DanhMucDungChung;
 
-using EHR.DataService;
-using Model.KetQuaDichVu;
-using Model.DanhMucBaoCao;
-using Model.THE;
-using Social.THE_DienTuHoa.Signature;
 
 using Hl7.Fhir.Rest;
 using Hl7.Fhir.Model;
 using Spark.Engine.Core;
-using Spark.Engine.Store.Interfaces;
 using Spark.Service;
 
 namespace Spark.Controllers

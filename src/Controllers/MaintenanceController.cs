@@ -4,7 +4,6 @@ using System.Web.Mvc;
 using Spark.Store.Mongo;
 
 using Hl7.Fhir.Model;
-using Spark.Engine.Store.Interfaces;
 using Newtonsoft.Json;
 
 namespace Spark.Controllers
