@@ -15,6 +15,7 @@ using Spark.MetaStore;
 using Spark.Models;
 using FendavexDatabases;
 
+using EHR.DataService;
 
 using Hl7.Fhir.Rest;
 using Hl7.Fhir.Model;
