@@ -61,10 +61,13 @@ namespace EHR.DataService
             new MetadataWorkspace(new[] { "res://*/EHRModel.csdl", "res://*/EHRModel.ssdl", "res://*/EHRModel.msl" }, new[] { typeof(EHREntities).Assembly }));
 
         /// <summary>The table of an entity set, as [schema].[table], read from the EHRModel mapping.</summary>
-        public static string GetTableName<T>(this DbSet<T> set) where T : class
+        public static string GetTableName<T>(this DbSet<T> set) where T : class => GetTableName(typeof(T));
+
+        /// <summary>The table of an entity type, as [schema].[table].</summary>
+        public static string GetTableName(Type entityType)
         {
             var table = model.Value.GetItems<EntityContainerMapping>(DataSpace.CSSpace).Single().EntitySetMappings
-                .Single(s => s.EntitySet.ElementType.Name == typeof(T).Name)
+                .Single(s => s.EntitySet.ElementType.Name == entityType.Name)
                 .EntityTypeMappings.Single().Fragments.Single().StoreEntitySet;
             return "[" + table.Schema + "].[" + (table.Table ?? table.Name) + "]";
         }
