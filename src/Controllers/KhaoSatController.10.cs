@@ -1,5 +1,4 @@
 using Cda2Fhir.Core.Extension;
-using DevExpress.Data.Linq.Helpers;
 using EHR.DataService;
 using Hl7.Fhir.ElementModel;
 using Hl7.Fhir.Utility;
@@ -9,9 +8,6 @@ using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using Spark.Models;
-using Spark.Models.EHRRequestData;
-using Spark.Models.Response;
-using Spark.Providers;
 using System;
 using System.Collections.Generic;
 using System.Linq;

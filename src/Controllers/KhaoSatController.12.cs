@@ -1,10 +1,6 @@
 using EHR.DataService;
 using MDB;
-using FendavexHL7.Lib;
-using PMS.Access.Models;
 using Spark.Service;
-using Spark.App_Code.DANHMUC;
-using Spark.Core.Common;
 using Spark.MetaStore;
 using Spark.Models;
 using System;

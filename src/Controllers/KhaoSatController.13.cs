@@ -1,10 +1,8 @@
-using Common.Data;
 using EHR.DataService;
 using MDB;
 using Microsoft.AspNetCore.Http;
 using MongoDB.Driver;
 using MongoDB.Driver.Builders;
-using Spark.EHRService;
 using Spark.Service;
 using System;
 using System.Collections.Generic;

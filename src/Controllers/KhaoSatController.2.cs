@@ -13,12 +13,9 @@ using Inventec.Token.Core;
 using MongoDB.Bson;
 using MongoDB.Driver;
 using Newtonsoft.Json;
-using Spark.Mongo.Repository.Interfaces;
 
 using MDB;
 using Spark.Models;
-using Spark.Mongo.Repository.Implement;
-using Spark.Const;
 using Spark.Service;
 
 namespace Spark.Controllers

@@ -13,10 +13,8 @@ using System.Web.Http;
 using System.Web.Http.Cors;
 using System.Web.Http.Description;
 using Cda2Fhir.Core.Extension;
-using Cda2Fhir.Core.FhirExtension;
 using Spark.MetaStore;
 using System.Diagnostics;
-using Spark.Database;
 using MongoDB.Driver;
 
 namespace Spark.Controllers
@@ -389,7 +387,6 @@ namespace Spark.Controllers
                     this.LogError(acquireNull);
                     return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
                 }
-                FhirDbContext.connect = acquiredConnectionStringPHR;
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringPHR))
                 {
                     var phrAcPRoV = db.PHR_ACOUNT;
@@ -419,7 +416,6 @@ namespace Spark.Controllers
                     this.LogError(acquireNull);
                     return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
                 }
-                FhirDbContext.connect = acquiredConnectionStringPHR;
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringPHR))
                 {
                     var phrAcPRoV = db.PHR_ACOUNT;

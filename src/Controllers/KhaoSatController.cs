@@ -3,11 +3,7 @@ using static EHR.DataService.HSSKProvider;
 using Inventec.Core;
 using Inventec.Token.Core;
 using MDB;
-using Microsoft.AspNet.Identity;
 using Newtonsoft.Json;
-using PMS.Access.Security.Manager;
-using Spark.Identity;
-using Spark.Identity.Models;
 using System;
 using System.Data;
 using System.Data.SqlClient;
@@ -23,9 +19,6 @@ using System.Web.Http.Description;
 using Cda2Fhir.Core.Extension;
 using System.Diagnostics;
 using Spark.Models;
-using Audit.Quality;
-using Audit.BSKhamBenh;
-using Spark.Services;
 using System.Web.Http.Results;
 namespace Spark.Controllers
 {
