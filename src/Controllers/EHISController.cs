@@ -1,4 +1,3 @@
-using Microsoft.Extensions.Primitives;
 using MongoDB.Driver;
 using Newtonsoft.Json;
 using System;
@@ -16,7 +15,6 @@ using Spark.Models;
 using System.Web.Http.Cors;
 using Cda2Fhir.Core.Extension;
 using MongoDB.Driver.Linq;
-using Spark.Core;
 using MDB;
 
 namespace Spark.Controllers
@@ -61,9 +59,7 @@ namespace Spark.Controllers
                 var ehr_domain_ConnectionString = ehrController.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (ehr_domain_ConnectionString.IsNullOrEmpty())
                 {
-                    // The message reads "HPHR" although this branch is about the EHR connection
-                    // string. It is the same text as the HPHR check further down.
-                    var ex = new Exception($"Chưa cấu hình HPHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    var ex = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
                     throw ex;
                 }
                 var p = new HSSKProvider();
@@ -834,8 +830,8 @@ namespace Spark.Controllers
             try
             {
                 var response = this.GetHSSK_CN_EHis(token, ApplicationCode, MaTinhThanhSoYTe, MaDangKyOrMaThe);
-                // Errors from the inner endpoint arrive here as a 400 response, not an exception.
-                // That path answers 200 with DBNull.Value, so the error message is dropped.
+                // Errors from the inner endpoint arrive here as a 400 response, not an exception,
+                // and are answered as they are.
                 if (response.IsSuccessStatusCode)
                 {
                     //Get the content of response
@@ -843,8 +839,7 @@ namespace Spark.Controllers
 
                     //Deserialize the response content
                     var data = JsonConvert.DeserializeObject<List<PHR_HSSK_CN>>(responseContent);
-                    // Only a JSON null body gives null here. That case answers 400, while a failed
-                    // inner call answers 200.
+                    // Only a JSON null body (no record) gives null here, answered as the sync route does.
                     if (data != null)
                     {
                         // Task.FromResult completes at once, so the await never yields.
@@ -852,14 +847,14 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        return await Task.FromResult<HttpResponseMessage>(Request.CreateResponse(HttpStatusCode.BadRequest, System.DBNull.Value));
+                        return await Task.FromResult<HttpResponseMessage>(Request.CreateResponse(HttpStatusCode.OK, System.DBNull.Value));
 
                     }
                 }
                 else
                 {
 
-                    return await Task.FromResult<HttpResponseMessage>(Request.CreateResponse(HttpStatusCode.OK, System.DBNull.Value));
+                    return await Task.FromResult<HttpResponseMessage>(response);
                 }
             }
             catch (Exception ex)
@@ -873,8 +868,7 @@ namespace Spark.Controllers
 
 		/// <summary>
 		/// The inner endpoint returns an HttpResponseMessage that is never null and has already
-		/// caught its own errors. The whole message object becomes the content of the outer
-		/// response.
+		/// caught its own errors; it is answered as it is.
 		/// </summary>
 		[HttpGet]
         [Route("api/EHIS/GetHSSK_TT_LUC_SINHAsync")]
@@ -886,7 +880,7 @@ namespace Spark.Controllers
                 var response = GetHSSK_TT_LUC_SINH_EHis(token, ApplicationCode, MaTinhThanhSoYTe, MaDangKyOrMaThe);
                 if (response != null)
                 {
-                    return await Task.FromResult<HttpResponseMessage>(Request.CreateResponse(HttpStatusCode.OK, response));
+                    return await Task.FromResult<HttpResponseMessage>(response);
                 }
                 else
                 {

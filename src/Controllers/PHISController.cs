@@ -1,7 +1,5 @@
 using EHR.DataService;
 using MDB;
-using Microsoft.AspNet.Identity;
-using Microsoft.Owin.Security;
 using Newtonsoft.Json;
 using Spark.Models;
 using System;
@@ -552,17 +550,15 @@ namespace Spark.Controllers
                     // element type, changes what this route can parse.
                     string res = respond.Content.ReadAsStringAsync().Result;
                     var res_obj = JsonConvert.DeserializeObject<List<PHR_HSSK_CN>>(res);
-                    // A null result from deserializing is answered with 400, unlike the null case
-                    // in the plain calls, which answer 200.
+                    // A null result from deserializing (no record) is answered with 200, as in the plain calls.
                     if (res_obj != null)
                         return Request.CreateResponse(HttpStatusCode.OK, await Task.FromResult(res_obj));
                     else
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, await Task.FromResult(DBNull.Value));
+                        return Request.CreateResponse(HttpStatusCode.OK, await Task.FromResult(DBNull.Value));
                 }
                 // Reached when the plain call did not succeed, which here means its catch block
-                // answered 400. The failure is turned into 200 with an empty value, and the error
-                // already logged there is not repeated.
-                return Request.CreateResponse(HttpStatusCode.OK, await Task.FromResult(DBNull.Value));
+                // answered 400. That answer is passed on, and the error already logged there is not repeated.
+                return await Task.FromResult(respond);
             }
             catch (Exception ex)
             {
