@@ -9,8 +9,8 @@ using Cda2Fhir.Core.Models.PHRHSSK_TT_LUC_SINH;
 namespace PHR.DataAccess.ADO
 {
     /// <summary>
-    /// The DHTH insert layer over a province's PHR database, whose connection string the given
-    /// function answers for a MaTinhThanhSoYTe (the default PHR database for none).
+    /// The DHTH insert layer over a province's PHR database, whose connection string (ADO or Entity
+    /// Framework form) the given function answers for a MaTinhThanhSoYTe (the default PHR database for none).
     /// </summary>
     public class DataAction
     {
@@ -71,6 +71,9 @@ namespace PHR.DataAccess.ADO
         {
             var connectionString = connectionStringPHR(MaTinhThanhSoYTe);
             if (string.IsNullOrEmpty(connectionString)) return null;
+            // An Entity Framework connection string carries the database's own one inside.
+            var builder = new DbConnectionStringBuilder { ConnectionString = connectionString };
+            if (builder.TryGetValue("provider connection string", out var provider)) connectionString = (string)provider;
             var ids = new List<string>();
             using (var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection())
             {

@@ -485,3 +485,121 @@ CREATE TABLE [dbo].[KQ_can_lam_sang] (
     [don_vi_tinh] nvarchar(50) NULL
 )
 GO
+
+-- The DHTH record parts (PHR.DataAccess.ADO): one row per part, its blocks' fields as BLOCK_FIELD,
+-- with who sent it (ApplicationCode, nguoinhap: the token), by which API and when.
+CREATE TABLE [dbo].[DHTH_HSSK_LINK_HSSK_CN] (
+    [ID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [HOSOSUCKHOEID] nvarchar(50) NOT NULL,
+    [SOCCCD] nvarchar(50) NULL,
+    [HOTENKH] nvarchar(255) NULL,
+    [GIOITINH] nvarchar(50) NULL,
+    [NGAYSINH] nvarchar(50) NULL,
+    [DIACHITHUONGTRUK_SONHA] nvarchar(255) NULL,
+    [DIACHITHUONGTRUK_TENTINH] nvarchar(255) NULL,
+    [DIACHITHUONGTRUK_TENHUYEN] nvarchar(255) NULL,
+    [DIACHITHUONGTRUK_TENXA] nvarchar(255) NULL,
+    [DIACHILIENHE_SONHATHANHPHO] nvarchar(255) NULL,
+    [DIACHILIENHE_DIACHITHANHPHO] nvarchar(255) NULL,
+    [DIACHILIENHE_SONHA] nvarchar(255) NULL,
+    [DIACHILIENHE_TENTINH] nvarchar(255) NULL,
+    [DIACHILIENHE_TENHUYEN] nvarchar(255) NULL,
+    [DIACHILIENHE_TENXA] nvarchar(255) NULL,
+    [ApplicationCode] nvarchar(50) NULL,
+    [nguoinhap] nvarchar(max) NULL,
+    [api] nvarchar(255) NULL,
+    [ngaynhap] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[DHTH_HSSK_CN] (
+    [ID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [HOSOSUCKHOEID] nvarchar(50) NOT NULL,
+    [SOCMND] nvarchar(50) NULL,
+    [MASOHOSO] nvarchar(50) NULL,
+    [CUTRUKHAIBAO_TUYENCUTRU] nvarchar(255) NULL,
+    [CUTRUKHAIBAO_NGAYTHAMGIADINHCU] nvarchar(50) NULL,
+    [CUTRUKHAIBAO_MACODIEM] nvarchar(50) NULL,
+    [CUTRUKHAIBAO_NGAYTHAMGIACODIEM] nvarchar(50) NULL,
+    [HONNHANKHAMSUCKHOE_NGAYVAODOAN] nvarchar(50) NULL,
+    [HONNHANKHAMSUCKHOE_NGAYRADOAN] nvarchar(50) NULL,
+    [HONNHANKHAMSUCKHOE_HONNHANKHAMSUCKHOE_CHO_CTSKSINH] nvarchar(255) NULL,
+    [HONNHANKHAMSUCKHOE_HONNHANKHAMSUCKHOE_SAU_CTSKSINH] nvarchar(255) NULL,
+    [HONNHANKHAMSUCKHOE_HONNHANKHAMSUCKHOE_CHO_SDHHGD] nvarchar(255) NULL,
+    [HONNHANKHAMSUCKHOE_NGAYKHAMSUCKHOEHONNHAN] nvarchar(50) NULL,
+    [TIEMPHONGDUPHONG_NGUYENHOPTIEMPHONGDUPHONG] nvarchar(255) NULL,
+    [TIEMPHONGDUPHONG_NGAYTIEM] nvarchar(50) NULL,
+    [TIEMPHONGDUPHONG_HINHANHTIEMPHONGDUPHONG] nvarchar(max) NULL,
+    [NGUYCUDUY_TINHTRANGSUCKHOELANMANGTHAI] nvarchar(255) NULL,
+    [NGUYCUDUY_TINHHINHAMSANCUOI] nvarchar(255) NULL,
+    [NGUYCUDUY_HEPHA_HEPB_HEPC] nvarchar(255) NULL,
+    [NGUYCUDUY_NOIDUNGHEPHA_HEPB_HEPC] nvarchar(max) NULL,
+    [ApplicationCode] nvarchar(50) NULL,
+    [nguoinhap] nvarchar(max) NULL,
+    [api] nvarchar(255) NULL,
+    [ngaynhap] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[DHTH_HSSK_CN_BODY] (
+    [ID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [HOSOSUCKHOEID] nvarchar(50) NOT NULL,
+    [MANHANVIEN] nvarchar(50) NULL,
+    [NGAYLAPHOSO] nvarchar(50) NULL,
+    [GHICHU] nvarchar(max) NULL,
+    [TINHTRANGHOSO] nvarchar(255) NULL,
+    [THOIGIANMOHOS] nvarchar(50) NULL,
+    [THOIGIANKETTHUCHOSO] nvarchar(50) NULL,
+    [SOPHIEUXACNHANCOQUANBHXH] nvarchar(50) NULL,
+    [ApplicationCode] nvarchar(50) NULL,
+    [nguoinhap] nvarchar(max) NULL,
+    [api] nvarchar(255) NULL,
+    [ngaynhap] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[DHTH_HSSK_TAM_THOI_BE_MOI_SINH] (
+    [ID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [HOSOSUCKHOEID] nvarchar(50) NOT NULL,
+    [THONGTINBEMOISINHID] nvarchar(50) NULL,
+    [IDGUARDIAN_BEMOISINH] nvarchar(50) NULL,
+    [MAGIAYRATBU] nvarchar(50) NULL,
+    [MAHOSOMOISINH] nvarchar(50) NULL,
+    [MADIEMTIEMCHUNG] nvarchar(50) NULL,
+    [SOTHETIEMCHUNGNHI] nvarchar(50) NULL,
+    [NGAYNHAPVIEN] nvarchar(50) NULL,
+    [NGAYRAVIEN] nvarchar(50) NULL,
+    [DIACHILAY] nvarchar(255) NULL,
+    [NHOMMAU] nvarchar(50) NULL,
+    [CHIEUCAO] nvarchar(50) NULL,
+    [CANNANG] nvarchar(50) NULL,
+    [VONGDAUBETOTNHAT] nvarchar(50) NULL,
+    [ApplicationCode] nvarchar(50) NULL,
+    [nguoinhap] nvarchar(max) NULL,
+    [api] nvarchar(255) NULL,
+    [ngaynhap] datetime NULL
+)
+GO
+
+CREATE TABLE [dbo].[DHTH_HSSK_TT_LUC_SINH] (
+    [ID] uniqueidentifier NOT NULL PRIMARY KEY,
+    [HOSOSUCKHOEID] nvarchar(50) NOT NULL,
+    [MAHOSO] nvarchar(50) NULL,
+    [MATHETIEM] nvarchar(50) NULL,
+    [TINHHINHLUCSINH] nvarchar(255) NULL,
+    [DIEMLUCSINHPHUTRACH] nvarchar(255) NULL,
+    [KETQUAAPGAR5P] nvarchar(50) NULL,
+    [KETQUAAPGAR10P] nvarchar(50) NULL,
+    [NGUYENHOPBIENPHAPTHO] nvarchar(255) NULL,
+    [NGAYTIEMMUIHEPB] nvarchar(50) NULL,
+    [GHICHU] nvarchar(max) NULL,
+    [ID_CANBO_DUYET] nvarchar(50) NULL,
+    [THOIGIANDUYET] nvarchar(50) NULL,
+    [ID_CANBO_XAC_NHAN] nvarchar(50) NULL,
+    [THOIGIAN_XAC_NHAN] nvarchar(50) NULL,
+    [ApplicationCode] nvarchar(50) NULL,
+    [nguoinhap] nvarchar(max) NULL,
+    [api] nvarchar(255) NULL,
+    [ngaynhap] datetime NULL
+)
+GO
