@@ -14,7 +14,7 @@ using EHR.DataService.Extend.ChuanThongTin;
 using EHR.DataService.Extend.HCKT;
 using EHR.DataService.Extend.TuVong;
 using EHR.DataService.QKTQ;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using MDB;
 using FendavexHL7.DAO;
 using FendavexHL7.Models;

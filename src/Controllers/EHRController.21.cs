@@ -6,7 +6,7 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using Cda2Fhir.Core.Extension;
 using EHR.DataService;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using MDB;
 using FendavexHL7.SDK;
 using Microsoft.Extensions.Options;

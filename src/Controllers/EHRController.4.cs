@@ -16,7 +16,7 @@ using EHR.DataService;
 using static EHR.DataService.HSSKProvider;
 using Spark.Engine.Utility;
 using Cda2Fhir.Core.Extension;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 
 namespace Spark.Controllers
 {

@@ -1,5 +1,5 @@
 using EHR.DataService;
-using Renvelio.Core;
+using Inventec.Core;
 using MDB;
 using MongoDB.Driver;
 using MongoDB.Driver.Builders;
@@ -17,7 +17,7 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Web;
 using System.Web.Http;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using System.Net.NetworkInformation;
 using System.ServiceModel.Channels;
 using Cda2Fhir.Core.Extension;

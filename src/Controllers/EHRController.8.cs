@@ -1,6 +1,6 @@
 using Cda2Fhir.Core.Extension;
 using EHR.DataService;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using MDB;
 using Newtonsoft.Json;
 using PMS.Access;

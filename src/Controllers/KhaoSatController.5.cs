@@ -1,5 +1,5 @@
 using EHR.DataService;
-using Renvelio.Core;
+using Inventec.Core;
 using MDB;
 using Newtonsoft.Json;
 using Spark.Models;

@@ -1,6 +1,6 @@
 using EHR.DataService;
 using Hl7.Fhir.Serialization;
-using Renvelio.Token.Core;
+using Inventec.Token.Core;
 using Newtonsoft.Json;
 using Spark.MetaStore;
 using Spark.Models;
