@@ -35,6 +35,9 @@ namespace Spark
         public static string THEUserName => Get("THEUserName");
         public static string THEPassword => Encoded("THEPassword");
 
+        // The key that signs the bearer tokens of POST /token (Provider.TokenProviderMiddleware).
+        public static string TokenSigningKey => Get("TokenSigningKey");
+
         public static string DWHHost => Encoded("DWHHost");
         public static int DWHPort => int.TryParse(Encoded("DWHPort"), out var port) ? port : 0;
         public static string DWHUser => Encoded("DWHUser");

@@ -17,6 +17,7 @@ namespace Spark
             config.MapHttpAttributeRoutes();
             config.Routes.MapHttpRoute("ActionApi", "api/{controller}/{action}");
             config.Routes.MapHttpRoute("Files", "Files/{action}/{*PathFile}", new { controller = "Files" });
+            config.Routes.MapHttpRoute("Token", Provider.TokenProviderHandler.Options.Path.TrimStart('/'), null, null, new Provider.TokenProviderHandler());
             config.Formatters.Remove(config.Formatters.XmlFormatter);
             config.Services.Replace(typeof(IHttpControllerActivator), new ControllerActivator());
         }

@@ -9,6 +9,7 @@ using System.IO;
 using System.Net;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using Inventec.Core;
 using Inventec.Token.Core;
 using Newtonsoft.Json;
@@ -25,15 +26,15 @@ namespace AccessControl
             this.tokensFile = tokensFile;
             listener.Prefixes.Add(address);
             listener.Start();
-            Listen();
+            Task.Run(Listen);
         }
 
-        private async void Listen()
+        private async Task Listen()
         {
             while (listener.IsListening)
             {
                 HttpListenerContext context;
-                try { context = await listener.GetContextAsync().ConfigureAwait(false); }
+                try { context = await listener.GetContextAsync(); }
                 catch (Exception) { return; }
                 var response = context.Response;
                 if (context.Request.Url.AbsolutePath.EndsWith("/api/Token/GetAuthenticated", StringComparison.OrdinalIgnoreCase))
