@@ -61,7 +61,7 @@ namespace Spark.Controllers
                             if (khaoSatResult != null && khaoSatResult.Count > 0)
                             {
                                 List<EHR.DataService.HSSK_BHYT> listBHYT = new List<HSSK_BHYT>();
-                                var ids = string.Join(",", khaoSatResult.Select(o => o.HSSK_Id).ToArray());
+                                var ids = string.Join(",", khaoSatResult.Select(o => "'" + o.HSSK_Id + "'").ToArray());
                                 var query = "select * from hssk_bhyt where hssk_id in(" + ids + ")";
                                 this.Log("Start get thông tin BHYT: " + ids);
                                 var timerBHYT = new Stopwatch();
@@ -120,7 +120,7 @@ namespace Spark.Controllers
                                 if (khaoSatResult != null && khaoSatResult.Count > 0)
                                 {
                                     List<EHR.DataService.HSSK_BHYT> listBHYT = new List<HSSK_BHYT>();
-                                    var ids = string.Join(",", khaoSatResult.Select(o => o.HSSK_Id).ToArray());
+                                    var ids = string.Join(",", khaoSatResult.Select(o => "'" + o.HSSK_Id + "'").ToArray());
                                     var query = "select * from hssk_bhyt where hssk_id in(" + ids + ")";
                                     this.Log("Start get thông tin BHYT: " + ids);
                                     var timerBHYT = new Stopwatch();
@@ -470,7 +470,7 @@ namespace Spark.Controllers
                             if (khaoSatResult != null && khaoSatResult.Count > 0)
                             {
                                 List<EHR.DataService.HSSK_BHYT> listBHYT = new List<HSSK_BHYT>();
-                                var ids = string.Join(",", khaoSatResult.Select(o => o.HSSK_Id).ToArray());
+                                var ids = string.Join(",", khaoSatResult.Select(o => "'" + o.HSSK_Id + "'").ToArray());
                                 var query = "select * from hssk_bhyt where hssk_id in(" + ids + ")";
                                 this.Log("Start get thông tin BHYT: " + ids);
                                 var timerBHYT = new Stopwatch();
@@ -530,7 +530,7 @@ namespace Spark.Controllers
                                 if (khaoSatResult != null && khaoSatResult.Count > 0)
                                 {
                                     List<EHR.DataService.HSSK_BHYT> listBHYT = new List<HSSK_BHYT>();
-                                    var ids = string.Join(",", khaoSatResult.Select(o => o.HSSK_Id).ToArray());
+                                    var ids = string.Join(",", khaoSatResult.Select(o => "'" + o.HSSK_Id + "'").ToArray());
                                     var query = "select * from hssk_bhyt where hssk_id in(" + ids + ")";
                                     this.Log("Start get thông tin BHYT: " + ids);
                                     var timerBHYT = new Stopwatch();

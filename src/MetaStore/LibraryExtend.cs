@@ -350,6 +350,27 @@ namespace Spark.MetaStore
             return null;
         }
 
+        /// <summary>
+        /// Copies a stored insurance card into the model card, field for field; a record without a
+        /// card (null) gives null.
+        /// </summary>
+        public static Spark.Models.PHR_BHYT Convert2PHRHSSKBHYT(this EHR.DataService.HSSK_BHYT data)
+        {
+            if (data == null) return null;
+            return new Spark.Models.PHR_BHYT()
+            {
+                BHYT_ID = data.BHYT_ID,
+                HSSK_Id = data.HSSK_Id,
+                MA_THE = data.MA_THE,
+                GT_THE_TU = data.GT_THE_TU,
+                GT_THE_DEN = data.GT_THE_DEN,
+                MA_DKBD = data.MA_DKBD,
+                CreateDate = data.CreateDate,
+                CreateBy = data.CreateBy,
+                COS_MATHE = data.COS_MATHE,
+                COS_MATHE_DANGKY = data.COS_MATHE_DANGKY
+            };
+        }
     }
 
 }

@@ -226,6 +226,11 @@ namespace Spark.Models
         public string dienthoai_dd_me { get; set; }
         public DateTime? CreateDate { get; set; } = DateTime.Now;
         public string NguonDuLieu { get; set; } = "PHR";
+        /// <summary>
+        /// The two-part form KhaoSat's SearchHSSK_CN answers: the stored record and its first card.
+        /// </summary>
+        public EHR.DataService.HSSK_CN HSSK_CN { get; set; }
+        public PHR_BHYT THONG_TIN_THE_BHYT { get; set; }
     }
     /// <summary>
     /// This records a risk factor for one record, keyed by HSSK_Id and YTSK_Id.
