@@ -22,7 +22,7 @@ namespace Spark.Tests
         private static object Record(Guid id, string code) => new
         {
             HSSK_Id = id, MA_HSSKCN = code, MA_HOGD = code, HO_TEN = "PHẠM VĂN " + code, NAM_SINH = 1975, THANG_SINH = 2, NGAY_SINH = 3, GIOI_TINH = 1,
-            DIEN_THOAI = "09" + code.Substring(0, 8), COS_MATHE_DANGKY = code, MA_DOT_CC = code, CreateBy = "ks" + code
+            NOI_O_MA_TINH = "79", NOI_O_MA_HUYEN = "760", NOI_O_MA_XA = "26734", DIEN_THOAI = "09" + code.Substring(0, 8), COS_MATHE_DANGKY = code, CreateBy = "ks" + code
         };
 
         [Fact]
@@ -95,6 +95,9 @@ namespace Spark.Tests
             var code = EhrData.Code();
             var query = Query(Tokens.List(App));
             EhrData.Post("api/KhaoSat/SaveHSSK_CN" + query, Record(id, code));
+            // The Async form answers the records of the person's quarantine batch.
+            using (var db = EhrData.Open("EHR"))
+                db.Database.ExecuteSqlCommand("update HSSK_CN set MA_DOT_CC = {0} where HSSK_Id = {1}", code, id);
 
             Assert.Equal(code, (string)Api.Get("api/KhaoSat/GetHoSo831ByHSSKCN_ID" + query + "&HSSKCN_ID=" + id).Single()["ThongTinHanhChinh"]["MA_HSSKCN"]);
             Assert.Equal(id, (Guid)Api.Get("api/KhaoSat/GetHoSo831ByMaDangKyAsync" + query + "&MaDangKy=" + code).Single()["ThongTinHanhChinh"]["HSSK_Id"]);
