@@ -19,8 +19,6 @@ using System.Web.Http.Cors;
 using System.Data.Entity.Validation;
 using EHR.DataService;
 using EHR;
-using Inventec.Common.Data;
-using Inventec.Cache.RedisCache;
 
 namespace Spark.Controllers
 {

@@ -2,7 +2,6 @@ using Cda2Fhir.Core.Extension;
 using MDB;
 using MongoDB.Bson;
 using MongoDB.Driver;
-using MongoDB.Driver.Core.Misc;
 using MongoDB.Driver.Linq;
 using Spark.Engine.Extensions;
 using Spark.Engine.Utility;
@@ -197,7 +196,7 @@ namespace Spark.Controllers
                                                     }
                                                 },
                                                 Medication = medication.GetResourceReference(),
-                                                Status = Hl7.Fhir.Model.MedicationStatement.MedicationStatusCodes.Completed,
+                                                Status = Hl7.Fhir.Model.MedicationStatement.MedicationStatementStatusCodes.Completed,
                                                 Effective = new Hl7.Fhir.Model.FhirDateTime(item.NGAY_YL),
                                                 Dosage = new List<Hl7.Fhir.Model.Dosage>
                                                 {
@@ -454,7 +453,7 @@ namespace Spark.Controllers
                                                         }
                                                     },
                                                     Medication = medication.GetResourceReference(),
-                                                    Status = Hl7.Fhir.Model.MedicationStatement.MedicationStatusCodes.Completed,
+                                                    Status = Hl7.Fhir.Model.MedicationStatement.MedicationStatementStatusCodes.Completed,
                                                     Effective = new Hl7.Fhir.Model.FhirDateTime(item.NGAY_YL),
                                                     Dosage = new List<Hl7.Fhir.Model.Dosage>
                                                     {
@@ -627,11 +626,11 @@ namespace Spark.Controllers
                                                                 {
                                                                     new Hl7.Fhir.Model.Observation.ReferenceRangeComponent()
                                                                     {
-                                                                        Low =  new Hl7.Fhir.Model.SimpleQuantity()
+                                                                        Low =  new Hl7.Fhir.Model.Quantity()
                                                                         {
                                                                             Value=low,
                                                                         },
-                                                                        High = new Hl7.Fhir.Model.SimpleQuantity()
+                                                                        High = new Hl7.Fhir.Model.Quantity()
                                                                         {
                                                                             Value=high,
                                                                         },

@@ -1,8 +1,6 @@
 using Common.Winforms;
 using DevExpress.Xpo;
 using DevExpress.Xpo.DB;
-using PagedList;
-using Spark.Helper;
 using Spark.Models;
 using System;
 using System.CodeDom.Compiler;
@@ -24,7 +22,6 @@ using System.Web.UI;
 using System.ServiceModel.Syndication;
 using System.Linq.Expressions;
 using Hl7.Fhir.Serialization;
-using static Cda2Fhir.Core.CDA2FHIRLibrary;
 using static Cda2Fhir.Core.Extension.LibraryExtension;
 using MedilinkHL7.SDK;
 using MDB;

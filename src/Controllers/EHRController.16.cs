@@ -1,16 +1,13 @@
 using System.Web.Http;
 using Spark.Models;
-using Spark.Filters;
 using System.Net.Http;
 using MedilinkHL7.SDK;
-using MedilinkHL7.Services;
 using System.Collections.Generic;
 using System;
 using EHR.DataService;
 using System.Linq;
 using MDB;
 using Newtonsoft.Json.Linq;
-using MedilinkDatabases.Services;
 using MongoDB.Bson;
 using Hl7.Fhir.Model;
 using Hl7.Fhir.Serialization;

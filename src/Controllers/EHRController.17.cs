@@ -9,29 +9,15 @@ using System.Web;
 using System.Web.Http;
 using System.Web.Http.Description;
 using System.Web.Http.Cors;
-using System.Web.Mvc;
 using EHR.DataService;
-using EHR.DataService.Extend.ChuanThongTin;
-using EHR.DataService.Extend.HCKT;
-using EHR.DataService.Extend.TuVong;
-using EHR.DataService.QKTQ;
 using Inventec.Token.Core;
 using MDB;
-using FendavexHL7.DAO;
-using FendavexHL7.Models;
 using MongoDB.Bson;
 using MongoDB.Driver.Builders;
 using Newtonsoft.Json;
-using PagedList;
-using Spark.Common;
-using Spark.Engine.Model.Converter;
-using Spark.Examples;
-using Spark.Extensions;
 using Spark.MetaStore;
 using Spark.Models;
-using Spark.Services;
 using Hl7.Fhir.Utility;
-using Spark.MetaStore.Service;
 
 namespace Spark.Controllers
 {

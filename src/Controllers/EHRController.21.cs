@@ -13,7 +13,6 @@ using MDB;
 using MedilinkHL7.SDK;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using Spark.Services;
 
 namespace Spark.Controllers
 {

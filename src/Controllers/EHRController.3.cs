@@ -30,7 +30,7 @@ namespace Spark.Controllers
         /// <param name="MaBenhVien"></param>
         /// <param name="MaBenhNhan"></param>
         /// <returns></returns>
-        [Description("Lấy danh sách các vào viện của bệnh nhân theo mã bệnh viện và mã bệnh nhân")]
+        [System.ComponentModel.Description("Lấy danh sách các vào viện của bệnh nhân theo mã bệnh viện và mã bệnh nhân")]
         private CacLanVaoVien GetDotVaoVienByMaBenhNhan(string MaBenhVien, string MaBenhNhan)
         {
             // Builds the admission list for one hospital and one or more patient codes. It reads

@@ -3,7 +3,6 @@ using EHR.DataService;
 using Hl7.Fhir.Model;
 using MDB;
 using Newtonsoft.Json;
-using Spark.Engine.Search;
 using Spark.MetaStore;
 using Spark.Models;
 using System;
