@@ -11,7 +11,6 @@ using EHR.DataService;
 using Inventec.Token.Core;
 using MDB;
 using MedilinkHL7.SDK;
-using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
 
 namespace Spark.Controllers

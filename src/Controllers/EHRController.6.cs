@@ -16,6 +16,27 @@ namespace Spark.Controllers
 {
     public partial class EHRController : ApiController
     {
+        /// <summary>
+        /// Queues the saves' background copies. Mono's hosts leave System.Web.Hosting's
+        /// HostingEnvironment without the host its QueueBackgroundWorkItem needs (it throws
+        /// InvalidOperationException), as does running outside a host; the copy then runs on the
+        /// thread pool.
+        /// </summary>
+        private static class HostingEnvironment
+        {
+            public static void QueueBackgroundWorkItem(Action<System.Threading.CancellationToken> workItem)
+            {
+                try
+                {
+                    System.Web.Hosting.HostingEnvironment.QueueBackgroundWorkItem(workItem);
+                }
+                catch (InvalidOperationException)
+                {
+                    System.Threading.Tasks.Task.Run(() => workItem(System.Threading.CancellationToken.None));
+                }
+            }
+        }
+
         #region private methods
         /// <summary>
         /// Validates, stamps and saves one health record or a list of records of type T, then

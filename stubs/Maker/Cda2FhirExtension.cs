@@ -1,9 +1,9 @@
 // Stand-in for the maker's library Cda2Fhir.Core.Extension (not served by any registry): the
 // LibraryExtension helpers the controllers call (emptiness tests, Vietnamese text without
-// diacritics, number and dd/MM/yyyy date parsing, FHIR references, enum descriptions).
+// diacritics, number and dd/MM/yyyy date parsing, FHIR references). LoaiHoSo's Description() is
+// EHR.DataService's own.
 using System;
 using System.Collections;
-using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Text;
@@ -65,13 +65,5 @@ namespace Cda2Fhir.Core.Extension
         /// <summary>A reference "Type/id" to the resource.</summary>
         public static ResourceReference GetResourceReference(this Resource resource)
             => new ResourceReference(resource.TypeName + "/" + resource.Id);
-
-        /// <summary>The DescriptionAttribute text of an enum value, or its name.</summary>
-        public static string Description(this Enum value)
-        {
-            var field = value.GetType().GetField(value.ToString());
-            var attribute = field?.GetCustomAttributes(typeof(DescriptionAttribute), false).Cast<DescriptionAttribute>().FirstOrDefault();
-            return attribute?.Description ?? value.ToString();
-        }
     }
 }

@@ -197,7 +197,7 @@ namespace SqlServer
         public override bool DesignTimeVisible { get; set; }
         public override UpdateRowSource UpdatedRowSource { get; set; }
         protected override DbConnection DbConnection { get => connection; set => connection = (SqlServerConnection)value; }
-        protected override DbParameterCollection DbParameterCollection => inner.Parameters;
+        protected override DbParameterCollection DbParameterCollection => new SqlServerParameterCollection(inner.Parameters);
         protected override DbTransaction DbTransaction { get; set; }
 
         public override void Cancel() => inner.Cancel();
@@ -220,7 +220,7 @@ namespace SqlServer
             return inner;
         }
 
-        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => Ready().ExecuteReader(behavior & ~CommandBehavior.KeyInfo);
+        protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior) => new SqlServerDataReader(Ready().ExecuteReader(behavior & ~CommandBehavior.KeyInfo));
         public override int ExecuteNonQuery() => Ready().ExecuteNonQuery();
         public override object ExecuteScalar() => Ready().ExecuteScalar();
 

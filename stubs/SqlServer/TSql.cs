@@ -36,7 +36,7 @@ namespace SqlServer
         public static string ToSqlite(string sql)
         {
             var tokens = Separate(Tokenize(sql));
-            bool createTable = Regex.IsMatch(sql, @"^\s*create\s+table\b", RegexOptions.IgnoreCase);
+            bool createTable = Regex.IsMatch(sql, @"^\s*(--[^\n]*\n\s*)*create\s+table\b", RegexOptions.IgnoreCase);
             for (int i = 0; i < tokens.Count; i++)
             {
                 var t = tokens[i];
