@@ -1,79 +1,56 @@
 using System;
-using System.Collections.Generic;
-using System.Data.Common;
 using System.Data.Entity.Core.EntityClient;
+using System.Linq;
+using System.Net;
 using System.Threading.Tasks;
-using Cda2Fhir.Core.Models.EHRDataPHR;
 using Cda2Fhir.Core.Models.PHRHSSK_TT_LUC_SINH;
+using Newtonsoft.Json.Linq;
 using PHR.DataAccess.ADO;
 using Xunit;
 
 namespace Spark.Tests
 {
+    /// <summary>Rules of the DHTH saves (their jobs: EhrControllerWarehouseTests).</summary>
     public class EhrDhthTests
     {
-        private const string Database = "data source=127.0.0.1;initial catalog=PHR;persist security info=True;user id=sa;password=x;MultipleActiveResultSets=True;App=EntityFramework";
+        private const string App = "DHTH-TESTS";
 
         // As EHRController.GetConnectionStringPHR answers: the Entity Framework form for the default
         // database, nothing for a province without one.
         private static readonly DataAction Layer = new DataAction(code => code == null
-            ? new EntityConnectionStringBuilder { Provider = "System.Data.SqlClient", Metadata = "res://*/EHRModel.csdl|res://*/EHRModel.ssdl|res://*/EHRModel.msl", ProviderConnectionString = Database }.ConnectionString
+            ? new EntityConnectionStringBuilder { Provider = "System.Data.SqlClient", Metadata = "res://*/EHRModel.csdl|res://*/EHRModel.ssdl|res://*/EHRModel.msl", ProviderConnectionString = "data source=127.0.0.1;initial catalog=PHR;user id=sa;password=sa" }.ConnectionString
             : null);
 
-        private static Dictionary<string, object> Row(string table, string id)
-        {
-            using (var connection = DbProviderFactories.GetFactory("System.Data.SqlClient").CreateConnection())
-            {
-                connection.ConnectionString = Database;
-                connection.Open();
-                var command = connection.CreateCommand();
-                command.CommandText = "select * from [dbo].[" + table + "] where [ID] = @id";
-                var parameter = command.CreateParameter();
-                parameter.ParameterName = "@id";
-                parameter.Value = id;
-                command.Parameters.Add(parameter);
-                using (var reader = command.ExecuteReader())
-                {
-                    if (!reader.Read()) return null;
-                    var row = new Dictionary<string, object>();
-                    for (var i = 0; i < reader.FieldCount; i++) row[reader.GetName(i)] = reader.GetValue(i);
-                    return row;
-                }
-            }
-        }
-
         [Fact]
-        public async Task InsertHSSK_CNS_WritesThePartsTiedToTheRecord_AndAnswersTheirIds()
-        {
-            var record = Guid.NewGuid().ToString();
-            var link = new HSSK_LINK_HSSK_CN { SOCCCD = "079080000001", HOTENKH = "Nguyễn Văn A" };
-            link.DIACHILIENHE.TENTINH = "Tỉnh thử";
-            var cn = new HSSK_CN { HOSOSUCKHOEID = record, SOCMND = "0123", MASOHOSO = "HS-1" };
-            cn.CUTRUKHAIBAO.TUYENCUTRU = "Xã";
-            var ids = await Layer.PHRDHTH_HSSK_CN.InsertHSSK_CNSAsync(link, cn, new HSSK_CN_BODY { HOSOSUCKHOEID = record, NGAYLAPHOSO = "01/02/2024" },
-                "APP", null, "token-1", "API/EHR/SaveHSSK_CNAsync");
-
-            Assert.Equal(3, ids.Count);
-            var person = Row("DHTH_HSSK_LINK_HSSK_CN", ids[0]);
-            Assert.Equal(record, person["HOSOSUCKHOEID"]);
-            Assert.Equal("Nguyễn Văn A", person["HOTENKH"]);
-            Assert.Equal("Tỉnh thử", person["DIACHILIENHE_TENTINH"]);
-            Assert.Equal("token-1", person["nguoinhap"]);
-            Assert.Equal("API/EHR/SaveHSSK_CNAsync", person["api"]);
-            Assert.Equal("Xã", Row("DHTH_HSSK_CN", ids[1])["CUTRUKHAIBAO_TUYENCUTRU"]);
-            Assert.Equal("01/02/2024", Row("DHTH_HSSK_CN_BODY", ids[2])["NGAYLAPHOSO"]);
-        }
-
-        [Fact]
-        public async Task InsertHSSK_TT_LUC_SINHS_WritesOnlyThePartsSent_AndNothingWithoutADatabase()
+        public async Task TheInsertLayer_WritesOnlyThePartsSent_AndNothingWithoutADatabase()
         {
             var record = Guid.NewGuid().ToString();
             var ids = await Layer.PHRDHTH_HSSK_TT_LUC_SINH.InsertHSSK_TT_LUC_SINHSAsync(new EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH(),
-                new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record, KETQUAAPGAR5P = "9" }, "APP", null, "token-1", "API");
-            Assert.Equal("9", Row("DHTH_HSSK_TT_LUC_SINH", Assert.Single(ids))["KETQUAAPGAR5P"]);
+                new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record, KETQUAAPGAR5P = "9" }, App, null, "token-1", "API");
+            using (var db = EhrData.Open("PHR"))
+                Assert.Equal("9", db.Database.SqlQuery<string>("select KETQUAAPGAR5P from DHTH_HSSK_TT_LUC_SINH where ID = {0} and HOSOSUCKHOEID = {1}", Assert.Single(ids), record).Single());
 
             Assert.Null(await Layer.PHRDHTH_HSSK_TT_LUC_SINH.InsertHSSK_TT_LUC_SINHSAsync(new EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH(),
-                new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record }, "APP", "99", "token-1", "API"));
+                new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record }, App, "99", "token-1", "API"));
+        }
+
+        [Fact]
+        public void TheSaves_RefuseAMissingRequiredBlockOrNewbornField_NamingIt()
+        {
+            var query = "?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&MaTinhThanhSoYTe=";
+            var address = new { TENTINH = "Tỉnh" };
+            var record = JObject.FromObject(new
+            {
+                HSSK_LINK_HSSK_CN = new { SOCCCD = "1", HOTENKH = "A", GIOITINH = "1", NGAYSINH = "01/01/1980", DIACHITHUONGTRUK = address },
+                HSSK_CN = new { HOSOSUCKHOEID = "1", SOCMND = "1", MASOHOSO = "1", CUTRUKHAIBAO = new { TUYENCUTRU = "1" }, HONNHANKHAMSUCKHOE = new { } }
+            });
+            var noContactAddress = EhrData.Post("api/EHR/SaveHSSK_CNAsync" + query, record);
+            Assert.Equal(HttpStatusCode.BadRequest, noContactAddress.StatusCode);
+            Assert.Contains("DIACHILIENHE is required", noContactAddress.Content.ReadAsStringAsync().Result);
+
+            var noBloodGroup = EhrData.Post("api/EHR/SaveHSSK_TT_LUC_SINHAsync" + query, new { HSSK_TAM_THOI_BE_MOI_SINH = new { CANNANG = "3200" }, HSSK_TT_LUC_SINH = new { HOSOSUCKHOEID = "1" } });
+            Assert.Equal(HttpStatusCode.BadRequest, noBloodGroup.StatusCode);
+            Assert.Contains("NHOMMAU is required", noBloodGroup.Content.ReadAsStringAsync().Result);
         }
     }
 }

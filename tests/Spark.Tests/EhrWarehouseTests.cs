@@ -1,0 +1,53 @@
+using System;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using MongoDB.Bson;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Spark.Tests
+{
+    /// <summary>Rules of the warehouse reports (their jobs: EhrControllerWarehouseTests).</summary>
+    public class EhrWarehouseTests
+    {
+        private const string App = "DWH-TESTS";
+
+        private static BsonDocument Khoa(string doiTuong) => new BsonDocument
+        {
+            { "DoiTuongVaoVien", doiTuong == null ? BsonNull.Value : (BsonValue)doiTuong },
+            { "DieuTriPhongKham", new BsonArray() }
+        };
+
+        private static HttpResponseMessage Admissions(string tuNgay, string denNgay, string token) =>
+            Api.Send(HttpMethod.Get, $"api/EHR/GetDanhSachNhapVien?token={token}&ApplicationCode={App}&MaTinhThanhSoYTe=&MaTinh=&MaCSKCB=&TuNgay={tuNgay}&DenNgay={denNgay}");
+
+        [Fact]
+        public void GetDanhSachNhapVien_CountsInpatientsOfTheRangeByTheFirstDepartmentsPayer()
+        {
+            var clinic = EhrData.Code();
+            var treatments = EhrData.Mongo(Settings.DWHDatabase).GetCollection("p_thongtindieutri_new");
+            foreach (var treatment in new[]
+            {
+                new BsonDocument { { "GioiTinh", "nam" }, { "LoaiBenhAn", "Nội trú" }, { "NgayVaoVien", 18500315000000 }, { "DieuTriKhoa", new BsonArray { Khoa("bhyt"), Khoa("Dịch vụ") } } },
+                new BsonDocument { { "GioiTinh", "Nam" }, { "LoaiBenhAn", "NỘI TRÚ" }, { "NgayVaoVien", 18500315235959 }, { "DieuTriKhoa", new BsonArray { Khoa("BHYT") } } },
+                new BsonDocument { { "GioiTinh", "Nữ" }, { "LoaiBenhAn", "Nội trú" }, { "NgayVaoVien", 18500315120000 }, { "DieuTriKhoa", new BsonArray { Khoa(null) } } },
+                new BsonDocument { { "GioiTinh", "Nam" }, { "LoaiBenhAn", "Ngoại trú" }, { "NgayVaoVien", 18500315120000 } },
+                new BsonDocument { { "GioiTinh", "Nam" }, { "LoaiBenhAn", "Nội trú" }, { "NgayVaoVien", 18500316000000 } },
+            })
+                treatments.Insert(treatment.Add("MaCSKCB", clinic).Add("TenCSKCB", "Bệnh viện thử"));
+
+            var response = Admissions("15/03/1850", "15/03/1850", Tokens.List(App));
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Equal(new[] { "BHYT Nam 2", "Dịch vụ Nữ 1" }, JArray.Parse(response.Content.ReadAsStringAsync().Result)
+                .Where(r => (string)r["MaCSKCB"] == clinic).Select(r => $"{r["DoiTuong"]} {r["GioiTinh"]} {r["SoLuong"]}").OrderBy(r => r));
+        }
+
+        [Fact]
+        public void TheReports_CheckTheRangeBeforeTheToken()
+        {
+            Assert.Contains("TuNgay>DenNgay", Admissions("16/03/1850", "15/03/1850", "unlisted").Content.ReadAsStringAsync().Result);
+            Assert.Contains("token không hợp lệ", Admissions("15/03/1850", "15/03/1850", "unlisted").Content.ReadAsStringAsync().Result);
+        }
+    }
+}
