@@ -11,9 +11,7 @@ using EHR.DataService;
 using Inventec.Token.Core;
 using MDB;
 using MedilinkHL7.SDK;
-using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using Spark.Services;
 
 namespace Spark.Controllers
 {
