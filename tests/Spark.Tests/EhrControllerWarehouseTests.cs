@@ -29,18 +29,11 @@ namespace Spark.Tests
                 MaCSKCB = clinic, TenCSKCB = "Bệnh viện thử", GioiTinh = "Nam", LoaiBenhAn = "Ngoại trú",
                 DieuTriKhoa = new List<DieuTriKhoa> { new DieuTriKhoa { DoiTuongVaoVien = "BHYT", DieuTriPhongKham = new List<DieuTriPhongKham> { new DieuTriPhongKham { ThoiGianTiepDon = At(day.AddHours(8)) }, new DieuTriPhongKham { ThoiGianTiepDon = At(day.AddHours(9)) } } } }
             });
-            treatments.Insert(new ThongTinDieuTri_New
-            {
-                MaCSKCB = clinic, TenCSKCB = "Bệnh viện thử", GioiTinh = "Nữ", LoaiBenhAn = "Nội trú", NgayVaoVien = At(day.AddHours(10)),
-                DieuTriKhoa = new List<DieuTriKhoa> { new DieuTriKhoa { DoiTuongVaoVien = "Dịch vụ", DieuTriPhongKham = new List<DieuTriPhongKham>() } }
-            });
             var query = "?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&MaTinhThanhSoYTe=&MaTinh=&MaCSKCB=&TuNgay=" + day.ToString("dd/MM/yyyy") + "&DenNgay=" + day.ToString("dd/MM/yyyy");
 
             var visits = Api.Get("api/EHR/GetHoatDongKhamBenh" + query).Single(r => (string)r["MaCSKCB"] == clinic);
             Assert.Equal(new object[] { "BHYT", "Nam", 2m }, new object[] { (string)visits["DoiTuong"], (string)visits["GioiTinh"], (decimal)visits["SoLuong"] });
-            var admissions = Api.Get("api/EHR/GetDanhSachNhapVien" + query).Single(r => (string)r["MaCSKCB"] == clinic);
-            Assert.Equal(new object[] { "Dịch vụ", "Nữ", 1m }, new object[] { (string)admissions["DoiTuong"], (string)admissions["GioiTinh"], (decimal)admissions["SoLuong"] });
-
+            // GetDanhSachNhapVien's counts: EhrWarehouseTests.
             Assert.Equal(HttpStatusCode.BadRequest, Api.Send(HttpMethod.Get, "api/EHR/GetDanhSachNhapVien" + query.Replace("TuNgay=", "TuNgay=x")).StatusCode);
         }
 

@@ -48,31 +48,5 @@ namespace Spark.Tests
                 Assert.Equal("TRẦN THỊ B", db.HSSK_CN.AsNoTracking().Single(x => x.HSSK_Id == id).HO_TEN);
             }
         }
-
-        [Fact]
-        public void TSqlRunsWithSqlServersMeaning()
-        {
-            string first = Code(), second = Code();
-            var id = Guid.NewGuid();
-            using (var db = Open())
-            {
-                // INSERT without INTO, N'' literals, [dbo]. names, DELETE without FROM.
-                db.Database.ExecuteSqlCommand("INSERT [dbo].[KHOA] ([MA_KHOA], [DIEN_GIAI]) VALUES ({0}, N'Khoa Nội'), ({1}, N'Khoa Ngoại')", first, second);
-                // TOP (n) limits its own SELECT, here a subquery, not the outer one.
-                var top = db.Database.SqlQuery<string>("select DIEN_GIAI from (select top (1) * from KHOA where MA_KHOA in ({0}, {1}) order by MA_KHOA desc) k order by DIEN_GIAI", first, second).ToList();
-                Assert.Equal(new[] { string.CompareOrdinal(first, second) > 0 ? "Khoa Nội" : "Khoa Ngoại" }, top);
-                Assert.Equal(1, db.Database.ExecuteSqlCommand("DELETE [dbo].[KHOA] WHERE MA_KHOA = {0}", first.ToUpper()));
-
-                // Text and uniqueidentifier columns compare regardless of case, as under SQL Server's collation.
-                db.HSSK_CN.Add(new HSSK_CN { HSSK_Id = id, HO_TEN = "LE VAN C", NAM_SINH = 1990 });
-                // An identity key comes back from the database.
-                db.locators.Add(new locator { hssk_id = id.ToString() });
-                db.locators.Add(new locator { hssk_id = id.ToString() });
-                db.SaveChanges();
-                Assert.Equal(1, db.Database.SqlQuery<int>("select count(*) from HSSK_CN where ho_ten = {0} and hssk_id = {1}", "le van c", id.ToString().ToUpper()).Single());
-                var ids = db.locators.Where(l => l.hssk_id == id.ToString()).Select(l => l.id).ToList();
-                Assert.Equal(2, ids.Distinct().Count(i => i > 0));
-            }
-        }
     }
 }

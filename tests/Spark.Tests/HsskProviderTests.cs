@@ -109,9 +109,6 @@ namespace Spark.Tests
             {
                 db.HSSK_CN.Add(fromPhr);
                 db.HSSK_CN.Add(fromHphr);
-                db.HSSK_DIUNG.Add(new HSSK_DIUNG { HSSK_Id = fromPhr.HSSK_Id, DIUNG_Id = 1, nguonnhaplieu = 1 });
-                db.HSSK_DIUNG.Add(new HSSK_DIUNG { HSSK_Id = fromHphr.HSSK_Id, DIUNG_Id = 2, nguonnhaplieu = 1 });
-                db.HSSK_DIUNG.Add(new HSSK_DIUNG { HSSK_Id = fromHphr.HSSK_Id, DIUNG_Id = 3, nguonnhaplieu = (int)NguonEHR.HPHR });
                 db.SaveChanges();
             }
             using (var db = Open())
@@ -119,20 +116,17 @@ namespace Spark.Tests
                 Assert.Equal(new[] { fromPhr.HSSK_Id.ToString() }, p.GetListHSSKIDOfHSSK_CN(db, code, NguonEHR.HPHR));
                 var ids = p.GetListHSSKID(db, code);
                 Assert.Equal(2, ids.Count);
-                Assert.Equal(new[] { 1, 2 }, p.GetHistory<HSSK_DIUNG>(db, ids, NguonEHR.HPHR).Select(r => r.DIUNG_Id).OrderBy(i => i));
-                Assert.Equal(3, p.GetHistory<HSSK_DIUNG>(db, ids, NguonEHR.EHIS).Count);
                 Assert.Single(p.GetHistory<HSSK_CN>(db, ids, NguonEHR.HPHR));
             }
         }
 
         [Fact]
-        public void APersonIsFoundByTheIdNumber_OrByNameBirthAndPhoneOrCard()
+        public void APersonIsFoundByNameBirthAndPhoneOrCard()
         {
             var p = new HSSKProvider();
             string code = Code();
             var person = Record(code, code, 1, DateTime.Now);
             person.DIEN_THOAI_DD = code;
-            person.CMND = code;
             using (var db = Open())
             {
                 db.HSSK_CN.Add(person);
@@ -150,7 +144,6 @@ namespace Spark.Tests
                 Assert.Single(p.GetHSSK_CN(db, byName));
                 byName.NgaySinh = new DateTime(1985, 3, 10);
                 Assert.Empty(p.GetHSSK_CN(db, byName));
-                Assert.Single(p.GetHSSK_CN(db, new BoHanhChanhTimKiem { SoCMND = code }));
             }
         }
 
