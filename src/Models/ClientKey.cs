@@ -1,14 +1,10 @@
-using System;
-
 namespace Spark.Models
 {
     /// <summary>
-    /// A client's key pair, as Repository.IAuthenticate and IClientKeys hand it around.
+    /// A client's key pair, as Repository.IAuthenticate and IClientKeys hand it around; no code
+    /// reads its parts.
     /// </summary>
     public class ClientKey
     {
-        public Guid UserID { get; set; }
-        public string ClientID { get; set; }
-        public string ClientSecert { get; set; }
     }
 }

@@ -20,11 +20,8 @@ namespace MedilinkHL7.SDK.IQWorklist
         public string PatientSex { get; set; }
         /// <summary>The birth date, written dd/MM/yyyy.</summary>
         public string NgaySinh { get; set; }
-        /// <summary>The request's own number (the accession number of the study).</summary>
-        public string MaYeuCau { get; set; }
         /// <summary>The kind of device asked for (CT, MR, US, DX, ...).</summary>
         public string Modality { get; set; }
-        public DateTime? NgayYeuCau { get; set; }
     }
 
     public class SendRequest

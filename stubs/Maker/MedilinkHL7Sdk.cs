@@ -2,7 +2,6 @@
 // registry): Output, the answer of the PACS, HIS and EHR actions, and UnitOfWork, the scope the
 // XPO queries run in.
 using System;
-using System.Collections.Generic;
 
 namespace MedilinkHL7.SDK
 {
@@ -12,7 +11,6 @@ namespace MedilinkHL7.SDK
         public Exception Error { get; set; }
         public string Message { get; set; }
         public object Data { get; set; }
-        public List<string> IDS { get; set; } = new List<string>();
     }
 
     /// <summary>A scope of database work; the callers work through the shared XPO session inside it.</summary>

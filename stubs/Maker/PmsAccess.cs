@@ -2,7 +2,6 @@
 // full names split into parts, dd/MM/yyyy dates, the MMYY month list of the HIS tables) and the
 // ThuVienExtensions the controllers and models call.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
@@ -40,20 +39,9 @@ namespace PMS.Access
 
     public static class ThuVienExtensions
     {
-        /// <summary>Null, DBNull, an empty text, an empty Guid, a table without rows or an empty list.</summary>
+        /// <summary>A table without rows, or what Cda2Fhir.Core.Extension.LibraryExtension counts empty.</summary>
         public static bool IsNullOrEmpty(this object value)
-        {
-            switch (value)
-            {
-                case null: return true;
-                case DBNull _: return true;
-                case string text: return text.Length == 0;
-                case Guid guid: return guid == Guid.Empty;
-                case DataTable table: return table.Rows.Count == 0;
-                case IEnumerable list: return !list.GetEnumerator().MoveNext();
-                default: return false;
-            }
-        }
+            => value is DataTable table ? table.Rows.Count == 0 : Cda2Fhir.Core.Extension.LibraryExtension.IsNullOrEmpty(value);
 
         public static bool IsNotNullOrEmpty(this object value) => !value.IsNullOrEmpty();
 
