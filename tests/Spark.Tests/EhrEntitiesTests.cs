@@ -1,6 +1,5 @@
 using System;
 using System.Data.Entity;
-using System.Data.Entity.Core.EntityClient;
 using System.Linq;
 using EHR.DataService;
 using Xunit;
@@ -10,19 +9,12 @@ namespace Spark.Tests
     public class EhrEntitiesTests
     {
         // The form EHRController.GetConnectionString builds.
-        private static EHREntities Open() => new EHREntities(new EntityConnectionStringBuilder
-        {
-            Provider = "System.Data.SqlClient",
-            Metadata = "res://*/EHRModel.csdl|res://*/EHRModel.ssdl|res://*/EHRModel.msl",
-            ProviderConnectionString = "data source=127.0.0.1;initial catalog=EHR;persist security info=True;user id=sa;password=x;MultipleActiveResultSets=True;App=EntityFramework"
-        }.ConnectionString);
-
-        private static string Code() => Guid.NewGuid().ToString("N").Substring(0, 10);
+        private static EHREntities Open() => EhrData.Open("EHR");
 
         [Fact]
         public void SavesAProvinceAndARecord_ThenReadsAndChangesThem()
         {
-            string code = Code(), other = Code();
+            string code = EhrData.Code(), other = EhrData.Code();
             var id = Guid.NewGuid();
             using (var db = Open())
             {

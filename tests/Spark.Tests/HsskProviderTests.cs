@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data.Entity.Core.EntityClient;
 using System.Linq;
 using EHR.DataService;
 using Xunit;
@@ -10,14 +9,8 @@ namespace Spark.Tests
 {
     public class HsskProviderTests
     {
-        private static EHREntities Open() => new EHREntities(new EntityConnectionStringBuilder
-        {
-            Provider = "System.Data.SqlClient",
-            Metadata = "res://*/EHRModel.csdl|res://*/EHRModel.ssdl|res://*/EHRModel.msl",
-            ProviderConnectionString = "data source=127.0.0.1;initial catalog=EHR;user id=sa;password=x"
-        }.ConnectionString);
-
-        private static string Code() => Guid.NewGuid().ToString("N").Substring(0, 12);
+        // The form EHRController.GetConnectionString builds.
+        private static EHREntities Open() => EhrData.Open("EHR");
 
         private static HSSK_CN Record(string code, string ma, int nguon, DateTime ngaycapnhat) => new HSSK_CN
         {
@@ -29,7 +22,7 @@ namespace Spark.Tests
         public void ASectionIsSavedByItsKey_AndReadBackByTheCode()
         {
             var p = new HSSKProvider();
-            string code = Code();
+            string code = EhrData.Code();
             var id = Guid.NewGuid();
             using (var db = Open())
             {
@@ -54,7 +47,7 @@ namespace Spark.Tests
                 Assert.NotNull(record.ngaycapnhat);
                 var rows = p.GetHistory<HSSK_YTSK>(db, p.GetListHSSKID(db, code), NguonEHR.HPHR);
                 Assert.Equal(new[] { "đã bỏ", null }, rows.OrderBy(r => r.YTSK_Id).Select(r => r.MO_TA));
-                Assert.Null(p.GetHSSK_CN(db, Code()));
+                Assert.Null(p.GetHSSK_CN(db, EhrData.Code()));
                 Assert.Null(p.GetHSSK_CN(db, ""));
             }
         }
@@ -63,7 +56,7 @@ namespace Spark.Tests
         public void AHoSo831IsBuiltFromTheNewestRecord_WithTheTreatmentsOfAllTheRecords()
         {
             var p = new HSSKProvider();
-            string code = Code();
+            string code = EhrData.Code();
             var old = Record(code, code, 1, new DateTime(2023, 1, 1));
             var newest = Record(code, code, 1, new DateTime(2024, 1, 1));
             Guid visit = Guid.NewGuid(), stay = Guid.NewGuid(), lab = Guid.NewGuid();
@@ -102,9 +95,9 @@ namespace Spark.Tests
         public void TheHistoryGathersTheRecords_ButWhatTheAskingSourceEntered()
         {
             var p = new HSSKProvider();
-            string code = Code();
-            var fromPhr = Record(code, Code(), (int)NguonEHR.PHR, DateTime.Now);
-            var fromHphr = Record(code, Code(), (int)NguonEHR.HPHR, DateTime.Now);
+            string code = EhrData.Code();
+            var fromPhr = Record(code, EhrData.Code(), (int)NguonEHR.PHR, DateTime.Now);
+            var fromHphr = Record(code, EhrData.Code(), (int)NguonEHR.HPHR, DateTime.Now);
             using (var db = Open())
             {
                 db.HSSK_CN.Add(fromPhr);
@@ -124,7 +117,7 @@ namespace Spark.Tests
         public void APersonIsFoundByNameBirthAndPhoneOrCard()
         {
             var p = new HSSKProvider();
-            string code = Code();
+            string code = EhrData.Code();
             var person = Record(code, code, 1, DateTime.Now);
             person.DIEN_THOAI_DD = code;
             using (var db = Open())
@@ -151,7 +144,7 @@ namespace Spark.Tests
         public void AUserIsSaved_AndAUserNameOfAnotherUserIsRefused()
         {
             var security = new SecurityProvider();
-            string name = Code();
+            string name = EhrData.Code();
             var id = Guid.NewGuid();
             using (var db = Open())
             {
