@@ -101,6 +101,7 @@ namespace Spark.Tests
 
             Assert.False((bool)answer["Success"]);
             Assert.Equal(JTokenType.Null, answer["Data"].Type);
+            Assert.Equal(JTokenType.Null, answer["Error"].Type);
         }
     }
 }
