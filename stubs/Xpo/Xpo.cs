@@ -1,7 +1,7 @@
 // Stand-in for DevExpress XPO (DevExpress.Xpo, .Metadata, .DB), which no registry serves: only the
 // members the code calls. The default session runs raw SQL through the ADO.NET factory registered
 // as System.Data.SqlClient and fills one object per row, matching each column to the persistent
-// member of the same name, case aside.
+// member of the same name, case aside, or, where no member has its name, to the member at its place.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,7 +61,7 @@ namespace DevExpress.Xpo
                         var item = classInfo.CreateObject(this);
                         for (int i = 0; i < reader.FieldCount; i++)
                         {
-                            var member = classInfo.FindMember(reader.GetName(i));
+                            var member = classInfo.FindMember(reader.GetName(i), i);
                             var value = reader.GetValue(i);
                             if (member != null && !(value is DBNull))
                                 member.SetValue(item, ToMemberType(value, member.PropertyType));
@@ -101,19 +101,21 @@ namespace DevExpress.Xpo.Metadata
     public class XPClassInfo
     {
         readonly Type classType;
-        readonly Dictionary<string, PropertyInfo> members;
+        readonly List<PropertyInfo> members;
 
         internal XPClassInfo(Type classType)
         {
             this.classType = classType;
-            // Persistent members: the public settable properties not marked [NonPersistent].
+            // Persistent members, in their declared order: the public settable properties not marked [NonPersistent].
             members = classType.GetProperties(BindingFlags.Public | BindingFlags.Instance)
                 .Where(p => p.CanWrite && !p.IsDefined(typeof(NonPersistentAttribute), true))
                 .GroupBy(p => p.Name, StringComparer.OrdinalIgnoreCase)
-                .ToDictionary(g => g.Key, g => g.First(), StringComparer.OrdinalIgnoreCase);
+                .Select(g => g.First()).ToList();
         }
 
-        internal PropertyInfo FindMember(string column) => members.TryGetValue(column, out var member) ? member : null;
+        internal PropertyInfo FindMember(string column, int place) =>
+            members.FirstOrDefault(p => string.Equals(p.Name, column, StringComparison.OrdinalIgnoreCase))
+            ?? (place < members.Count ? members[place] : null);
 
         internal object CreateObject(Session session) =>
             classType.GetConstructor(new[] { typeof(Session) }) != null

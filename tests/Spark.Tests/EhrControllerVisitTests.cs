@@ -64,7 +64,9 @@ namespace Spark.Tests
             Assert.Contains(costs["ServiceRequests"], s => (string)s["code"]["text"]["value"] == "Siêu âm bụng");
             Assert.Equal("5.2 mmol/L", (string)costs["Observations"].Single()["value"]["value"]);
             Assert.Equal("Glucose", (string)Api.Get("api/EHR/GetKQCLSByIDDotKhamChuaBenh" + query + byVisit).Single()["TenChiSo"]);
-            Assert.Equal("Cắt ruột thừa", (string)Api.Get("api/EHR/GetPTTTByIDDotKhamChuaBenh" + query + byVisit).Single()["TenDichVu"]);
+            var operation = Api.Get("api/EHR/GetPTTTByIDDotKhamChuaBenh" + query + byVisit).Single();
+            Assert.Equal("Cắt ruột thừa", (string)operation["TenDichVu"]);
+            Assert.Equal("03/03/2024", (string)operation["Ngay"]);
 
             Assert.Equal(2, Api.Get("api/EHR/GetChiPhiByIDDotKhamChuaBenhAsync" + his)["Data"]["ServiceRequests"].Count());
             Assert.Equal("Glucose", (string)Api.Get("api/EHR/GetKQCLSByIDDotKhamChuaBenhAsync" + his)["Data"].Single()["TenChiSo"]);
