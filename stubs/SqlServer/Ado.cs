@@ -104,6 +104,11 @@ namespace SqlServer
                 Inner.StateChange += (sender, e) => OnStateChange(e);
                 // What EF writes for DateTime.Now in a query.
                 Inner.CreateFunction("SysDateTime", () => DateTime.Now);
+                // SQL Server's UPPER/LOWER and its default collation (case-insensitive, accent-sensitive)
+                // know every Unicode letter; SQLite's own upper, lower and NOCASE only ASCII.
+                Inner.CreateFunction("upper", (string text) => text?.ToUpperInvariant(), true);
+                Inner.CreateFunction("lower", (string text) => text?.ToLowerInvariant(), true);
+                Inner.CreateCollation("CI_AS", (x, y) => string.Compare(x, y, StringComparison.OrdinalIgnoreCase));
             }
             Inner.Open();
             lock (schemaLock)

@@ -89,7 +89,7 @@ namespace SqlServer
                 else if (createTable && t.Kind == Kind.Word && TextType.IsMatch(t.Value))
                 {
                     int at = next >= 0 && tokens[next].Value == "(" ? Closing(tokens, next) + 1 : i + 1;
-                    tokens.Insert(at, new Token(Kind.Word, " COLLATE NOCASE"));
+                    tokens.Insert(at, new Token(Kind.Word, " COLLATE CI_AS"));
                 }
             }
             return string.Concat(tokens);

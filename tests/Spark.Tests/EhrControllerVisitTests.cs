@@ -113,20 +113,20 @@ namespace Spark.Tests
         }
 
         [Fact]
-        public void CapNhatMaTheQuocGia_ChangesTheCardCodesOfTheRecordAndItsInsurance()
+        public void CapNhatMaTheQuocGia_ChangesTheCardCodesOfTheRecordAndItsInsurance_FoundByNameAndCard()
         {
             Guid id = Guid.NewGuid();
             string code = EhrData.Code(), card = "QG" + EhrData.Code() + "0000";
             using (var ehr = EhrData.Open("EHR"))
             {
-                ehr.HSSK_CN.Add(new HSSK_CN { HSSK_Id = id, HO_TEN = "PHẠM VĂN " + code, NAM_SINH = 1970, THANG_SINH = 6, NGAY_SINH = 15, GIOI_TINH = 1, CMND = code });
+                ehr.HSSK_CN.Add(new HSSK_CN { HSSK_Id = id, HO_TEN = "Phạm Văn Đức " + code, NAM_SINH = 1970, THANG_SINH = 6, NGAY_SINH = 15, GIOI_TINH = 1 });
                 ehr.HSSK_BHYT.Add(new HSSK_BHYT { BHYT_ID = Guid.NewGuid(), HSSK_Id = id, MA_THE = "DN" + code });
                 ehr.SaveChanges();
             }
 
             var response = EhrData.Post("api/EHR/CapNhatMaTheQuocGia?token=" + Tokens.List(App) + "&ApplicationCode=" + App, new
             {
-                HoVaTen = "Phạm Văn " + code, NgaySinh = new DateTime(1970, 6, 15), GioiTinh = 1, SoCMND = code, SoTheBHYT = "DN" + code, MaTheOrMaDangKy = card
+                HoVaTen = "phạm văn đức " + code, NgaySinh = new DateTime(1970, 6, 15), GioiTinh = 1, SoTheBHYT = "DN" + code, MaTheOrMaDangKy = card
             });
             Assert.Equal("true", response.Content.ReadAsStringAsync().Result);
             using (var ehr = EhrData.Open("EHR"))
