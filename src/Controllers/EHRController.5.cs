@@ -332,6 +332,10 @@ namespace Spark.Controllers
                     try
                     {
                         cancellationToken.ThrowIfCancellationRequested();
+                        // The copy adds rows of its own: the save beside it keeps the posted rows and their keys.
+                        var rows = (IList)Activator.CreateInstance(data.GetType());
+                        foreach (var row in data) rows.Add(typeof(object).GetMethod("MemberwiseClone", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(row, null));
+                        data = rows;
                         if (ConnectionStringHPHR.IsNullOrEmpty())
                         {
                             ConnectionStringHPHR = GetConnectionStringHPHR();

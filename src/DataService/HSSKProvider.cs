@@ -105,7 +105,7 @@ namespace EHR.DataService
 
         /// <summary>
         /// Inserts or updates the rows of one section, each found by its key (an empty Guid key gets a
-        /// new id), and gives back the saved rows in data. Saving a section of a record (tableName, a
+        /// new id; an identity key of 0 is a new row), and gives back the saved rows in data. Saving a section of a record (tableName, a
         /// LoaiHoSo's Description) stamps the record's ngaycapnhat; PACS's image list comes with the
         /// image's own id and no table name.
         /// </summary>
@@ -119,7 +119,9 @@ namespace EHR.DataService
                 var keys = model.GetItems<EntityType>(DataSpace.CSpace).Single(e => e.Name == type.Name).KeyMembers.Select(k => type.GetProperty(k.Name)).ToList();
                 if (keys.Count == 1 && keys[0].GetValue(row) is Guid id && id == Guid.Empty) keys[0].SetValue(row, Guid.NewGuid());
                 var set = ctx.Set(type);
-                var existing = set.Find(keys.Select(k => k.GetValue(row)).ToArray());
+                var key = keys.Select(k => k.GetValue(row)).ToArray();
+                // A new row of a table with an identity key comes with 0, and the database gives its id.
+                var existing = key.Length == 1 && key[0] is int n && n == 0 ? null : set.Find(key);
                 if (existing == null) existing = set.Add(row);
                 else ctx.Entry(existing).CurrentValues.SetValues(row);
                 saved.Add(existing);

@@ -31,7 +31,7 @@ namespace Spark.Tests
                 ("SaveHSSK_KTAT", new[] { new { HSSK_Id = id, KTAT_Id = 2, MOTA = "Cận thị" } }),
                 ("SaveHSSK_PTHUAT", new[] { new { HSSK_Id = id } }),
                 ("SaveHSSK_SKSS", new { HSSK_Id = id }),
-                ("SaveHSSK_VANDE_KHAC", new[] { new { HSSK_Id = id } }),
+                ("SaveHSSK_VANDE_KHAC", new[] { new { HSSK_Id = id }, new { HSSK_Id = id }, new { HSSK_Id = id } }),
                 ("SaveHSSK_DIUNG", new[] { new { HSSK_Id = id, DIUNG_Id = 3, MOTA = "Penicillin" } }),
                 ("SaveHSSK_DIUNG_GD", new[] { new { HSSK_Id = id, DIUNG_Id = 4, MOTA = "Phấn hoa", NGUOI_MAC = "Mẹ" } }),
                 ("SaveHSSK_BENHTAT", new[] { new { HSSK_Id = id, LBENH_CN_Id = 5, MAC_BENH = true, MOTA = "Tăng huyết áp" } }),
@@ -45,7 +45,7 @@ namespace Spark.Tests
             using (var phr = EhrData.Open("PHR"))
             {
                 Assert.Equal(code, phr.HSSK_CN.Single(x => x.HSSK_Id == id).COS_MATHE_DANGKY);
-                Assert.Equal(new[] { 1, 1, 1, 1, 1, 1, 1, 1, 1, 1 }, new[]
+                Assert.Equal(new[] { 1, 1, 1, 1, 1, 3, 1, 1, 1, 1 }, new[]
                 {
                     phr.HSSK_TT_LUC_SINH.Count(x => x.HSSK_Id == id), phr.HSSK_YTSK.Count(x => x.HSSK_Id == id), phr.HSSK_KTAT.Count(x => x.HSSK_Id == id),
                     phr.HSSK_PTHUAT.Count(x => x.HSSK_Id == id), phr.HSSK_SKSS.Count(x => x.HSSK_Id == id), phr.HSSK_VANDE_KHAC.Count(x => x.HSSK_Id == id),
@@ -64,7 +64,8 @@ namespace Spark.Tests
             Assert.True(EhrData.Eventually(() =>
             {
                 using (var hphr = EhrData.Open("HPHR"))
-                    return hphr.HSSK_CN.Any(x => x.HSSK_Id == id) && hphr.HSSK_DIUNG.Any(x => x.HSSK_Id == id) && hphr.HSSK_BHYT.Any(x => x.HSSK_Id == id);
+                    return hphr.HSSK_CN.Any(x => x.HSSK_Id == id) && hphr.HSSK_DIUNG.Any(x => x.HSSK_Id == id) && hphr.HSSK_BHYT.Any(x => x.HSSK_Id == id)
+                        && hphr.HSSK_VANDE_KHAC.Count(x => x.HSSK_Id == id) == 3;
             }));
         }
 
@@ -85,7 +86,7 @@ namespace Spark.Tests
                 ("SaveHSSK_DIUNGAsync", new[] { new { HSSK_Id = id, DIUNG_Id = 13, MOTA = "Tôm" } }),
                 ("SaveHSSK_DIUNG_GDAsync", new[] { new { HSSK_Id = id, DIUNG_Id = 14, MOTA = "Bụi", NGUOI_MAC = "Bố" } }),
                 ("SaveHSSK_BENHTATAsync", new[] { new { HSSK_Id = id, LBENH_CN_Id = 15, MAC_BENH = true, MOTA = "Tiểu đường" } }),
-                ("SaveHSSK_BENHTAT_GDAsync", new[] { new { HSSK_Id = id } }),
+                ("SaveHSSK_BENHTAT_GDAsync", new[] { new { HSSK_Id = id }, new { HSSK_Id = id }, new { HSSK_Id = id } }),
                 ("SaveHSSK_TCHUNG_UVANAsync", new[] { new { HSSK_Id = id } }),
                 ("SaveHSSK_BHYTAsync", new[] { new { HSSK_Id = id, MA_THE = "DN" + code, MA_DKBD = EhrData.Clinic } }),
             };
@@ -106,7 +107,7 @@ namespace Spark.Tests
                     ehr.HSSK_DIUNG_GD.Count(x => x.HSSK_Id == id)
                 });
             using (var phr = EhrData.Open("PHR98"))
-                Assert.Equal(new[] { 1, 1, 1, 1 }, new[]
+                Assert.Equal(new[] { 1, 3, 1, 1 }, new[]
                 {
                     phr.HSSK_BENHTAT.Count(x => x.HSSK_Id == id), phr.HSSK_BENHTAT_GD.Count(x => x.HSSK_Id == id),
                     phr.HSSK_TCHUNG_UVAN.Count(x => x.HSSK_Id == id), phr.HSSK_BHYT.Count(x => x.HSSK_Id == id)

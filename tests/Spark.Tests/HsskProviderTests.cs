@@ -24,24 +24,28 @@ namespace Spark.Tests
             var p = new HSSKProvider();
             string code = EhrData.Code();
             var id = Guid.NewGuid();
+            int vanDeId;
             using (var db = Open())
             {
                 IList cn = new List<HSSK_CN> { new HSSK_CN { HSSK_Id = id, MA_HSSKCN = code, HO_TEN = "TRẦN THỊ D", NAM_SINH = 1985, GIOI_TINH = 2, COS_MATHE_DANGKY = code } };
                 p.SaveHSSK(db, id, LoaiHoSo.BMDK.Description(), ref cn);
                 IList ytsk = new List<HSSK_YTSK> { new HSSK_YTSK { HSSK_Id = id, YTSK_Id = 1, MO_TA = "hút thuốc" }, new HSSK_YTSK { HSSK_Id = id, YTSK_Id = 2 } };
                 p.SaveHSSK(db, id, LoaiHoSo.YTData.Description(), ref ytsk);
-                IList vanDe = new List<HSSK_VANDE_KHAC> { new HSSK_VANDE_KHAC { HSSK_Id = id } };
+                IList vanDe = new List<HSSK_VANDE_KHAC> { new HSSK_VANDE_KHAC { HSSK_Id = id }, new HSSK_VANDE_KHAC { HSSK_Id = id } };
                 p.SaveHSSK(db, id, LoaiHoSo.HSSK_VANDE_KHAC.Description(), ref vanDe);
-                Assert.True(((List<HSSK_VANDE_KHAC>)vanDe).Single().VANDE_KHAC_Id > 0);
+                vanDeId = ((List<HSSK_VANDE_KHAC>)vanDe)[0].VANDE_KHAC_Id;
             }
             using (var db = Open())
             {
                 // The same key again is an update, not a second row.
                 IList ytsk = new List<HSSK_YTSK> { new HSSK_YTSK { HSSK_Id = id, YTSK_Id = 1, MO_TA = "đã bỏ", DA_BO = true } };
                 p.SaveHSSK(db, id, LoaiHoSo.YTData.Description(), ref ytsk);
+                IList vanDe = new List<HSSK_VANDE_KHAC> { new HSSK_VANDE_KHAC { VANDE_KHAC_Id = vanDeId, HSSK_Id = id, nguoinhap = "sửa" } };
+                p.SaveHSSK(db, id, LoaiHoSo.HSSK_VANDE_KHAC.Description(), ref vanDe);
             }
             using (var db = Open())
             {
+                Assert.Equal(new[] { "sửa", null }, db.HSSK_VANDE_KHAC.Where(x => x.HSSK_Id == id).OrderBy(x => x.VANDE_KHAC_Id).Select(x => x.nguoinhap));
                 var record = p.GetHSSK_CN(db, code);
                 Assert.Equal(id, record.HSSK_Id);
                 Assert.NotNull(record.ngaycapnhat);
