@@ -105,9 +105,9 @@ namespace EHR.DataService
 
         /// <summary>
         /// Inserts or updates the rows of one section, each found by its key (an empty Guid key gets a
-        /// new id; an identity key of 0 is a new row), and gives back the saved rows in data. Saving a section of a record (tableName, a
-        /// LoaiHoSo's Description) stamps the record's ngaycapnhat; PACS's image list comes with the
-        /// image's own id and no table name.
+        /// new id; an identity key of 0 is a new row), and gives back the saved rows in data. Saving a
+        /// section of a record (tableName, a LoaiHoSo's Description) stamps the record's ngaycapnhat;
+        /// PACS's image list comes with the image's own id and no table name.
         /// </summary>
         public void SaveHSSK(EHREntities ctx, Guid hsskId, string tableName, ref IList data)
         {
