@@ -52,9 +52,9 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                // The full exception text, stack included, is wrapped with the department code and
-                // returned in the BadRequest body.
-                var exceptionAll = new Exception(ex.ToString() + "\nKhông load đươc danh mục dân tộc của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                // The exception's message is wrapped with the department code and returned in the
+                // BadRequest body.
+                var exceptionAll = new Exception(ex.Message + "\nKhông load đươc danh mục dân tộc của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exceptionAll);
             }
         }
@@ -96,7 +96,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var exceptionAll = new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var exceptionAll = new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exceptionAll);
             }
         }

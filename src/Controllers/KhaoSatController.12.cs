@@ -60,9 +60,9 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                // Any exception, including one from the records service, is logged and returned to
-                // the caller as the response body with status 400, never 500.
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                // Any exception, including one from the records service, is logged and its message
+                // returned to the caller as the response body with status 400, never 500.
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -87,7 +87,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -130,7 +130,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -171,7 +171,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -197,7 +197,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
     }

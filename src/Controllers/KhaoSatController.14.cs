@@ -82,8 +82,8 @@ namespace Spark.Controllers
                 // the name string that tells these log entries apart.
                 this.LogError(ex, 3030, "SaveHSSK_BENHTAT_KSAsync");
 
-                // The caught exception object itself becomes the 400 body.
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                // The caught exception's message becomes the 400 body.
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -133,7 +133,7 @@ namespace Spark.Controllers
 
                 this.LogError(ex, 3064, "SaveHSSK_BENHTAT_GD_KSAsync");
 
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -182,7 +182,7 @@ namespace Spark.Controllers
 
                 this.LogError(ex, 3098, "SaveHSSK_TCHUNG_UVAN_KSAsync");
 
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -252,7 +252,7 @@ namespace Spark.Controllers
                 // the log.
                 this.LogError(ex, 3145, "SaveHSSK_BENHTAT_KSAsync");
 
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 

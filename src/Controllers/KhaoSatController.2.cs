@@ -53,7 +53,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString() + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception e = new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
         }
@@ -88,7 +88,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
@@ -154,7 +154,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
@@ -220,7 +220,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
@@ -299,7 +299,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
@@ -365,7 +365,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString() + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception e = new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
         }
@@ -402,7 +402,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục giới tính của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
@@ -440,7 +440,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception e = new Exception(ex.ToString()
+                Exception e = new Exception(ex.Message
                     + "\nKhông load đươc danh mục dân tộc của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }

@@ -60,7 +60,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -128,7 +128,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -190,7 +190,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -252,7 +252,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -299,7 +299,7 @@ namespace Spark.Controllers
                 this.LogError(ex);
                 // The appended text names the religion list, so logs and clients can tell which
                 // endpoint failed.
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục tôn giáo của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục tôn giáo của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -344,7 +344,7 @@ namespace Spark.Controllers
                 this.LogError(ex);
                 // The appended text names the disability list, so logs and clients can tell which
                 // endpoint failed.
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục khuyết tật của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục khuyết tật của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
@@ -390,7 +390,7 @@ namespace Spark.Controllers
                 this.LogError(ex);
                 // The appended text names the department list, so logs and clients can tell which
                 // endpoint failed.
-                var error = new Exception(ex.ToString() + "\nKhông load đươc danh mục khoa của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục khoa của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }

@@ -164,7 +164,7 @@ namespace Spark.Controllers
             catch (Exception exception)
             {
                 this.LogError(exception);
-                exception = new Exception(exception.ToString()+$"\nKhông cập nhật được thông tin thẻ cho Sở y tế '{MaTinhThanhSoYTe}'");
+                exception = new Exception(exception.Message+$"\nKhông cập nhật được thông tin thẻ cho Sở y tế '{MaTinhThanhSoYTe}'");
                 return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
         }
@@ -230,7 +230,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return this.Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                return this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -335,7 +335,7 @@ namespace Spark.Controllers
             catch (Exception exception)
             {
                 this.LogError(exception);
-                return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
+                return this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, exception.Message);
             }
             finally
             {
@@ -443,7 +443,7 @@ namespace Spark.Controllers
             catch (Exception exception)
             {
                 this.LogError(exception);
-                return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
+                return this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, exception.Message);
             }
             finally
             {

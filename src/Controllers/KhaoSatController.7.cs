@@ -67,7 +67,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 ex.LogError(this, 3183, "GetListHSSK_CNByAccount");
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
     }

@@ -38,7 +38,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, 2279, "LoadDMTinhThanh_KSAsync");
-                Exception exxx = new Exception(ex + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception exxx = new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 // This branch returns directly instead of through Task.FromResult; the outcome is
                 // the same bad-request reply.
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exxx);
@@ -86,7 +86,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, 2324, "LoadDMQuanHuyen_KSAsync");
-                Exception exxx = new Exception(ex + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception exxx = new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exxx));
             }
         }

@@ -55,7 +55,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
                 }
                 finally
                 {
@@ -151,7 +151,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
                 }
                 finally
                 {
@@ -216,7 +216,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -242,7 +242,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -268,7 +268,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -294,7 +294,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -320,7 +320,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -346,7 +346,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -372,7 +372,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -398,7 +398,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -424,7 +424,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -450,7 +450,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -476,7 +476,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -502,7 +502,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpPost]
@@ -528,7 +528,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message);
             }
         }
         [HttpGet]
@@ -563,7 +563,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                Exception ex1 = new Exception(ex.ToString() + "\nKhông load đươc danh mục quốc gia của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception ex1 = new Exception(ex.Message + "\nKhông load đươc danh mục quốc gia của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex1);
             }
         }
