@@ -255,6 +255,11 @@ namespace Spark.Controllers
 
 
             var ctrl = new EHRController();
+            if (!ctrl.TokenIsValid(token, ApplicationCode))
+            {
+                Exception exception = new Exception($"token ApplicationCode:'{ApplicationCode}' không hợp lệ");
+                return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
+            }
 
             try
             {
@@ -365,6 +370,11 @@ namespace Spark.Controllers
 
 
             var ctrl = new EHRController();
+            if (!ctrl.TokenIsValid(token, ApplicationCode))
+            {
+                Exception exception = new Exception($"token ApplicationCode:'{ApplicationCode}' không hợp lệ");
+                return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
+            }
 
             try
             {

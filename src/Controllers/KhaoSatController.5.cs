@@ -217,6 +217,12 @@ namespace Spark.Controllers
             try
             {
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
@@ -380,6 +386,12 @@ namespace Spark.Controllers
             try
             {
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringPHR = Controller.GetConnectionStringPHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringPHR.IsNullOrEmpty())
                 {
@@ -409,6 +421,12 @@ namespace Spark.Controllers
             try
             {
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringPHR = Controller.GetConnectionStringPHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringPHR.IsNullOrEmpty())
                 {
@@ -627,6 +645,12 @@ namespace Spark.Controllers
             try
             {
                 var Controller = new EHRController();
+                if (!Controller.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {

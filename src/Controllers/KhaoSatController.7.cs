@@ -40,6 +40,12 @@ namespace Spark.Controllers
             try
             {
                 EHRController ehrCtrl = new EHRController();
+                if (!ehrCtrl.TokenIsValid(token, ApplicationCode))
+                {
+                    Exception ex = new Exception(string.Format("token '{0}' không hợp lệ", token));
+                    this.LogError(ex);
+                    return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
+                }
                 // step 1: check if has local EHR
                 var EHRConn = ehrCtrl.GetConnectionStringEHR(MaTinhThanhSoYTe);
 
