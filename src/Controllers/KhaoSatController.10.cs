@@ -97,9 +97,8 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        // When the inner load fails, this falls through to the final OK with
-                        // whatever the cache lookup returned, which can be null or empty.
-                        rs = null;
+                        // When the inner load fails, its failure is answered as it is.
+                        return await Task.FromResult(rs);
                     }
                 }
                 return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.OK, listQUAN_HUYEN));
@@ -265,9 +264,8 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        // As with districts, a failed inner load falls through to the final OK
-                        // with the cache lookup result, which may be null or empty.
-                        rs = null;
+                        // As with districts, a failed inner load is answered as it is.
+                        return await Task.FromResult(rs);
                     }
                 }
                 return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.OK, listPHUONG_XA));

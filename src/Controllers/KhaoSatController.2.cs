@@ -147,6 +147,7 @@ namespace Spark.Controllers
                         }
                         return Request.CreateResponse(HttpStatusCode.OK, DBNull.Value);
                     }
+                    return rsm;
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, listResult);
@@ -292,6 +293,7 @@ namespace Spark.Controllers
                         }
                         return Request.CreateResponse(HttpStatusCode.BadRequest, dt);
                     }
+                    return rsm;
                 }
 
                 return Request.CreateResponse(HttpStatusCode.OK, listResult);
@@ -324,8 +326,8 @@ namespace Spark.Controllers
 
                 Tracking track = new Tracking();
                 track.User = sToken.IsNullOrEmpty() ? "token: " + token : sToken;
-                track.Table = "QUAN_HUYEN";
-                track.NoiDung = "LoadDanhMuc: QUAN_HUYEN";
+                track.Table = "PHUONG_XA";
+                track.NoiDung = "LoadDanhMuc: PHUONG_XA";
                 track.GhiChu = "Of Host: " + EHRController.EHRHost + ";database:" + EHRController.EHRDatabase + ";user:" + EHRController.EHRUserID + ";ApplicationCode=" + ApplicationCode;
                 track.Computer = ehrController.getHost();
                 track.Ngay = DateTime.Now;
