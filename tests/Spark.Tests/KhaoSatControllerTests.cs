@@ -2,9 +2,11 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Runtime.Caching;
 using EHR.DataService;
 using Newtonsoft.Json.Linq;
+using Spark.Controllers;
 using Xunit;
 
 namespace Spark.Tests
@@ -18,6 +20,27 @@ namespace Spark.Tests
             "?token=" + token + "&ApplicationCode=" + App + "&MaTinhThanhSoYTe=" + province;
 
         private static JToken Json(HttpResponseMessage response) => JToken.Parse(response.Content.ReadAsStringAsync().Result);
+
+        private static string Text(HttpResponseMessage response) => response.Content.ReadAsStringAsync().Result;
+
+        /// <summary>A new province whose EHR database has lost its catalogue tables TINH, CSKCB, QUAN_HUYEN and PHUONG_XA.</summary>
+        private static string ProvinceWithoutCatalogues()
+        {
+            EhrData.Ready();
+            var code = EhrData.Code();
+            using (var db = EhrData.Open("PHR"))
+            {
+                db.TINHs.Add(new TINH { MA_TINH = code, TEN_TINH = "Tỉnh hỏng", servername = "127.0.0.1", databasename = "EHR" + code, username = "sa", password = Common.Winforms.Converter.Encrypt("sa") });
+                db.SaveChanges();
+            }
+            using (var db = EhrData.Open("EHR" + code))
+                foreach (var table in new[] { "TINH", "CSKCB", "QUAN_HUYEN", "PHUONG_XA" })
+                    db.Database.ExecuteSqlCommand("drop table " + table);
+            // The province list EHRController keeps is read again with it.
+            MemoryCache.Default.Remove("EHR.DataService.TINH-PHR");
+            typeof(EHRController).GetField("ListTinh", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            return code;
+        }
 
         private static object Record(Guid id, string code) => new
         {
@@ -47,6 +70,18 @@ namespace Spark.Tests
         }
 
         [Fact]
+        public void TheCatalogues_OfADatabaseWithoutTheirTables_AnswerTheFailure_WithoutItsStack()
+        {
+            var query = Query(Tokens.List(App), ProvinceWithoutCatalogues()) + "&MaTinhThanh=79";
+            foreach (var url in new[] { "LoadDMTinhThanh", "LoadDMCSKCB", "LoadDMQuanHuyen", "LoadDMQuanHuyenAsync", "LoadDMPhuongXa", "LoadDMPhuongXaAsync" })
+            {
+                var answer = Api.Send(HttpMethod.Get, "api/KhaoSat/" + url + query + "&MaQuanHuyen=760");
+                Assert.Equal(HttpStatusCode.BadRequest, answer.StatusCode);
+                Assert.DoesNotContain(" at Spark.", Text(answer));
+            }
+        }
+
+        [Fact]
         public void TheSaves_LandInTheEhrDatabase_AndAreAnswered()
         {
             var id = Guid.NewGuid();
@@ -69,6 +104,9 @@ namespace Spark.Tests
                 Assert.Equal("HT" + code, db.HSSK_BHYT.Single(x => x.HSSK_Id == id).MA_THE);
             }
             Assert.Equal(HttpStatusCode.BadRequest, EhrData.Post("api/KhaoSat/SaveHSSK_KTATAsync" + Query("unlisted"), new[] { new { HSSK_Id = id, KTAT_Id = 1 } }).StatusCode);
+            var refused = EhrData.Post("api/khaosat/SaveHSSK_BENHTAT_KS" + Query("unlisted"), new[] { new { HSSK_Id = id, LBENH_CN_Id = 5 } });
+            Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+            Assert.DoesNotContain(" at Spark.", Text(refused));
         }
 
         [Fact]
@@ -83,9 +121,12 @@ namespace Spark.Tests
             var found = Json(EhrData.Post("api/KhaoSat/SearchHSSK_CN" + query, new { MaDangKy = code })).Single();
             Assert.Equal(id, (Guid)found["HSSK_CN"]["HSSK_Id"]);
             Assert.Equal("HS" + code, (string)found["THONG_TIN_THE_BHYT"]["MA_THE"]);
+            Assert.Equal(code, (string)Api.Get("api/KhaoSat/GetHSSK_CN" + query + "&HSSKCN_ID=" + id)["MA_HSSKCN"]);
             Assert.Equal(code, (string)Api.Get("api/KhaoSat/GetHSSK_CNAsync" + query + "&HSSKCN_ID=" + id)["MA_HSSKCN"]);
             Assert.Equal(id, (Guid)Api.Get("api/KhaoSat/GetListHSSK_CNByAccount" + query + "&UserName=KS" + code).Single()["HSSK_Id"]);
             Assert.Equal(HttpStatusCode.BadRequest, EhrData.Post("api/KhaoSat/SearchHSSK_CNAsync" + query, null).StatusCode);
+            foreach (var url in new[] { "GetHSSK_CN?HSSKCN_ID=" + id, "GetHSSK_CNAsync?HSSKCN_ID=" + id, "GetListHSSK_CNByAccount?UserName=KS" + code })
+                Assert.Equal(HttpStatusCode.BadRequest, Api.Send(HttpMethod.Get, "api/KhaoSat/" + url + Query("unlisted").Replace('?', '&')).StatusCode);
         }
 
         [Fact]
@@ -105,7 +146,7 @@ namespace Spark.Tests
         }
 
         [Fact]
-        public void AUserSaved_IsListedByNameAndClinic_WithItsPassword()
+        public void AUserSaved_IsListedByNameAndClinic_WithoutItsPassword_AndOnlyToAListedToken()
         {
             EhrData.Ready();
             var name = "ks" + EhrData.Code();
@@ -120,8 +161,17 @@ namespace Spark.Tests
 
             var saved = EhrData.Post("api/KhaoSat/SaveUser" + query, new { UserName = name, Password = "mật khẩu", FullName = "Người thử", BranchCode = branch });
             Assert.Equal("\"True\"", saved.Content.ReadAsStringAsync().Result);
-            Assert.Equal("mật khẩu", (string)Api.Get("api/KhaoSat/LoadDMUserByUserName" + query + "&UserName=" + name.ToUpper()).Single()["Password"]);
-            Assert.Equal(name, (string)Api.Get("api/KhaoSat/LoadDMUserByMaCSKCB" + query + "&MaCSKCB=" + branch).Single()["UserName"]);
+            using (var db = EhrData.Open("PHR98"))
+                Assert.Equal("mật khẩu", Common.Winforms.Converter.Decrypt(db.Users.Single(u => u.UserName == name).Password));
+            var byName = Api.Get("api/KhaoSat/LoadDMUserByUserName" + query + "&UserName=" + name.ToUpper()).Single();
+            Assert.Equal(name, (string)byName["UserName"]);
+            Assert.Equal(JTokenType.Null, byName["Password"].Type);
+            var byClinic = Api.Get("api/KhaoSat/LoadDMUserByMaCSKCB" + query + "&MaCSKCB=" + branch).Single();
+            Assert.Equal(name, (string)byClinic["UserName"]);
+            Assert.Equal(JTokenType.Null, byClinic["Password"].Type);
+            var unlisted = Query("unlisted", EhrData.Province);
+            foreach (var url in new[] { "LoadDMUserByUserName?UserName=" + name, "LoadDMUserByMaCSKCB?MaCSKCB=" + branch, "LoadDMUserByUserNameAsync?UserName=" + name, "LoadDMUserByMaCSKCBAsync?MaCSKCB=" + branch })
+                Assert.Equal(HttpStatusCode.BadRequest, Api.Send(HttpMethod.Get, "api/KhaoSat/" + url + unlisted.Replace('?', '&')).StatusCode);
         }
 
         [Fact]
