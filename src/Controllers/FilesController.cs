@@ -1,3 +1,5 @@
+using System;
+using System.Configuration;
 using System.IO;
 using System.Net.Http;
 using System.Net.Http.Headers;
@@ -11,9 +13,15 @@ namespace Spark.Controllers
     [Infrastructure.RouteDataValuesOnly]
     public class FilesController : ApiController
     {
+        /// <summary>
+        /// Answers a file of the folder Files under DataFolder; PathFile is its path in that folder.
+        /// A path that leads out of the folder is not found.
+        /// </summary>
         public IHttpActionResult Download(string PathFile)
         {
-            if (File.Exists(PathFile))
+            string folder = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["DataFolder"] ?? "App_Data", "Files")) + Path.DirectorySeparatorChar;
+            PathFile = Path.GetFullPath(Path.Combine(folder, PathFile ?? ""));
+            if (PathFile.StartsWith(folder, StringComparison.Ordinal) && File.Exists(PathFile))
             {
                 FileInfo fileInfo = new FileInfo(PathFile);
 
@@ -22,7 +30,7 @@ namespace Spark.Controllers
 
                 return new FileResult(respone, base.Request, fileInfo.Name);
             }
-            return null;
+            return NotFound();
         }
     }
 }
