@@ -45,7 +45,7 @@ namespace Spark.Models
                 DateTime DN = PMS.Access.ThuVien.ToDate(DenNgay);
                 string MY = PMS.Access.ThuVien.MMYY(TuNgay, DenNgay);
                 Database db = new Database("");
-                MDBConnection DBC = new MDBConnection(db.ConnectionString);
+                using MDBConnection DBC = new MDBConnection(db.ConnectionString);
                 DBC.Open();
                 if (DBC != null && DBC.State == ConnectionState.Open)
                 {
@@ -70,7 +70,7 @@ namespace Spark.Models
                 return new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new System.Exception(ex.Message),
                     Success = false,
                 };
             }
@@ -114,7 +114,7 @@ namespace Spark.Models
                 return new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new System.Exception(ex.Message),
                     Success = false,
                 };
             }
@@ -163,7 +163,7 @@ namespace Spark.Models
                 DateTime DenNgay = DateTime.Now;
                 string MY = PMS.Access.ThuVien.MMYY(TuNgay, DenNgay);
                 Database db = new Database("");
-                MDBConnection DBC = new MDBConnection(db.ConnectionString);
+                using MDBConnection DBC = new MDBConnection(db.ConnectionString);
                 DBC.Open();
                 if (DBC != null && DBC.State == ConnectionState.Open)
                 {
@@ -186,7 +186,7 @@ namespace Spark.Models
                         return new Output()
                         {
                             Data = "Không đúng định dạng ngày của HL7 FHIR",
-                            Error = ex,
+                            Error = new System.Exception(ex.Message),
                             Success = false,
                         };
                     }
@@ -210,7 +210,7 @@ namespace Spark.Models
                     DataTable TB = new DataTable();
                     if (ThongTinDatLich.appointment.Status == Hl7.Fhir.Model.Appointment.AppointmentStatus.Cancelled)
                     {
-                        string LenhHuy = "select maql from " + Database.Schema + ".p_benhandt a where mabn in (" + ConcatMabn + ") and a.mmyy in (" + MY + ") and idkhoaphong in (" + ConcatKhoaPhong + ") and a.ngay between to_date('" + TuNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and to_date('" + DenNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and a.done not in (0,7) and loaiba=0";
+                        string LenhHuy = "select maql from " + Database.Schema + ".p_benhandt a where mabn in (" + ConcatMabn + ") and a.mmyy in (" + MY + ") and idkhoaphong in (" + ConcatKhoaPhong + ") and a.ngay between to_date('" + TuNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and to_date('" + DenNgay.ToString("dd/MM/yyyy") + " 23:59','dd/MM/yyyy hh24:mi') and a.done not in (0,7) and loaiba=0";
                         DA = new MDBDataAdapter(LenhHuy, DBC);
                         TB = new DataTable();
                         DA.Fill(TB);
@@ -223,7 +223,7 @@ namespace Spark.Models
                                 Success = false,
                             };
                         }
-                        LenhHuy = "delete " + Database.Schema + ".p_benhandt a where mabn in (" + ConcatMabn + ") and a.mmyy in (" + MY + ") and idkhoaphong in (" + ConcatKhoaPhong + ") and a.ngay between to_date('" + TuNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and to_date('" + DenNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and done in (0,7)  and loaiba=0";
+                        LenhHuy = "delete " + Database.Schema + ".p_benhandt a where mabn in (" + ConcatMabn + ") and a.mmyy in (" + MY + ") and idkhoaphong in (" + ConcatKhoaPhong + ") and a.ngay between to_date('" + TuNgay.ToString("dd/MM/yyyy") + " 00:00','dd/MM/yyyy hh24:mi') and to_date('" + DenNgay.ToString("dd/MM/yyyy") + " 23:59','dd/MM/yyyy hh24:mi') and done in (0,7)  and loaiba=0";
                         MDBCommand CM = new MDBCommand(LenhHuy, DBC);
                         int Count = CM.ExecuteNonQuery();
                         return new Output()
@@ -245,7 +245,7 @@ namespace Spark.Models
                 return new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new System.Exception(ex.Message),
                     Success = false,
                 };
             }

@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Runtime.InteropServices;
 using System.Text;
 using FendavexDatabases;
 using MDB;
@@ -67,7 +69,8 @@ namespace Spark.Tests
 
             var bad = Api.Get("api/HIS/GetDSKham?TuNgay=31/02/2031&DenNgay=01/04/2031");
             Assert.False((bool)bad["Success"]);
-            Assert.Equal("System.FormatException", (string)bad["Error"]["ClassName"]);
+            Assert.Equal("String was not recognized as a valid DateTime.", (string)bad["Error"]["Message"]);
+            Assert.Equal(JTokenType.Null, bad["Error"]["StackTraceString"].Type);
         }
 
         [Fact]
@@ -99,11 +102,12 @@ namespace Spark.Tests
             var day = new DateTime(2032, 5, 4);
             Booking(mabn, khoa.Id, day, 0, 0);
             Booking(mabn, khoa.Id, day, 0, 7);
+            Booking(mabn, khoa.Id, day.AddHours(8.5), 0, 0);
 
             var answer = SaveDatLich(mabn, khoa.Id, "2032-05-04T00:00:00+07:00");
 
             Assert.True((bool)answer["Success"]);
-            Assert.Equal("2 dòng đã được hủy", (string)answer["Data"]);
+            Assert.Equal("3 dòng đã được hủy", (string)answer["Data"]);
             Assert.Equal(0, Count(mabn));
 
             var handled = Guid.NewGuid().ToString("N").Substring(0, 20);
@@ -112,6 +116,31 @@ namespace Spark.Tests
             Assert.False((bool)answer["Success"]);
             Assert.Equal("Bệnh nhân đã được xử trí khám", (string)answer["Error"]["Message"]);
             Assert.Equal(1, Count(handled));
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        // The descriptors this process holds open on the HIS database file.
+        private static int OpenFiles()
+        {
+            var file = Path.GetFileName(new SqlServer.SqlServerConnection(new Database("").ConnectionString).FilePath);
+            var buffer = new byte[4096];
+            return Directory.GetFiles("/proc/self/fd").Count(fd =>
+            {
+                int length = readlink(fd, buffer, buffer.Length);
+                return length > 0 && Path.GetFileName(Encoding.UTF8.GetString(buffer, 0, length)) == file;
+            });
+        }
+
+        [Fact]
+        public void GetDSKham_AndSaveDatLich_CloseTheirConnections()
+        {
+            Api.Get("api/HIS/GetDSKham?TuNgay=01/01/2031&DenNgay=01/01/2031");
+            SaveDatLich("BN0", 1, "2031-01-01");
+            // Closes the pooled connections; one still in use stays open.
+            SqliteConnection.ClearAllPools();
+            Assert.Equal(0, OpenFiles());
         }
     }
 }
