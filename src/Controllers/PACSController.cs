@@ -112,7 +112,7 @@ namespace Spark.Controllers
                 output = new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new Exception(ex.Message),
                     Success = false
                 };
 
@@ -199,13 +199,13 @@ namespace Spark.Controllers
                 MongoDatabase databasemg = eHRControllerBasic.GetDatabaseHL7();
                 MasterPatientID = MasterPatientID.ToUpper();
                 var results = databasemg.GetCollection<Received>("Received").AsQueryable().Where(w => w.MaMS == MasterPatientID || w.PatientID == MasterPatientID || w.SoCMND == MasterPatientID || 
-                 w.SoTheKCB.Contains( MasterPatientID) || w.SoTheBHYT.ToUpper()== MasterPatientID || w.SoDiDong.Contains(MasterPatientID)).ToList();
+                 w.SoTheKCB == MasterPatientID || w.SoTheBHYT.ToUpper()== MasterPatientID || w.SoDiDong == MasterPatientID).ToList();
                 if(results!= null && results.Count>0)
                 {
                     List<HinhAnh> lstHinhAnh = results.Select(s => new HinhAnh()
                     {
                         URL = s.Wadolink,
-                        MasterPatientId = MasterPatientID,
+                        MasterPatientId = s.MaMS,
                         InsuranceNumber = s.SoTheBHYT,
                         PatientId = s.PatientID,
                         PatientAddress = s.PatientAddr,
@@ -241,7 +241,7 @@ namespace Spark.Controllers
                 output = new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new Exception(ex.Message),
                     Success = false
                 };
 
@@ -288,6 +288,7 @@ namespace Spark.Controllers
 
         [Route("api/PACS/SendRequestToIQWL")]
         [HttpGet]
+        [HttpPost]
         public Output SendRequestToIQWL([FromUri] string token, [FromUri] string ApplicationCode, [FromBody] MedilinkHL7.SDK.IQWorklist.ThongTinYeuCau ThongTinYeuCau)
         {
             Output output = new Output();
@@ -347,7 +348,7 @@ namespace Spark.Controllers
                 output = new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new Exception(ex.Message),
                     Success = false
                 };
 
@@ -393,6 +394,7 @@ namespace Spark.Controllers
         }
         [Route("api/PACS/SendGetWadolink")]
         [HttpGet]
+        [HttpPost]
         public Output SendGetWadolink([FromUri] string token, [FromUri] string ApplicationCode, [FromBody] MedilinkHL7.SDK.IQWorklist.ThongTinYeuCau ThongTinYeuCau)
         {
             Output output = new Output();
@@ -448,7 +450,7 @@ namespace Spark.Controllers
                 output = new Output()
                 {
                     Data = null,
-                    Error = ex,
+                    Error = new Exception(ex.Message),
                     Success = false
                 };
 

@@ -54,12 +54,13 @@ namespace Spark.Tests
         [Fact]
         public void GetDSCacLanChup_AnswersTheImagesOfTheResultsThatMatchTheId()
         {
-            var patient = EhrData.Code();
+            string patient = EhrData.Code(), master = EhrData.Code();
             var received = EhrData.Mongo(new MongoUrl(Settings.MongoUrl).DatabaseName).GetCollection<Received>("Received");
             received.Insert(new Received { MaMS = patient, Wadolink = "wado-1", PatientName = "TRẦN THỊ B", NgaySinh = "02/03/1990", NgayTraKetQua = new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc) });
-            received.Insert(new Received { SoTheKCB = "KCB" + patient + "01", Wadolink = "wado-2" });
-            received.Insert(new Received { SoTheBHYT = patient.ToLower(), Wadolink = "wado-3" });
+            received.Insert(new Received { SoTheKCB = patient, Wadolink = "wado-2" });
+            received.Insert(new Received { MaMS = master, SoTheBHYT = patient.ToLower(), Wadolink = "wado-3" });
             received.Insert(new Received { PatientID = EhrData.Code(), Wadolink = "wado-other" });
+            received.Insert(new Received { SoTheKCB = "KCB" + patient + "01", SoDiDong = "09" + patient, Wadolink = "wado-other-card" });
 
             var answer = Send(HttpMethod.Get, "GetDSCacLanChup", new { }, "&MasterPatientID=" + patient.ToLower());
 
@@ -69,6 +70,7 @@ namespace Spark.Tests
             Assert.Equal(patient, (string)first["MasterPatientId"]);
             Assert.Equal(new DateTime(1990, 3, 2), (DateTime)first["PatientDateOfBirth"]);
             Assert.Equal(new DateTime(2024, 6, 1, 9, 0, 0, DateTimeKind.Utc), (DateTime)first["ImageDateTime"]);
+            Assert.Equal(master, (string)answer["Data"].Single(h => (string)h["URL"] == "wado-3")["MasterPatientId"]);
         }
 
         [Fact]
@@ -86,7 +88,7 @@ namespace Spark.Tests
         {
             var patient = EhrData.Code();
 
-            var answer = Send(HttpMethod.Get, "SendRequestToIQWL", new { MaMS = patient, PatientName = "LÊ VĂN C", Modality = "CT" });
+            var answer = Send(HttpMethod.Post, "SendRequestToIQWL", new { MaMS = patient, PatientName = "LÊ VĂN C", Modality = "CT" });
 
             Assert.True((bool)answer["Success"]);
             var kept = JObject.Parse(File.ReadAllText(Path.Combine(listener.Folder, (string)answer["Data"] + ".json")));
@@ -97,7 +99,7 @@ namespace Spark.Tests
         [Fact]
         public void SendGetWadolink_AnswersAnEmptyOutput()
         {
-            var answer = Send(HttpMethod.Get, "SendGetWadolink", new { MaMS = EhrData.Code() });
+            var answer = Send(HttpMethod.Post, "SendGetWadolink", new { MaMS = EhrData.Code() });
 
             Assert.False((bool)answer["Success"]);
             Assert.Equal(JTokenType.Null, answer["Data"].Type);
