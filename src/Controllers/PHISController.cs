@@ -61,10 +61,10 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 // Every exception, whether from the data layer, bad input or the formatter, is
-                // logged and answered as 400 with the exception itself in the body. The status
+                // logged and answered as 400 with the exception's message in the body. The status
                 // code therefore does not tell a caller-side error from a server-side one.
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -105,7 +105,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -139,7 +139,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -173,7 +173,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -206,7 +206,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -239,7 +239,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -275,7 +275,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -308,7 +308,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -343,7 +343,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -381,7 +381,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -416,7 +416,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
         /// <summary>
@@ -450,7 +450,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -485,7 +485,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -518,7 +518,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
             }
         }
 
@@ -563,7 +563,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -603,7 +603,7 @@ namespace Spark.Controllers
             {
                 this.LogError(ex);
                 // As in the plain call, the exception is logged and sent back as 400.
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -637,7 +637,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -669,7 +669,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -700,7 +700,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -731,7 +731,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -765,7 +765,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -796,7 +796,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -829,7 +829,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -864,7 +864,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -897,7 +897,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
         /// <summary>
@@ -929,7 +929,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -962,7 +962,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
 
@@ -995,7 +995,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex));
+                return Request.CreateErrorResponse(HttpStatusCode.BadRequest, await Task.FromResult(ex.Message));
             }
         }
         #endregion

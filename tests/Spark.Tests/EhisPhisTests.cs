@@ -99,9 +99,10 @@ namespace Spark.Tests
             string code = Save(Guid.NewGuid()), token = Tokens.List(App), unlisted = EhrData.Code();
             foreach (var route in new[] { "EHIS/GetHSSK_CN", "EHIS/GetHSSK_CNAsync", "PHIS/GetHSSK_BHYT", "PHIS/GetHSSK_CNAsync" })
                 Assert.Equal(HttpStatusCode.BadRequest, Get(route, code, unlisted).StatusCode);
-            Assert.Contains("token không hợp lệ", Get("EHIS/GetHSSK_CN", code, unlisted).Content.ReadAsStringAsync().Result);
+            foreach (var route in new[] { "EHIS/GetHSSK_CN", "PHIS/GetHSSK_BHYT" })
+                Assert.Equal("GetHSSK_CN_EHIS: token không hợp lệ", (string)JToken.Parse(Get(route, code, unlisted).Content.ReadAsStringAsync().Result)["Message"]);
             Assert.Contains("MaDangKyOrMaThe đang rỗng", Get("EHIS/GetHSSK_YTSK", "", token).Content.ReadAsStringAsync().Result);
-            foreach (var route in new[] { "EHIS/GetHSSK_CN", "EHIS/GetHSSK_CNAsync", "PHIS/GetHSSK_SKSS" })
+            foreach (var route in new[] { "EHIS/GetHSSK_CN", "EHIS/GetHSSK_CNAsync", "PHIS/GetHSSK_SKSS", "PHIS/GetHSSK_CNAsync" })
                 Assert.Equal(JTokenType.Null, Rows(route, EhrData.Code(), token).Type);
         }
     }
