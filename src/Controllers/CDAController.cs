@@ -5,6 +5,8 @@ using MongoDB.Driver.Linq;
 using System.Linq;
 using System;
 using System.Collections.Generic;
+using System.Net;
+using System.Net.Http;
 using System.Web.Http;
 using MDB;
 
@@ -68,6 +70,7 @@ namespace Spark.Controllers
             catch (Exception e)
             {
                 this.LogError(e, 69, "Get");
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, e.Message));
             }
             return null;
         }
@@ -90,6 +93,7 @@ namespace Spark.Controllers
             catch (Exception e)
             {
                 this.LogError(e, 101, "GetListCDA");
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, e.Message));
             }
             return null;
         }
@@ -112,6 +116,7 @@ namespace Spark.Controllers
             catch (Exception e)
             {
                 this.LogError(e, 133, "SearchCDA");
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, e.Message));
             }
             return null;
         }
