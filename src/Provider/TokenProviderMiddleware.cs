@@ -98,6 +98,9 @@ namespace Spark.Provider
 
         private Task<ClaimsIdentity> GetIdentity(string mail, string password)
         {
+            // A form without the username field has no e-mail to look up.
+            if (mail == null)
+                return Task.FromResult<ClaimsIdentity>(null);
             var pass = Database.EnCode(password);
             var client = new MongoUrl(Settings.MongoUrl);
             var clients = new MongoClient(client);
