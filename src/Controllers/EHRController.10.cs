@@ -72,7 +72,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nNgày không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 // The dates become 14-digit yyyyMMddHHmmss numbers to compare with
@@ -101,7 +101,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nTuNgay is invalid");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 try
@@ -116,7 +116,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nDenNgay is invalid");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 // Equal bounds are allowed. A single day still spans 000000 to 235959.
@@ -135,8 +135,7 @@ namespace Spark.Controllers
                     return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
                 }
                 
-                // A null database means the warehouse is not configured. That path falls through
-                // with dt still null and ends in an OK response with a null body.
+                // A null database means the warehouse is not configured. That path answers 500.
                 var databaseDWH = GetDatabaseDWH();
                 if (databaseDWH != null)
                 {
@@ -202,7 +201,7 @@ namespace Spark.Controllers
                                                 }
                                                 // Any sex other than a case-insensitive "NAM" is
                                                 // counted as "Nữ". A null GioiTinh throws here, and
-                                                // the catch below logs it.
+                                                // the catch below answers 500.
                                                 if (item.GioiTinh.ToUpper() == "NAM") hdkb.GioiTinh = "Nam";
                                                 else hdkb.GioiTinh = "Nữ";
 
@@ -222,11 +221,10 @@ namespace Spark.Controllers
                     }
                     catch (Exception ex)
                     {
-                        // A query or mapping failure is only logged. dt keeps whatever was filled
-                        // so far, and the method goes on to the audit entry and the grouped
-                        // result.
+                        // A query or mapping failure is logged and answered with 500, after the
+                        // audit entry below.
                         this.LogError(ex);
-                        Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                        return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                     }
                     finally
                     {
@@ -278,13 +276,13 @@ namespace Spark.Controllers
                 {
                     var excel = new Exception("Chưa cấu hình hệ thống Datawarehouse");
                     this.LogError(excel);
-                    Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
                 }
             }
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
             if (dt != null)
             {
@@ -341,7 +339,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nNgày không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 // The dates become 14-digit yyyyMMddHHmmss numbers covering whole days, compared
@@ -364,7 +362,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nTuNgay is invalid");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 try
@@ -379,7 +377,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex + "\nDenNgay is invalid");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message);
                 }
 
                 // Equal bounds are allowed, meaning one full day.
@@ -409,8 +407,8 @@ namespace Spark.Controllers
                     try
                     {
                         // Only records whose LoaiBenhAn is "NỘI TRÚ" (case-insensitive) and whose
-                        // admission time is inside the range are read. A record with a null
-                        // LoaiBenhAn fails here and the error is only logged.
+                        // admission time is inside the range are read. A failure of the query or
+                        // of the mapping below is answered with 500.
                         lstThongtinDieutri =
                             ThongTinDieuTri_NewDWH
                             .AsQueryable()
@@ -467,7 +465,7 @@ namespace Spark.Controllers
                     catch (Exception ex)
                     {
                         this.LogError(ex);
-                        Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                        return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                     }
                     finally
                     {
@@ -513,13 +511,13 @@ namespace Spark.Controllers
                 {
                     var excel = new Exception("Chưa cấu hình hệ thống Datawarehouse");
                     this.LogError(excel);
-                    Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
                 }
             }
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
             if (dt != null)
             {
@@ -696,7 +694,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                 }
                 #endregion PHR_HSSK_CN
                 stopwatch0.Stop();
@@ -857,7 +855,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                 }
                 #endregion CN
                 stopwatch1.Stop();
@@ -922,7 +920,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                 }
                 #endregion CN_BODY
                 stopwatch2.Stop();
@@ -950,7 +948,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
 
            
@@ -1057,7 +1055,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                 }
                 #endregion HSSK_TAM_THOI_BE_MOI_SINH
 
@@ -1126,7 +1124,7 @@ namespace Spark.Controllers
                 catch (Exception ex)
                 {
                     this.LogError(ex);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                    return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
                 }
                 #endregion HSSK_TT_LUC_SINH
 
@@ -1150,7 +1148,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return Request.CreateResponse(HttpStatusCode.InternalServerError, ex);
+                return Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message);
             }
 
 

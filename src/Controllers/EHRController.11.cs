@@ -88,7 +88,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\n" + "Không load đươc danh mục xét nghiệm");
+                throw new Exception(ex.Message + "\n" + "Không load đươc danh mục xét nghiệm");
             }
         }
 

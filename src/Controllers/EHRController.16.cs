@@ -61,7 +61,7 @@ namespace Spark.Controllers
                 MDB.ExceptionExtend.LogError(this, ex);
                 // Failures still return an Output instead of an HTTP error status, so callers must
                 // check Success. Data is left unset.
-                return new Output() { Message = "Lỗi phát sinh", Error = ex, Success = false };
+                return new Output() { Message = "Lỗi phát sinh", Error = new Exception(ex.Message), Success = false };
             }
             finally
             {
@@ -149,7 +149,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex);
-                return new Output() { Message = "Lỗi phát sinh", Error = ex, Success = false };
+                return new Output() { Message = "Lỗi phát sinh", Error = new Exception(ex.Message), Success = false };
             }
         }
 
@@ -214,7 +214,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex);
-                return new Output() { Message = "Lỗi phát sinh", Error = ex, Success = false };
+                return new Output() { Message = "Lỗi phát sinh", Error = new Exception(ex.Message), Success = false };
             }
         }
     #endregion EHR

@@ -53,10 +53,10 @@ namespace Spark.Controllers
                 // The number passed with the method name tags this call site in the error log;
                 // each endpoint uses a different one.
                 ExceptionExtend.LogError(this, ex, 5078, "SaveHSSK_CNAsync");
-                // Failures are reported as BadRequest carrying the exception object, not as a
+                // Failures are reported as BadRequest carrying the exception's message, not as a
                 // server error, so callers cannot tell a failed save from an empty one by status
                 // code alone.
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
 
             }
         }
@@ -82,7 +82,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 ExceptionExtend.LogError(this, ex, 5110, "SaveHSSK_TT_LUC_SINHAsync");
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
 
             }
         }
@@ -127,7 +127,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 ExceptionExtend.LogError(this, ex, 5153, "SaveHSSK_YTSKAsync");
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
 
             }
         }
@@ -166,7 +166,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 ExceptionExtend.LogError(this, ex, 5194, "SaveHSSK_KTATAsync");
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
 
             }
         }

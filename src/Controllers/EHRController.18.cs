@@ -57,9 +57,9 @@ namespace Spark.Controllers
                 // The error is logged before the reply is built, so it is recorded even if
                 // building the response fails.
                 this.LogError(ex);
-                // The exception itself is serialized into the body, under the same 400 status as
-                // an empty save.
-                return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                // The exception's message is the body, under the same 400 status as an empty
+                // save.
+                return await Task.FromResult(this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -94,7 +94,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -174,7 +174,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -222,7 +222,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
     }

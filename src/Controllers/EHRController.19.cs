@@ -60,7 +60,7 @@ namespace Spark.Controllers
                 // Each endpoint passes its own numeric code and method name to LogError, which
                 // keeps log entries traceable to one call site.
                 this.LogError(ex, 5415, "SaveHSSK_BENHTATAsync");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message));
             }
         }
         /// <summary>
@@ -88,7 +88,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex, 5447, "SaveHSSK_BENHTAT_GDAsync");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -117,7 +117,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex, 5479, "SaveHSSK_TCHUNG_UVANAsync");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message));
             }
         }
 
@@ -161,7 +161,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex, 5524, "SaveHSSK_BHYTAsync");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message));
             }
         }
         
@@ -197,7 +197,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex, 5602, "LoadDMXetNghiemAsync");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex));
+                return await Task.FromResult(this.Request.CreateErrorResponse(System.Net.HttpStatusCode.BadRequest, ex.Message));
             }
         }
     }

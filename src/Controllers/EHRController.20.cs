@@ -162,9 +162,9 @@ namespace Spark.Controllers
             {
                 exx = e1;
                 this.LogError(exx, 6776);
-                // Here a failed lookup is answered with 400 and the exception as the body, the
-                // same way as a rejected token. Callers cannot tell the two apart by status alone.
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exx));
+                // Here a failed lookup is answered with 400 and the exception's message, the same
+                // way as a rejected token. Callers cannot tell the two apart by status alone.
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, exx.Message));
             }
         }
 

@@ -103,7 +103,7 @@ namespace Spark.Controllers
             {
                 this.LogError(e, 6891, "GetHoSo831ByBoHanhChanhAsync");
                 this.LogError(JsonConvert.SerializeObject(BoHanhChinhTimKiem), "", 6892, "GetHoSo831ByBoHanhChanhAsync");
-                Output ot = new Output { Error = e, Message = "Lỗi phát sinh", Success = false };
+                Output ot = new Output { Error = new Exception(e.Message), Message = "Lỗi phát sinh", Success = false };
                 var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.InternalServerError, ot));
                 return await msg;
             }

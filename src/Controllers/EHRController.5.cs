@@ -140,7 +140,7 @@ namespace Spark.Controllers
                                         }
                                         catch (Exception e)
                                         {
-                                            var ex = new Exception("Lỗi phát sinh trên db PHR:\n" + e.ToString());
+                                            var ex = new Exception("Lỗi phát sinh trên db PHR:\n" + e.Message);
                                             this.LogError(ex);
                                             throw ex;
                                         }
@@ -160,7 +160,7 @@ namespace Spark.Controllers
                         }
                         catch (Exception e)
                         {
-                            var ex = new Exception("Lỗi phát sinh trên db EHR:\n" + e.ToString());
+                            var ex = new Exception("Lỗi phát sinh trên db EHR:\n" + e.Message);
                             this.LogError(ex);
                             throw ex;
                         }

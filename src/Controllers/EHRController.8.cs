@@ -384,9 +384,8 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                // The wrapped message includes the full text of the inner exception, stack trace
-                // included.
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục tỉnh thành");
+                // The wrapped message includes the message of the inner exception.
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành");
             }
         }
 
@@ -423,7 +422,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục quận huyện");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện");
             }
         }
 
@@ -487,7 +486,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception("Không load đươc danh mục quận huyện" + Environment.NewLine + ex.ToString());
+                throw new Exception("Không load đươc danh mục quận huyện" + Environment.NewLine + ex.Message);
             }
             finally
             {
@@ -553,7 +552,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục phường xã");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục phường xã");
             }
         }
 
@@ -632,7 +631,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục phường xã");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục phường xã");
             }
             finally
             {
@@ -697,7 +696,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục quốc gia");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục quốc gia");
             }
         }
 
@@ -734,7 +733,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục dân tộc");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục dân tộc");
             }
         }
         #endregion

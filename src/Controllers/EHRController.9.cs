@@ -47,9 +47,9 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                // Wraps the full text of the original exception, including its stack, into the
-                // message of a new exception that is thrown to the caller.
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục giới tính");
+                // Wraps the message of the original exception into the message of a new
+                // exception that is thrown to the caller.
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục giới tính");
             }
         }
 
@@ -80,7 +80,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục cơ sở khám chữa bệnh");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục cơ sở khám chữa bệnh");
             }
         }
 
@@ -144,7 +144,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var exception = new Exception(ex.ToString() + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
+                var exception = new Exception(ex.Message + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
                 // Database errors on these filtered endpoints are also returned as 400, not as
                 // 500.
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
@@ -200,7 +200,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var exception = new Exception(ex.ToString() + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
+                var exception = new Exception(ex.Message + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
         }
@@ -254,7 +254,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                var exception = new Exception(ex.ToString() + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
+                var exception = new Exception(ex.Message + $"\nKhông load đươc danh mục cơ sở khám chữa bệnh của Sở y tế '{MaTinhThanhSoYTe}'");
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
         }
@@ -287,7 +287,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục tôn giáo");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục tôn giáo");
             }
         }
         /// <summary>
@@ -317,7 +317,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục khuyết tật");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục khuyết tật");
             }
         }
         /// <summary>
@@ -347,7 +347,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                throw new Exception(ex.ToString() + "\nKhông load đươc danh mục khoa");
+                throw new Exception(ex.Message + "\nKhông load đươc danh mục khoa");
             }
         }      
 
@@ -471,7 +471,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex); //4570
-                throw new Exception(ex.ToString() + "\nKhông cập nhật được thông tin thẻ");
+                throw new Exception(ex.Message + "\nKhông cập nhật được thông tin thẻ");
             }
         }
 

@@ -118,6 +118,23 @@ namespace Spark.Tests
         }
 
         [Fact]
+        public void AFailingSaveOrRead_AnswersTheMessage_WithoutTheStackTrace()
+        {
+            foreach (var action in new[] { "SaveHSSK_KTATAsync", "SaveHSSK_PTHUATAsync", "SaveHSSK_BENHTATAsync" })
+            {
+                var response = EhrData.Post("api/EHR/" + action + "?token=unlisted&ApplicationCode=" + App + "&MaTinhThanhSoYTe=", new[] { new { HSSK_Id = Guid.NewGuid() } });
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.Contains("token không hợp lệ", body);
+                Assert.DoesNotMatch("StackTrace[A-Za-z]*\":\"", body);
+            }
+            var read = Api.Get("api/EHR/GetChiPhiTheoDotKhamChuaBenh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&Ma_CSKCB=&IDDotKhamChuaBenh=");
+            Assert.False((bool)read["Success"]);
+            Assert.Equal("IDDotKhamChuaBenh is null", (string)read["Error"]["Message"]);
+            Assert.Null((string)read["Error"]["StackTraceString"]);
+        }
+
+        [Fact]
         public void APersonalRecord_WithoutNameOrPlaceOrWithAWrongSex_IsNotSaved()
         {
             var query = "?token=" + Tokens.List(App) + "&ApplicationCode=" + App;

@@ -34,7 +34,9 @@ namespace Spark.Tests
             var visits = Api.Get("api/EHR/GetHoatDongKhamBenh" + query).Single(r => (string)r["MaCSKCB"] == clinic);
             Assert.Equal(new object[] { "BHYT", "Nam", 2m }, new object[] { (string)visits["DoiTuong"], (string)visits["GioiTinh"], (decimal)visits["SoLuong"] });
             // GetDanhSachNhapVien's counts: EhrWarehouseTests.
-            Assert.Equal(HttpStatusCode.BadRequest, Api.Send(HttpMethod.Get, "api/EHR/GetDanhSachNhapVien" + query.Replace("TuNgay=", "TuNgay=x")).StatusCode);
+            var badDate = Api.Send(HttpMethod.Get, "api/EHR/GetDanhSachNhapVien" + query.Replace("TuNgay=", "TuNgay=x"));
+            Assert.Equal(HttpStatusCode.BadRequest, badDate.StatusCode);
+            Assert.DoesNotContain("StackTrace", badDate.Content.ReadAsStringAsync().Result);
         }
 
         private static int Rows(string table, string id)

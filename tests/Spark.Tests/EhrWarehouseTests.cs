@@ -13,14 +13,17 @@ namespace Spark.Tests
     {
         private const string App = "DWH-TESTS";
 
-        private static BsonDocument Khoa(string doiTuong) => new BsonDocument
+        private static BsonDocument Khoa(string doiTuong, params long[] visits) => new BsonDocument
         {
             { "DoiTuongVaoVien", doiTuong == null ? BsonNull.Value : (BsonValue)doiTuong },
-            { "DieuTriPhongKham", new BsonArray() }
+            { "DieuTriPhongKham", new BsonArray(visits.Select(v => new BsonDocument("ThoiGianTiepDon", v))) }
         };
 
         private static HttpResponseMessage Admissions(string tuNgay, string denNgay, string token) =>
             Api.Send(HttpMethod.Get, $"api/EHR/GetDanhSachNhapVien?token={token}&ApplicationCode={App}&MaTinhThanhSoYTe=&MaTinh=&MaCSKCB=&TuNgay={tuNgay}&DenNgay={denNgay}");
+
+        private static HttpResponseMessage Visits(string day) =>
+            Api.Send(HttpMethod.Get, $"api/EHR/GetHoatDongKhamBenh?token={Tokens.List(App)}&ApplicationCode={App}&MaTinhThanhSoYTe=&MaTinh=&MaCSKCB=&TuNgay={day}&DenNgay={day}");
 
         [Fact]
         public void GetDanhSachNhapVien_CountsInpatientsOfTheRangeByTheFirstDepartmentsPayer()
@@ -41,6 +44,19 @@ namespace Spark.Tests
             Assert.Equal(HttpStatusCode.OK, response.StatusCode);
             Assert.Equal(new[] { "BHYT Nam 2", "Dịch vụ Nữ 1" }, JArray.Parse(response.Content.ReadAsStringAsync().Result)
                 .Where(r => (string)r["MaCSKCB"] == clinic).Select(r => $"{r["DoiTuong"]} {r["GioiTinh"]} {r["SoLuong"]}").OrderBy(r => r));
+        }
+
+        [Fact]
+        public void TheReports_AnswerARecordTheyCannotRead_With500()
+        {
+            // A record without its sex, on a day of its own.
+            EhrData.Mongo(Settings.DWHDatabase).GetCollection("p_thongtindieutri_new").Insert(new BsonDocument
+            {
+                { "MaCSKCB", EhrData.Code() }, { "GioiTinh", BsonNull.Value }, { "LoaiBenhAn", "Nội trú" }, { "NgayVaoVien", 18470315090000 },
+                { "DieuTriKhoa", new BsonArray { Khoa("BHYT", 18470315090000) } }
+            });
+            Assert.Equal(HttpStatusCode.InternalServerError, Visits("15/03/1847").StatusCode);
+            Assert.Equal(HttpStatusCode.InternalServerError, Admissions("15/03/1847", "15/03/1847", Tokens.List(App)).StatusCode);
         }
 
         [Fact]
