@@ -175,10 +175,9 @@ namespace Spark.Controllers
                                 var lstkhoa = item.DieuTriKhoa;
                                 if (lstkhoa != null && lstkhoa.Count > 0)
                                 {
-                                    // Only the first department with a non-empty clinic list is
-                                    // counted; the break after its loop ends the walk. Every
-                                    // clinic entry in that department adds one, whatever its
-                                    // reception time.
+                                    // Every department is walked. Each clinic entry whose
+                                    // reception time is inside the range adds one; the others
+                                    // are skipped.
                                     foreach (var makhoa in lstkhoa)
                                     {
                                         var lstphongkham = makhoa.DieuTriPhongKham;
@@ -186,10 +185,11 @@ namespace Spark.Controllers
                                         {
                                             foreach (var phongkham in lstphongkham)
                                             {
+                                                if (!(phongkham.ThoiGianTiepDon >= timetungayld && phongkham.ThoiGianTiepDon <= timedenngayld)) continue;
                                                 // Payer type is BHYT only for a case-insensitive
                                                 // "BHYT". Any other value, empty or null gives "Dịch
-                                                // vụ". It is set again on each entry, but from the
-                                                // same department, so it does not change.
+                                                // vụ". It is set again on each counted entry, from
+                                                // that entry's department.
                                                 if (!makhoa.DoiTuongVaoVien.IsNullOrEmpty())
                                                 {
                                                     if (makhoa.DoiTuongVaoVien.ToUpper() == "BHYT") hdkb.DoiTuong = "BHYT";
@@ -207,7 +207,6 @@ namespace Spark.Controllers
 
                                                 hdkb.SoLuong = hdkb.SoLuong + 1;
                                             }
-                                            break;
                                         }
                                     }
                                 }
@@ -422,7 +421,7 @@ namespace Spark.Controllers
                         {
                             dt = new List<HoatDongKhamBenh>();
                             // Each admitted record counts once at most, unlike the outpatient
-                            // count, which counts every clinic entry.
+                            // count, which counts every clinic entry of the range.
                             foreach (var item in lstThongtinDieutri)
                             {
                                 HoatDongKhamBenh hdkb = new HoatDongKhamBenh();

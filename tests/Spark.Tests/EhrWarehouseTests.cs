@@ -47,6 +47,19 @@ namespace Spark.Tests
         }
 
         [Fact]
+        public void GetHoatDongKhamBenh_CountsTheVisitsOfTheRange_InEveryDepartment()
+        {
+            var clinic = EhrData.Code();
+            EhrData.Mongo(Settings.DWHDatabase).GetCollection("p_thongtindieutri_new").Insert(new BsonDocument
+            {
+                { "MaCSKCB", clinic }, { "TenCSKCB", "Bệnh viện thử" }, { "GioiTinh", "Nam" }, { "LoaiBenhAn", "Ngoại trú" },
+                { "DieuTriKhoa", new BsonArray { Khoa("BHYT", 18480314090000), Khoa("BHYT", 18480315090000, 18480315100000) } }
+            });
+            var row = JArray.Parse(Visits("15/03/1848").Content.ReadAsStringAsync().Result).Single(r => (string)r["MaCSKCB"] == clinic);
+            Assert.Equal(2m, (decimal)row["SoLuong"]);
+        }
+
+        [Fact]
         public void TheReports_AnswerARecordTheyCannotRead_With500()
         {
             // A record without its sex, on a day of its own.
