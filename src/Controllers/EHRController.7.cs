@@ -196,10 +196,6 @@ namespace Spark.Controllers
                     this.LogError(ex);
                     throw ex;
                 }
-                // nguoinhap gets "-token:" and the caller's token appended, so the token is stored
-                // in the record. Each save adds the suffix again to whatever value is already
-                // there.
-                data.nguoinhap = data.nguoinhap + "-token:" + token;
                 // nguonnhaplieu is always set to 1 for records saved through these endpoints.
                 data.nguonnhaplieu = 1;
                 // Unlike the list sections, the birth data is saved as a single object, not as a
@@ -254,7 +250,7 @@ namespace Spark.Controllers
                     MO_TA = x.MO_TA,
                     TAN_SUAT = x.TAN_SUAT,
                     YTSK_Id = x.YTSK_Id,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -305,7 +301,7 @@ namespace Spark.Controllers
                     HSSK_Id = x.HSSK_Id,
                     KTAT_Id = x.KTAT_Id,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -349,11 +345,9 @@ namespace Spark.Controllers
             }
             try
             {
-                // These entity objects are changed in place before saving, so the caller's objects
-                // carry the token suffix afterwards.
+                // These entity objects are changed in place before saving.
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
 
@@ -396,7 +390,6 @@ namespace Spark.Controllers
             }
             try
             {
-                data.nguoinhap = data.nguoinhap + "-token:" + token;
                 data.nguonnhaplieu = 1;
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
             }
@@ -440,7 +433,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
 
@@ -491,7 +483,7 @@ namespace Spark.Controllers
                     DIUNG_Id = x.DIUNG_Id,
                     HSSK_Id = x.HSSK_Id,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -542,7 +534,7 @@ namespace Spark.Controllers
                     DIUNG_Id = x.DIUNG_Id,
                     MOTA = x.MOTA,
                     NGUOI_MAC = x.NGUOI_MAC,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -594,7 +586,7 @@ namespace Spark.Controllers
                     LBENH_CN_Id = x.LBENH_CN_Id,
                     MAC_BENH = x.MAC_BENH,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -640,7 +632,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
@@ -691,7 +682,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);

@@ -63,8 +63,9 @@ namespace PHR.DataAccess.ADO
 
         /// <summary>
         /// Inserts, in one transaction, one row per part that has a HOSOSUCKHOEID: a new ID, the
-        /// HOSOSUCKHOEID, each text field (a block's as BLOCK_FIELD), who sent it, by which API and
-        /// when. Answers the new ids, or null when the province has no PHR database.
+        /// HOSOSUCKHOEID, each text field (a block's as BLOCK_FIELD), who sent it (the start of
+        /// its token), by which API and when. Answers the new ids, or null when the province has
+        /// no PHR database.
         /// </summary>
         protected async Task<List<string>> InsertAsync(string ApplicationCode, string MaTinhThanhSoYTe, string token, string apiName,
             params (string Table, string HOSOSUCKHOEID, object Part)[] rows)
@@ -87,7 +88,8 @@ namespace PHR.DataAccess.ADO
                         var columns = new Dictionary<string, object> { ["ID"] = id, ["HOSOSUCKHOEID"] = row.HOSOSUCKHOEID };
                         Fields(row.Part, "", columns);
                         columns["ApplicationCode"] = ApplicationCode;
-                        columns["nguoinhap"] = token;
+                        // The sender's token is kept only masked, as the tracking entries keep it.
+                        columns["nguoinhap"] = string.IsNullOrEmpty(token) || token.Length <= 4 ? "***" : token.Substring(0, 4) + "***";
                         columns["api"] = apiName;
                         columns["ngaynhap"] = DateTime.Now;
                         using (var command = connection.CreateCommand())

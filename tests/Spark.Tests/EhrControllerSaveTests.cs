@@ -27,7 +27,7 @@ namespace Spark.Tests
             {
                 ("SaveHSSK_CN", Record(id, code)),
                 ("SaveHSSK_TT_LUC_SINH", new { HSSK_Id = id }),
-                ("SaveHSSK_YTSK", new[] { new { HSSK_Id = id, YTSK_Id = 1, DA_BO = false, MO_TA = "Hút thuốc" } }),
+                ("SaveHSSK_YTSK", new[] { new { HSSK_Id = id, YTSK_Id = 1, DA_BO = false, MO_TA = "Hút thuốc", nguoinhap = "NV01" } }),
                 ("SaveHSSK_KTAT", new[] { new { HSSK_Id = id, KTAT_Id = 2, MOTA = "Cận thị" } }),
                 ("SaveHSSK_PTHUAT", new[] { new { HSSK_Id = id } }),
                 ("SaveHSSK_SKSS", new { HSSK_Id = id }),
@@ -45,6 +45,7 @@ namespace Spark.Tests
             using (var phr = EhrData.Open("PHR"))
             {
                 Assert.Equal(code, phr.HSSK_CN.Single(x => x.HSSK_Id == id).COS_MATHE_DANGKY);
+                Assert.Equal("NV01", phr.HSSK_YTSK.Single(x => x.HSSK_Id == id).nguoinhap);
                 Assert.Equal(new[] { 1, 1, 1, 1, 1, 3, 1, 1, 1, 1 }, new[]
                 {
                     phr.HSSK_TT_LUC_SINH.Count(x => x.HSSK_Id == id), phr.HSSK_YTSK.Count(x => x.HSSK_Id == id), phr.HSSK_KTAT.Count(x => x.HSSK_Id == id),

@@ -28,7 +28,7 @@ namespace Spark.Tests
             var ids = await Layer.PHRDHTH_HSSK_TT_LUC_SINH.InsertHSSK_TT_LUC_SINHSAsync(new EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH(),
                 new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record, KETQUAAPGAR5P = "9" }, App, null, "token-1", "API");
             using (var db = EhrData.Open("PHR"))
-                Assert.Equal("9", db.Database.SqlQuery<string>("select KETQUAAPGAR5P from DHTH_HSSK_TT_LUC_SINH where ID = {0} and HOSOSUCKHOEID = {1}", Assert.Single(ids), record).Single());
+                Assert.Equal("9 toke***", db.Database.SqlQuery<string>("select KETQUAAPGAR5P || ' ' || nguoinhap from DHTH_HSSK_TT_LUC_SINH where ID = {0} and HOSOSUCKHOEID = {1}", Assert.Single(ids), record).Single());
 
             Assert.Null(await Layer.PHRDHTH_HSSK_TT_LUC_SINH.InsertHSSK_TT_LUC_SINHSAsync(new EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH(),
                 new HSSK_TT_LUC_SINH { HOSOSUCKHOEID = record }, App, "99", "token-1", "API"));
