@@ -99,28 +99,23 @@ namespace Spark.Controllers
                 {
                     data.NguoiGiamHo.NGUON_NHAP = (int)nguonEHR;
                     var _NguoiGiamHo = data.NguoiGiamHo.Convert2HSSKCN();
+                    // A Web source is stored as EHR. The collector id comes from CreateBy,
+                    // which must hold a Guid string or the Guid constructor throws.
+                    if (nguonEHR == EHR.DataService.NguonEHR.Web)
+                    {
+                        _NguoiGiamHo.UserID_thuthap = new Guid(_NguoiGiamHo.CreateBy);
+                        _NguoiGiamHo.NGUON_NHAP = 0;
+                    }
                     // The guardian is saved first, in its own context, so the person record can
                     // refer to the guardian row the database returns.
                     var NguoiGiamHo_Res = this.SaveHSSK(_NguoiGiamHo, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe) as List<HSSK_CN>;
                     if (NguoiGiamHo_Res != null && NguoiGiamHo_Res.Count > 0)
                     {
                         NguoiGiamHo = NguoiGiamHo_Res.FirstOrDefault();
-                        // A Web source is stored as EHR. The collector id comes from CreateBy,
-                        // which must hold a Guid string or the Guid constructor throws.
-                        if (nguonEHR == EHR.DataService.NguonEHR.Web)
-                        {
-                            // Changing nguonEHR here also changes the later check, so for a Web
-                            // caller with a guardian, the person branch below is skipped and the
-                            // person record keeps NGUON_NHAP as set from data.
-                            nguonEHR = EHR.DataService.NguonEHR.EHR;
-                            NguoiGiamHo.UserID_thuthap = new Guid(NguoiGiamHo.CreateBy);
-                            NguoiGiamHo.NGUON_NHAP = 0;
-                        }
                     }
                 }
                 var hssk_cn = data.Convert2HSSKCN();
-                // This branch runs only if the guardian step did not already change the source,
-                // which happens when there is no guardian or the guardian save returned nothing.
+                // The person of a Web source is stored as EHR the same way.
                 if (nguonEHR == EHR.DataService.NguonEHR.Web)
                 {
                     nguonEHR = EHR.DataService.NguonEHR.EHR;
