@@ -240,36 +240,25 @@ namespace Spark.Controllers
 
             HttpContext context = HttpContext.Current;
 
-            string ipAddress = context.Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
-            if (!string.IsNullOrEmpty(ipAddress))
+            // The address of the connection itself: an X-Forwarded-For header is whatever the
+            // client sets.
+            string ipAddress = context.Request.ServerVariables["REMOTE_ADDR"];
+            if (ipAddress.IsNotNullAndNotEmpty())
             {
-                string[] addresses = ipAddress.Split(',');
-                if (addresses.Length != 0)
-                {
-                    return addresses[0];
-                }
+                return ipAddress;
             }
-            else
+            if (request.Properties.ContainsKey("MS_HttpContext"))
             {
-                ipAddress = context.Request.ServerVariables["REMOTE_ADDR"];
-                if (ipAddress.IsNotNullAndNotEmpty())
-                {
-                    return ipAddress;
-                }
-                if (request.Properties.ContainsKey("MS_HttpContext"))
-                {
-                    return ((HttpContextWrapper)request.Properties["MS_HttpContext"]).Request.UserHostAddress;
-                }
-                if (request.Properties.ContainsKey(RemoteEndpointMessageProperty.Name))
-                {
-                    RemoteEndpointMessageProperty prop = (RemoteEndpointMessageProperty)request.Properties[RemoteEndpointMessageProperty.Name];
-                    return prop.Address;
-                }
-                if (HttpContext.Current != null)
-                {
-                    return HttpContext.Current.Request.UserHostAddress;
-                }
-
+                return ((HttpContextWrapper)request.Properties["MS_HttpContext"]).Request.UserHostAddress;
+            }
+            if (request.Properties.ContainsKey(RemoteEndpointMessageProperty.Name))
+            {
+                RemoteEndpointMessageProperty prop = (RemoteEndpointMessageProperty)request.Properties[RemoteEndpointMessageProperty.Name];
+                return prop.Address;
+            }
+            if (HttpContext.Current != null)
+            {
+                return HttpContext.Current.Request.UserHostAddress;
             }
 
             return "";
