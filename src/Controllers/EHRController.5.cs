@@ -182,6 +182,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
             finally
             {
