@@ -158,14 +158,14 @@ namespace Spark.Controllers
                     Exception ex = new Exception("Không lấy được thông tinh database của tỉnh: " + MaTinhThanhSoYTe);
                     ExceptionExtend.LogError(this, ex);
                     ExceptionExtend.LogError(this, JsonConvert.SerializeObject(BoHanhChinhTimKiem));
-                    return null;
+                    return new Output() { Message = ex.Message, Error = ex, Success = false };
                 }
             }
             catch (Exception ex)
             {
                 ExceptionExtend.LogError(this, ex);
                 ExceptionExtend.LogError(this, JsonConvert.SerializeObject(BoHanhChinhTimKiem));
-                return null;
+                return new Output() { Message = "Lỗi phát sinh", Error = new Exception(ex.Message), Success = false };
             }
             finally
             {
@@ -312,14 +312,14 @@ namespace Spark.Controllers
                     Exception ex = new Exception("Không lấy được thông tinh database PHR");
                     ExceptionExtend.LogError(this, ex);
                     ExceptionExtend.LogError(this, JsonConvert.SerializeObject(BoHanhChinhTimKiem));
-                    return null;
+                    return new Output() { Message = ex.Message, Error = ex, Success = false };
                 }
             }
             catch (Exception ex)
             {
                 ExceptionExtend.LogError(this, ex);
                 ExceptionExtend.LogError(this, JsonConvert.SerializeObject(BoHanhChinhTimKiem));
-                return null;
+                return new Output() { Message = "Lỗi phát sinh", Error = new Exception(ex.Message), Success = false };
             }
             finally
             {

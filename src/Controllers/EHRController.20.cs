@@ -124,7 +124,8 @@ namespace Spark.Controllers
                 exx = e1;
                 this.LogError(exx, 6631);
             }
-            return null;
+            // Only reached when the catch block has run: 500 with the exception's message.
+            return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, exx.Message));
         }
 
         /// <summary>

@@ -191,7 +191,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-                return null;
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
             finally
             {
@@ -241,8 +241,8 @@ namespace Spark.Controllers
             if (!TokenIsValid(token, ApplicationCode))
             {
                 var errDesc = new Exception("token không hợp lệ");
-                // The token check sits outside the try, so this exception reaches the caller. An
-                // empty ID, by contrast, is caught below and returns null.
+                // The token check sits outside the try, so this exception reaches the caller
+                // unlogged. An empty ID, by contrast, is logged by the catch below.
                 throw errDesc;
             }
             try
@@ -274,10 +274,10 @@ namespace Spark.Controllers
             }
             catch (Exception ex)
             {
-                // Any failure, including an empty ID, is only logged, and the caller receives
-                // null.
+                // Any failure, including an empty ID, is logged and answered with 500 and its
+                // message.
                 this.LogError(ex);
-
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
             return null;
         }
@@ -320,7 +320,7 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 this.LogError(ex);
-
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
             return null;
         }

@@ -417,8 +417,7 @@ namespace Spark.Controllers
 
         internal IList SaveHSSK_VANDE_KHAC(string token, string ApplicationCode, List<HSSK_VANDE_KHAC> data, EHR.DataService.NguonEHR nguonEHR = NguonEHR.PHR, string MaTinhThanhSoYTe = null)
         {
-            // Only null is rejected here. An empty list is passed on to the save.
-            if (data == null)
+            if (data == null || data.Count == 0)
             {
                 var ex = new Exception("Data is null");
                 this.LogError(ex);
