@@ -124,7 +124,8 @@ namespace Spark.Controllers
                 exx = e1;
                 this.LogError(exx, 6631);
             }
-            return null;
+            // Only reached when the catch block has run: 500 with the exception's message.
+            return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, exx.Message));
         }
 
         /// <summary>
@@ -162,9 +163,9 @@ namespace Spark.Controllers
             {
                 exx = e1;
                 this.LogError(exx, 6776);
-                // Here a failed lookup is answered with 400 and the exception as the body, the
-                // same way as a rejected token. Callers cannot tell the two apart by status alone.
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exx));
+                // Here a failed lookup is answered with 400 and the exception's message, the same
+                // way as a rejected token. Callers cannot tell the two apart by status alone.
+                return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, exx.Message));
             }
         }
 

@@ -99,28 +99,23 @@ namespace Spark.Controllers
                 {
                     data.NguoiGiamHo.NGUON_NHAP = (int)nguonEHR;
                     var _NguoiGiamHo = data.NguoiGiamHo.Convert2HSSKCN();
+                    // A Web source is stored as EHR. The collector id comes from CreateBy,
+                    // which must hold a Guid string or the Guid constructor throws.
+                    if (nguonEHR == EHR.DataService.NguonEHR.Web)
+                    {
+                        _NguoiGiamHo.UserID_thuthap = new Guid(_NguoiGiamHo.CreateBy);
+                        _NguoiGiamHo.NGUON_NHAP = 0;
+                    }
                     // The guardian is saved first, in its own context, so the person record can
                     // refer to the guardian row the database returns.
                     var NguoiGiamHo_Res = this.SaveHSSK(_NguoiGiamHo, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe) as List<HSSK_CN>;
                     if (NguoiGiamHo_Res != null && NguoiGiamHo_Res.Count > 0)
                     {
                         NguoiGiamHo = NguoiGiamHo_Res.FirstOrDefault();
-                        // A Web source is stored as EHR. The collector id comes from CreateBy,
-                        // which must hold a Guid string or the Guid constructor throws.
-                        if (nguonEHR == EHR.DataService.NguonEHR.Web)
-                        {
-                            // Changing nguonEHR here also changes the later check, so for a Web
-                            // caller with a guardian, the person branch below is skipped and the
-                            // person record keeps NGUON_NHAP as set from data.
-                            nguonEHR = EHR.DataService.NguonEHR.EHR;
-                            NguoiGiamHo.UserID_thuthap = new Guid(NguoiGiamHo.CreateBy);
-                            NguoiGiamHo.NGUON_NHAP = 0;
-                        }
                     }
                 }
                 var hssk_cn = data.Convert2HSSKCN();
-                // This branch runs only if the guardian step did not already change the source,
-                // which happens when there is no guardian or the guardian save returned nothing.
+                // The person of a Web source is stored as EHR the same way.
                 if (nguonEHR == EHR.DataService.NguonEHR.Web)
                 {
                     nguonEHR = EHR.DataService.NguonEHR.EHR;
@@ -196,10 +191,6 @@ namespace Spark.Controllers
                     this.LogError(ex);
                     throw ex;
                 }
-                // nguoinhap gets "-token:" and the caller's token appended, so the token is stored
-                // in the record. Each save adds the suffix again to whatever value is already
-                // there.
-                data.nguoinhap = data.nguoinhap + "-token:" + token;
                 // nguonnhaplieu is always set to 1 for records saved through these endpoints.
                 data.nguonnhaplieu = 1;
                 // Unlike the list sections, the birth data is saved as a single object, not as a
@@ -254,7 +245,7 @@ namespace Spark.Controllers
                     MO_TA = x.MO_TA,
                     TAN_SUAT = x.TAN_SUAT,
                     YTSK_Id = x.YTSK_Id,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -305,7 +296,7 @@ namespace Spark.Controllers
                     HSSK_Id = x.HSSK_Id,
                     KTAT_Id = x.KTAT_Id,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -349,11 +340,9 @@ namespace Spark.Controllers
             }
             try
             {
-                // These entity objects are changed in place before saving, so the caller's objects
-                // carry the token suffix afterwards.
+                // These entity objects are changed in place before saving.
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
 
@@ -396,7 +385,6 @@ namespace Spark.Controllers
             }
             try
             {
-                data.nguoinhap = data.nguoinhap + "-token:" + token;
                 data.nguonnhaplieu = 1;
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
             }
@@ -429,8 +417,7 @@ namespace Spark.Controllers
 
         internal IList SaveHSSK_VANDE_KHAC(string token, string ApplicationCode, List<HSSK_VANDE_KHAC> data, EHR.DataService.NguonEHR nguonEHR = NguonEHR.PHR, string MaTinhThanhSoYTe = null)
         {
-            // Only null is rejected here. An empty list is passed on to the save.
-            if (data == null)
+            if (data == null || data.Count == 0)
             {
                 var ex = new Exception("Data is null");
                 this.LogError(ex);
@@ -440,7 +427,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
 
@@ -491,7 +477,7 @@ namespace Spark.Controllers
                     DIUNG_Id = x.DIUNG_Id,
                     HSSK_Id = x.HSSK_Id,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -542,7 +528,7 @@ namespace Spark.Controllers
                     DIUNG_Id = x.DIUNG_Id,
                     MOTA = x.MOTA,
                     NGUOI_MAC = x.NGUOI_MAC,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -594,7 +580,7 @@ namespace Spark.Controllers
                     LBENH_CN_Id = x.LBENH_CN_Id,
                     MAC_BENH = x.MAC_BENH,
                     MOTA = x.MOTA,
-                    nguoinhap = x.nguoinhap + "-token:" + token,
+                    nguoinhap = x.nguoinhap,
                     nguonnhaplieu = 1,
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
@@ -640,7 +626,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
@@ -691,7 +676,6 @@ namespace Spark.Controllers
             {
                 foreach (var item in data)
                 {
-                    item.nguoinhap = item.nguoinhap + "-token:" + token;
                     item.nguonnhaplieu = 1;
                 }
                 return SaveHSSK(data, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);

@@ -27,7 +27,7 @@ namespace Spark.Tests
             {
                 ("SaveHSSK_CN", Record(id, code)),
                 ("SaveHSSK_TT_LUC_SINH", new { HSSK_Id = id }),
-                ("SaveHSSK_YTSK", new[] { new { HSSK_Id = id, YTSK_Id = 1, DA_BO = false, MO_TA = "Hút thuốc" } }),
+                ("SaveHSSK_YTSK", new[] { new { HSSK_Id = id, YTSK_Id = 1, DA_BO = false, MO_TA = "Hút thuốc", nguoinhap = "NV01" } }),
                 ("SaveHSSK_KTAT", new[] { new { HSSK_Id = id, KTAT_Id = 2, MOTA = "Cận thị" } }),
                 ("SaveHSSK_PTHUAT", new[] { new { HSSK_Id = id } }),
                 ("SaveHSSK_SKSS", new { HSSK_Id = id }),
@@ -45,6 +45,7 @@ namespace Spark.Tests
             using (var phr = EhrData.Open("PHR"))
             {
                 Assert.Equal(code, phr.HSSK_CN.Single(x => x.HSSK_Id == id).COS_MATHE_DANGKY);
+                Assert.Equal("NV01", phr.HSSK_YTSK.Single(x => x.HSSK_Id == id).nguoinhap);
                 Assert.Equal(new[] { 1, 1, 1, 1, 1, 3, 1, 1, 1, 1 }, new[]
                 {
                     phr.HSSK_TT_LUC_SINH.Count(x => x.HSSK_Id == id), phr.HSSK_YTSK.Count(x => x.HSSK_Id == id), phr.HSSK_KTAT.Count(x => x.HSSK_Id == id),
@@ -115,6 +116,23 @@ namespace Spark.Tests
 
             Assert.Equal(HttpStatusCode.BadRequest, EhrData.Post("api/EHR/SaveHSSK_YTSKAsync?token=unlisted&ApplicationCode=" + App + "&MaTinhThanhSoYTe=" + EhrData.Province,
                 new[] { new { HSSK_Id = id, YTSK_Id = 16, DA_BO = false } }).StatusCode);
+        }
+
+        [Fact]
+        public void AFailingSaveOrRead_AnswersTheMessage_WithoutTheStackTrace()
+        {
+            foreach (var action in new[] { "SaveHSSK_KTATAsync", "SaveHSSK_PTHUATAsync", "SaveHSSK_BENHTATAsync" })
+            {
+                var response = EhrData.Post("api/EHR/" + action + "?token=unlisted&ApplicationCode=" + App + "&MaTinhThanhSoYTe=", new[] { new { HSSK_Id = Guid.NewGuid() } });
+                Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
+                var body = response.Content.ReadAsStringAsync().Result;
+                Assert.Contains("token không hợp lệ", body);
+                Assert.DoesNotMatch("StackTrace[A-Za-z]*\":\"", body);
+            }
+            var read = Api.Get("api/EHR/GetChiPhiTheoDotKhamChuaBenh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&Ma_CSKCB=&IDDotKhamChuaBenh=");
+            Assert.False((bool)read["Success"]);
+            Assert.Equal("IDDotKhamChuaBenh is null", (string)read["Error"]["Message"]);
+            Assert.Null((string)read["Error"]["StackTraceString"]);
         }
 
         [Fact]
