@@ -75,24 +75,18 @@ namespace Spark.Controllers
             {
                 this.Log("Start GetChiPhiByIDDotKhamChuaBenh: '" + keylog + "'", 5638, "GetChiPhiByIDDotKhamChuaBenh");
                 stopWatch.Start();
-                // Database work runs inside this unit of work, and the shared default session is
-                // reconfigured inside it.
+                // Database work runs inside this unit of work, through a session of this request
+                // alone, so a request for another facility cannot re-point it.
                 using (new MedilinkHL7.SDK.UnitOfWork())
                 {
+                    var session = new DevExpress.Xpo.Session();
                     try
                     {
-                        // The default session is shared and may still point at the previous
-                        // request's database. It is disconnected first so the new connection
-                        // string applies on the next Connect.
-                        if (DevExpress.Xpo.Session.DefaultSession.IsConnected)
-                        {
-                            DevExpress.Xpo.Session.DefaultSession.Disconnect();
-                        }
-                        DevExpress.Xpo.Session.DefaultSession.ConnectionString = DevExpress.Xpo.DB.MSSqlConnectionProvider.GetConnectionString(_EHRHost, _EHRUserID, _EHRPassword, _EHRDatabase);
-                        DevExpress.Xpo.Session.DefaultSession.Connect();
+                        session.ConnectionString = DevExpress.Xpo.DB.MSSqlConnectionProvider.GetConnectionString(_EHRHost, _EHRUserID, _EHRPassword, _EHRDatabase);
+                        session.Connect();
                         // If the connection does not come up, no query runs and the method goes on
                         // to the FHIR store with nothing collected.
-                        if (DevExpress.Xpo.Session.DefaultSession.IsConnected)
+                        if (session.IsConnected)
                         {
                             // Turns the comma list into a quoted SQL IN list. Each item loses
                             // outer quotes, has inner quotes doubled and is uppercased. Spaces are
@@ -124,8 +118,8 @@ namespace Spark.Controllers
                                 }
                                 // Rows are mapped by column name onto the persistent class, so the
                                 // select list must match its member names.
-                                var sy = DevExpress.Xpo.Session.DefaultSession.GetClassInfo<HS_DON_THUOCEHR>();
-                                var data = DevExpress.Xpo.Session.DefaultSession.GetObjectsFromQuery(sy, qr);
+                                var sy = session.GetClassInfo<HS_DON_THUOCEHR>();
+                                var data = session.GetObjectsFromQuery(sy, qr);
                                 // With no drug rows, chiPhiBenhNhan stays null here. Later
                                 // sections create it on demand.
                                 if (data != null && data.Count > 0)
@@ -305,8 +299,8 @@ namespace Spark.Controllers
                                 {
                                     qr += " and c.ma_cskcb='" + safeMaCSKCB + "'";
                                 }
-                                var sy = DevExpress.Xpo.Session.DefaultSession.GetClassInfo<HS_DICHVUEHR>();
-                                var data = DevExpress.Xpo.Session.DefaultSession.GetObjectsFromQuery(sy, qr);
+                                var sy = session.GetClassInfo<HS_DICHVUEHR>();
+                                var data = session.GetObjectsFromQuery(sy, qr);
                                 if (data != null && data.Count > 0)
                                 {
                                     // Rows with neither a service code nor a supply code fall
@@ -552,8 +546,8 @@ namespace Spark.Controllers
                                 }
                                 // The select aliases must match KQ_CLS member names, as with the
                                 // other queries.
-                                var sy = DevExpress.Xpo.Session.DefaultSession.GetClassInfo<KQ_CLS>();
-                                var data = DevExpress.Xpo.Session.DefaultSession.GetObjectsFromQuery(sy, qr);
+                                var sy = session.GetClassInfo<KQ_CLS>();
+                                var data = session.GetObjectsFromQuery(sy, qr);
                                 if (data != null && data.Count > 0)
                                 {
                                     var hS_DICHVUCLSs = data.Cast<KQ_CLS>().ToList();
@@ -777,6 +771,7 @@ namespace Spark.Controllers
                     }
                     finally
                     {
+                        session.Disconnect();
                         // Tracking runs even after a failure. If the failure happened before the
                         // codes were unquoted, the entry holds the quoted list.
                         try

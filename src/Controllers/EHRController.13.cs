@@ -97,12 +97,14 @@ namespace Spark.Controllers
                     stt.Start();
                     using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
+                        // A session of this request alone, so a request for another facility
+                        // cannot re-point it.
+                        Session session = new Session();
                         try
                         {
-                            if (Session.DefaultSession.IsConnected) Session.DefaultSession.Disconnect();
-                            Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(hostEHR, userEHR, passEHR, databaseEHR);
-                            Session.DefaultSession.Connect();
-                            if (Session.DefaultSession.IsConnected)
+                            session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(hostEHR, userEHR, passEHR, databaseEHR);
+                            session.Connect();
+                            if (session.IsConnected)
                             {
                                 IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim('\'').Replace("'", "''")));
                                 if (!IDDotKhamChuaBenh.Contains("','"))
@@ -119,8 +121,8 @@ namespace Spark.Controllers
                                 {
                                     query += " and a.ma_cskcb='" + MaCSKCB.Replace("'", "''") + "'";
                                 }
-                                DevExpress.Xpo.Metadata.XPClassInfo xPClassInfo = Session.DefaultSession.GetClassInfo<KQ_CLS_CSKCB>();
-                                ICollection ls = Session.DefaultSession.GetObjectsFromQuery(xPClassInfo, query);
+                                DevExpress.Xpo.Metadata.XPClassInfo xPClassInfo = session.GetClassInfo<KQ_CLS_CSKCB>();
+                                ICollection ls = session.GetObjectsFromQuery(xPClassInfo, query);
                                 if (ls != null && ls.Count > 0)
                                 {
                                     List<KQ_CLS_CSKCB> kqclskcbs = ls.Cast<KQ_CLS_CSKCB>().ToList();
@@ -211,6 +213,7 @@ namespace Spark.Controllers
                         }
                         finally
                         {
+                            session.Disconnect();
                             try
                             {
                                 Spark.Models.Tracking tracking = new Spark.Models.Tracking
@@ -303,12 +306,14 @@ namespace Spark.Controllers
                     stt.Start();
                     using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
+                        // A session of this request alone, so a request for another facility
+                        // cannot re-point it.
+                        Session session = new Session();
                         try
                         {
-                            if (Session.DefaultSession.IsConnected) Session.DefaultSession.Disconnect();
-                            Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(hostEHR, userEHR, passEHR, databaseEHR);
-                            Session.DefaultSession.Connect();
-                            if (Session.DefaultSession.IsConnected)
+                            session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(hostEHR, userEHR, passEHR, databaseEHR);
+                            session.Connect();
+                            if (session.IsConnected)
                             {
                                 IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim('\'').Replace("'", "''")));
                                 if (!IDDotKhamChuaBenh.Contains("','"))
@@ -325,8 +330,8 @@ namespace Spark.Controllers
                                 {
                                     query += " and a.ma_cskcb='" + MaCSKCB.Replace("'", "''") + "'";
                                 }
-                                DevExpress.Xpo.Metadata.XPClassInfo xPClassInfo = Session.DefaultSession.GetClassInfo<KQ_CLS_CSKCB>();
-                                ICollection ls = Session.DefaultSession.GetObjectsFromQuery(xPClassInfo, query);
+                                DevExpress.Xpo.Metadata.XPClassInfo xPClassInfo = session.GetClassInfo<KQ_CLS_CSKCB>();
+                                ICollection ls = session.GetObjectsFromQuery(xPClassInfo, query);
                                 if (ls != null && ls.Count > 0)
                                 {
                                     List<KQ_CLS_CSKCB> kqclskcbs = ls.Cast<KQ_CLS_CSKCB>().ToList();
@@ -350,6 +355,7 @@ namespace Spark.Controllers
                         }
                         finally
                         {
+                            session.Disconnect();
                             try
                             {
                                 Spark.Models.Tracking tracking = new Spark.Models.Tracking

@@ -42,16 +42,14 @@ namespace Spark.Controllers
                     watch.Start();
                     using (new MedilinkHL7.SDK.UnitOfWork())
                     {
+                        // Each locator's database is read through a session of this request alone.
+                        Session session = new Session();
                         try
                         {
-                            if (Session.DefaultSession.IsConnected)
-                            {
-                                Session.DefaultSession.Disconnect();
-                            }
                             string pass = Converter.Decrypt(locator.password);
-                            Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(locator.servername, locator.username, pass, locator.databasename);
-                            Session.DefaultSession.Connect();
-                            if (Session.DefaultSession.IsConnected)
+                            session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(locator.servername, locator.username, pass, locator.databasename);
+                            session.Connect();
+                            if (session.IsConnected)
                             {
                                 if (!MaDangKy.Contains("','"))
                                     MaDangKy = MaDangKy.Replace(",", @"','");
@@ -60,8 +58,8 @@ namespace Spark.Controllers
                                 if (!MaDangKy.StartsWith("'"))
                                     MaDangKy = "'" + MaDangKy + "'";
                                 string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + MaDangKy + ") or g.cos_mathe in (" + MaDangKy + "))";
-                                var classInfo = Session.DefaultSession.GetClassInfo<BHYTEHR>();
-                                var query = Session.DefaultSession.GetObjectsFromQuery(classInfo, cmd);
+                                var classInfo = session.GetClassInfo<BHYTEHR>();
+                                var query = session.GetObjectsFromQuery(classInfo, cmd);
                                 if (query != null && query.Count > 0)
                                 {
                                     var RsL = query.Cast<BHYTEHR>().ToList();
@@ -91,7 +89,7 @@ namespace Spark.Controllers
                         }
                         finally
                         {
-
+                            session.Disconnect();
                             try
                             {
                                 Tracking track = new Tracking()

@@ -80,19 +80,19 @@ namespace Spark.Controllers
                 {
                     using (UnitOfWork unitOfWork = new UnitOfWork())
                     {
+                        // The hospital's database is read through a session of this request alone,
+                        // released when the database step ends.
+                        Session session = new Session();
                         // Database errors are logged and swallowed here, so the clinical data
                         // store lookup below still runs.
                         try
                         {
-                            // DefaultSession is shared. The connection string is set only when it
-                            // is not yet connected, so an open connection is reused whatever
-                            // database it points to.
-                            if (!Session.DefaultSession.IsConnected)
+                            if (!session.IsConnected)
                             {
-                                Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(host, username, pass, dbname);
-                                Session.DefaultSession.Connect();
+                                session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(host, username, pass, dbname);
+                                session.Connect();
                             }
-                            if (Session.DefaultSession.IsConnected)
+                            if (session.IsConnected)
                             {
                                 //bắt đầu tìm kiếm
                                 #region chuẩn bị dữ liệu
@@ -130,8 +130,8 @@ left join khoa k on  d.ma_khoa=k.ma_khoa
 left join cskcb l on c.ma_cskcb=l.ma_cskcb
 where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                 #endregion
-                                var xpclassInfo = Session.DefaultSession.GetClassInfo<EncounterEHR>();
-                                var encounterEHRs = Session.DefaultSession.GetObjectsFromQuery(xpclassInfo, sql);
+                                var xpclassInfo = session.GetClassInfo<EncounterEHR>();
+                                var encounterEHRs = session.GetObjectsFromQuery(xpclassInfo, sql);
                                 if (encounterEHRs != null && encounterEHRs.Count > 0)
                                 {
                                     List<EncounterEHR> encounterEHRs_ = encounterEHRs.Cast<EncounterEHR>().ToList();
@@ -419,6 +419,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                             }
                         }
                         catch (Exception ex) { this.LogError(ex); }
+                        finally { session.Disconnect(); }
                     }
                 }
 

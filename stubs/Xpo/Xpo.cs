@@ -1,7 +1,8 @@
 // Stand-in for DevExpress XPO (DevExpress.Xpo, .Metadata, .DB), which no registry serves: only the
-// members the code calls. The default session runs raw SQL through the ADO.NET factory registered
-// as System.Data.SqlClient and fills one object per row, matching each column to the persistent
-// member of the same name, case aside, or, where no member has its name, to the member at its place.
+// members the code calls. A session (a new one, or the default) runs raw SQL through the ADO.NET
+// factory registered as System.Data.SqlClient and fills one object per row, matching each column
+// to the persistent member of the same name, case aside, or, where no member has its name, to the
+// member at its place.
 using System;
 using System.Collections;
 using System.Collections.Generic;
