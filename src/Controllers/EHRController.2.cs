@@ -24,8 +24,7 @@ namespace Spark.Controllers
         #region api/EHR/GetDotVaoVienByMaDangKy
 
         [Description("Lấy chi phí của bệnh nhân theo mã số đăng ký")]
-        [HttpGet]
-        [System.Web.Http.Route("api/EHR/GetDotVaoVienByMaDangKy")]
+        [NonAction]
         public CacLanVaoVien GetDotVaoVienByMaDangKy([FromUri] string MaDangKy)
         {
             CacLanVaoVien rs = null;
