@@ -50,13 +50,15 @@ namespace Spark.Controllers
                             session.Connect();
                             if (session.IsConnected)
                             {
-                                if (!MaDangKy.Contains("','"))
-                                    MaDangKy = MaDangKy.Replace(",", @"','");
-                                MaDangKy = MaDangKy.Trim('\'').ToUpper();
-                                MaDangKy = string.Join("','", MaDangKy.Split(new[] { "','" }, StringSplitOptions.None).Select(v => v.Replace("'", "''")));
-                                if (!MaDangKy.StartsWith("'"))
-                                    MaDangKy = "'" + MaDangKy + "'";
-                                string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + MaDangKy + ") or g.cos_mathe in (" + MaDangKy + "))";
+                                // The codes as a quoted SQL list, built afresh for each locator.
+                                string maDangKy = MaDangKy;
+                                if (!maDangKy.Contains("','"))
+                                    maDangKy = maDangKy.Replace(",", @"','");
+                                maDangKy = maDangKy.Trim('\'').ToUpper();
+                                maDangKy = string.Join("','", maDangKy.Split(new[] { "','" }, StringSplitOptions.None).Select(v => v.Replace("'", "''")));
+                                if (!maDangKy.StartsWith("'"))
+                                    maDangKy = "'" + maDangKy + "'";
+                                string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + maDangKy + ") or g.cos_mathe in (" + maDangKy + "))";
                                 var classInfo = session.GetClassInfo<BHYTEHR>();
                                 var query = session.GetObjectsFromQuery(classInfo, cmd);
                                 if (query != null && query.Count > 0)
@@ -71,8 +73,10 @@ namespace Spark.Controllers
                                         var value = GetDotVaoVienByMaBenhNhan(mer.ma_cskcb, mer.ma_bn);
                                         if (rs == null)
                                             rs = value;
-                                        else
+                                        else if (value?.ThongTinVaoVien != null)
                                         {
+                                            if (rs.ThongTinVaoVien == null)
+                                                rs.ThongTinVaoVien = new List<ThongTinVaoVien>();
                                             rs.ThongTinVaoVien.AddRange(value.ThongTinVaoVien);
                                         }
                                     }
