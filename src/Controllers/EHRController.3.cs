@@ -152,11 +152,10 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         string ngaysinh = item.nam_sinh + "";
                                         // Uses a full date only when day and month are both
                                         // non-zero. Example: year 1980, month 5, day 7 gives
-                                        // "1980-5-7"; with day 0 it gives "1980". Parts are not
-                                        // zero-padded.
+                                        // "1980-05-07"; with day 0 it gives "1980".
                                         if (item.ngay_sinh.ToString() != "" && item.thang_sinh.ToString() != "" && item.ngay_sinh.ToString() != "0" && item.thang_sinh.ToString() != "0")
                                         {
-                                            ngaysinh = $"{item.nam_sinh}-{item.thang_sinh}-{item.ngay_sinh}";
+                                            ngaysinh = $"{item.nam_sinh}-{item.thang_sinh:00}-{item.ngay_sinh:00}";
                                         }
                                         var pt = new Hl7.Fhir.Model.Patient()
                                         {
