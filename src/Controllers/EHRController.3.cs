@@ -103,8 +103,8 @@ namespace Spark.Controllers
                                     MaBenhNhan = MaBenhNhan.Replace(",", "','");
                                 }
                                 // From here on MaBenhNhan is uppercased and wrapped in single
-                                // quotes. The Patient Id and its identifiers below carry this
-                                // quoted form, for example "'BN1','BN2'".
+                                // quotes, for example "'BN1','BN2'". The Patient and its
+                                // identifiers below take the bare codes.
                                 MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' }).ToUpper();
                                 if (!MaBenhNhan.StartsWith("'"))
                                 {
@@ -157,10 +157,12 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         {
                                             ngaysinh = $"{item.nam_sinh}-{item.thang_sinh:00}-{item.ngay_sinh:00}";
                                         }
+                                        // The Id is the newest row's patient code; each code asked
+                                        // for is an identifier of its own.
                                         var pt = new Hl7.Fhir.Model.Patient()
                                         {
-                                            Id = MaBenhNhan,
-                                            Identifier = new List<Identifier>() { new Identifier() { Value = MaBenhNhan }, new Identifier() { Value = MaBenhVien } },
+                                            Id = item.ma_bn,
+                                            Identifier = MaBenhNhan.Trim(new[] { '\'' }).Split(new[] { "','" }, StringSplitOptions.None).Select(x => new Identifier() { Value = x }).Append(new Identifier() { Value = MaBenhVien }).ToList(),
                                             Name = new List<HumanName>() { new HumanName() { Family = lastname, Given = new string[] { $"{firstname.Trim() + " " + cmt.Trim()}".Trim() } } },
                                             BirthDate = ngaysinh,
                                             Gender = (item.gioi_tinh.ToString() == "1" ? Hl7.Fhir.Model.AdministrativeGender.Male : Hl7.Fhir.Model.AdministrativeGender.Female)
@@ -178,7 +180,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                 {
                                                     // Duplicates are detected by substring. A value
                                                     // contained in an existing identifier, for example
-                                                    // "BN1" inside "'BN1'", is not added again.
+                                                    // "BN1" inside "XBN1", is not added again.
                                                     if (!ptFromBenhVien.Identifier.Any(x => x.Value.Contains(_temp)))
                                                     {
                                                         ptFromBenhVien.Identifier.Add(new Identifier() { Value = _temp });
@@ -264,15 +266,14 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                     }
                                                 }
                                             };
-                                            // The reference is built from the patient Id, that is,
-                                            // the quoted code form.
+                                            // The reference is built from the patient Id.
                                             enc.Subject = ptFromBenhVien?.GetResourceReference();
                                             var enc_ = enc;
-                                            // Identifiers are the patient code, the hospital code
-                                            // and the Encounter Id, followed by any further
+                                            // Identifiers are the row's patient code, the hospital
+                                            // code and the Encounter Id, followed by any further
                                             // patient identifiers not already matched by
                                             // substring.
-                                            enc_.Identifier = new List<Identifier>() { new Identifier() { Value = MaBenhNhan }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
+                                            enc_.Identifier = new List<Identifier>() { new Identifier() { Value = item_.ma_bn }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
                                             foreach (var item2 in ptFromBenhVien.Identifier)
                                             {
                                                 if (!enc_.Identifier.Any(x => x.Value.Contains(item2.Value)))
@@ -422,10 +423,10 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                     }
                 }
 
-                // Strips the wrapping quotes so the store search uses bare codes. Inner "','"
-                // separators of a multi-code input remain.
+                // Strips the wrapping quotes so the store search uses bare codes. Several codes
+                // become one comma list, which the search takes as any one of them.
                 MaBenhVien = MaBenhVien.Trim(new[] { '\'' });
-                MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' });
+                MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' }).Replace("','", ",");
                 // Paging offset for the store searches, taken from the "start" query parameter;
                 // defaults to 0.
                 int start = FhirParameterParser.ParseIntParameter(Request.GetParameter("start")) ?? 0;
