@@ -483,11 +483,11 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                     // Encounters without a readable location are not added.
                                     foreach (var item_ in item.Location)
                                     {
-                                        if (item_.Location != null)
+                                        if (item_.Location?.Reference != null)
                                         {
-                                            var location = item_.Location.Reference;
-                                            // Treats the location reference string as the Location
-                                            // id for the key.
+                                            // The Location id is the reference's last part:
+                                            // "Location/K01" gives "K01".
+                                            var location = new ResourceIdentity(item_.Location.Reference).Id;
                                             var key = Key.Create(Hl7.Fhir.Model.ResourceType.Location.GetLiteral(), location);
                                             var stuff = new ConditionalHeaderParameters(Request);
                                             fRepsone = _fhirService.Read(key, stuff);
