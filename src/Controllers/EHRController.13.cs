@@ -116,7 +116,7 @@ namespace Spark.Controllers
                                 {
                                     IDDotKhamChuaBenh = "'" + IDDotKhamChuaBenh + "'";
                                 }
-                                string query = "select d.kq_can_lamsang_id,d.hs_can_lamsang_id,d.ma_ketqua,d.ten_ketqua,d.gia_tri,d.chi_so_an_toan, d.don_vi_tinh, c.ngay_kq, c.ket_luan, c.mo_ta, c.ma_bac_si, c.ten_bac_si, c.ma_xetnghiem, c.ten_xetnghiem, a.ma_cskcb, a.ma_lk from HS_KHAMBENH a inner join HS_KHAMBENH_DT b on a.HS_Id=b.HS_Id inner join HS_CAN_LAMSANG c on b.HS_DT_Id=c.HS_DT_Id inner join KQ_CAN_LAM_SANG d on c.HS_CAN_LAMSANG_Id=d.HS_CAN_LAMSANG_Id where a.MA_LK=" + IDDotKhamChuaBenh;
+                                string query = "select d.kq_can_lamsang_id,d.hs_can_lamsang_id,d.ma_ketqua,d.ten_ketqua,d.gia_tri,d.chi_so_an_toan, d.don_vi_tinh, c.ngay_kq, c.ket_luan, c.mo_ta, c.ma_bac_si, c.ten_bac_si, c.ma_xetnghiem, c.ten_xetnghiem, a.ma_cskcb, a.ma_lk from HS_KHAMBENH a inner join HS_KHAMBENH_DT b on a.HS_Id=b.HS_Id inner join HS_CAN_LAMSANG c on b.HS_DT_Id=c.HS_DT_Id inner join KQ_CAN_LAM_SANG d on c.HS_CAN_LAMSANG_Id=d.HS_CAN_LAMSANG_Id where a.MA_LK in (" + IDDotKhamChuaBenh + ")";
                                 if (MaCSKCB.IsNotNullAndNotEmpty())
                                 {
                                     query += " and a.ma_cskcb='" + MaCSKCB.Replace("'", "''") + "'";
@@ -325,7 +325,7 @@ namespace Spark.Controllers
                                 {
                                     IDDotKhamChuaBenh = "'" + IDDotKhamChuaBenh + "'";
                                 }
-                                string query = "select a.HS_Id as kq_can_lamsang_id,b.HS_DT_Id as hs_can_lamsang_id,d.MA_DICH_VU as ma_ketqua,d.ten_dichvu as ten_ketqua, null as gia_tri, null as chi_so_an_toan, c.don_vi_tinh, c.ngay_yl, null as ket_luan, null as mo_ta, c.ma_bacsi, null as ten_bac_si, null as ma_xetnghiem, null as ten_xetnghiem, a.ma_cskcb, a.ma_lk from HS_KHAMBENH a inner join HS_KHAMBENH_DT b on a.HS_Id=b.HS_Id inner join HS_DICHVU c on b.HS_DT_Id=c.HS_Id inner join DMDichVu d on c.MA_DICH_VU=d.MA_DICH_VU where a.MA_LK=" + IDDotKhamChuaBenh + " and c.ma_nhom=8";
+                                string query = "select a.HS_Id as kq_can_lamsang_id,b.HS_DT_Id as hs_can_lamsang_id,d.MA_DICH_VU as ma_ketqua,d.ten_dichvu as ten_ketqua, null as gia_tri, null as chi_so_an_toan, c.don_vi_tinh, c.ngay_yl, null as ket_luan, null as mo_ta, c.ma_bacsi, null as ten_bac_si, null as ma_xetnghiem, null as ten_xetnghiem, a.ma_cskcb, a.ma_lk from HS_KHAMBENH a inner join HS_KHAMBENH_DT b on a.HS_Id=b.HS_Id inner join HS_DICHVU c on b.HS_DT_Id=c.HS_Id inner join DMDichVu d on c.MA_DICH_VU=d.MA_DICH_VU where a.MA_LK in (" + IDDotKhamChuaBenh + ") and c.ma_nhom=8";
                                 if (MaCSKCB.IsNotNullAndNotEmpty())
                                 {
                                     query += " and a.ma_cskcb='" + MaCSKCB.Replace("'", "''") + "'";
