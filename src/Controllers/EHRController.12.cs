@@ -89,10 +89,10 @@ namespace Spark.Controllers
                         if (session.IsConnected)
                         {
                             // Turns the comma list into a quoted SQL IN list. Each item loses
-                            // outer quotes, has inner quotes doubled and is uppercased. Spaces are
-                            // kept: "ab12, cd'3" becomes "'AB12',' CD''3'". The code is
+                            // spaces and outer quotes around it, has inner quotes doubled and is
+                            // uppercased: "ab12, cd'3" becomes "'AB12','CD''3'". The code is
                             // overwritten here and restored to plain form after the three queries.
-                            IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(x => "'" + x.Trim('\'').Replace("'", "''").ToUpper() + "'"));
+                            IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(x => "'" + x.Trim().Trim('\'').Replace("'", "''").ToUpper() + "'"));
                             // The facility code is inserted inside single quotes below, so its own
                             // quotes are doubled. Null or empty is left as is because the filter
                             // is then not added.

@@ -106,7 +106,7 @@ namespace Spark.Controllers
                             session.Connect();
                             if (session.IsConnected)
                             {
-                                IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim('\'').Replace("'", "''")));
+                                IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim().Trim('\'').Replace("'", "''")));
                                 if (!IDDotKhamChuaBenh.Contains("','"))
                                 {
                                     IDDotKhamChuaBenh = IDDotKhamChuaBenh.Replace(",", "','");
@@ -315,7 +315,7 @@ namespace Spark.Controllers
                             session.Connect();
                             if (session.IsConnected)
                             {
-                                IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim('\'').Replace("'", "''")));
+                                IDDotKhamChuaBenh = string.Join(",", IDDotKhamChuaBenh.Split(',').Select(s => s.Trim().Trim('\'').Replace("'", "''")));
                                 if (!IDDotKhamChuaBenh.Contains("','"))
                                 {
                                     IDDotKhamChuaBenh = IDDotKhamChuaBenh.Replace(",", "','");
