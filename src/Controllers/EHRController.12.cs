@@ -808,15 +808,21 @@ namespace Spark.Controllers
                 // offset is used for all three searches.
                 int offset = FhirParameterParser.ParseIntParameter(Request.GetParameter("start")) ?? 0;
                 var parameters = new List<Tuple<string, string>>();
-                // Each non-empty code becomes an "identifier" search parameter. Empty items from a
-                // trailing or doubled comma are left out.
+                var nids = new List<string>();
+                // The non-empty codes make one "identifier" search parameter, a comma list that
+                // matches any one of them. Empty items from a trailing or doubled comma are left
+                // out.
                 foreach (var item in IDDotKhamChuaBenh.Split(','))
                 {
                     if (item.IsNotNullAndNotEmpty())
                     {
-                        string nid = item.Trim('\'');
-                        parameters.Add(new Tuple<string, string>("identifier", nid));
+                        string nid = item.Trim().Trim('\'');
+                        nids.Add(nid);
                     }
+                }
+                if (nids.Count > 0)
+                {
+                    parameters.Add(new Tuple<string, string>("identifier", string.Join(",", nids)));
                 }
                 // The same criteria are reused for service requests, medication statements and
                 // observations.
