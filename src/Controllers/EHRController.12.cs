@@ -885,10 +885,10 @@ namespace Spark.Controllers
                                     // here. The catch below then drops it.
                                     var reference = m.Medication as Hl7.Fhir.Model.ResourceReference;
                                     // Keeps only the last two path segments as type and id. For
-                                    // "/fhir/Medication/abc" the result is "Medication/abc".
-                                    // LocalPath works only for absolute URLs, so a relative
-                                    // reference throws and the statement is dropped.
-                                    string str = reference.Url.LocalPath.Replace("fhir", "").Trim('/');
+                                    // "/fhir/Medication/abc" the result is "Medication/abc". An
+                                    // absolute URL gives its path; a relative reference, such as
+                                    // "Medication/abc", is taken as it is.
+                                    string str = (reference.Url.IsAbsoluteUri ? reference.Url.LocalPath : reference.Reference).Replace("fhir", "").Trim('/');
                                     str = str.TrimStart('/');
                                     // TrimStart strips any leading characters from the given set,
                                     // not the word as a prefix. A type name starting with one of
