@@ -90,9 +90,9 @@ namespace Spark.Controllers
                         string fhir_birthdate = record.nam_sinh.ToString();
                         if (record.ngay_sinh.ToString() != "" && record.thang_sinh.ToString() != "" && record.ngay_sinh.ToString() != "0" && record.thang_sinh.ToString() != "0")
                         {
-                            // No zero padding is added, so year 1985, month 3, day 7 becomes
-                            // "1985-3-7".
-                            fhir_birthdate = fhir_birthdate + "-" + record.thang_sinh.ToString() + "-" + record.ngay_sinh.ToString();
+                            // Month and day take two digits, so year 1985, month 3, day 7 becomes
+                            // "1985-03-07".
+                            fhir_birthdate = fhir_birthdate + "-" + record.thang_sinh.ToString("00") + "-" + record.ngay_sinh.ToString("00");
                         }
                         Patient patient = new Patient
                         {
