@@ -47,9 +47,10 @@ namespace Spark.Controllers
                 // order of HSSK_IDs decides which value fills which slot.
                 object[] idParams = HSSK_IDs.Cast<object>().ToArray();
                 // The first query reads only the personal-record rows. It is used to pick the
-                // newest demographic record and to decide early whether there is anything to
-                // return.
-                string sql = @"select b.hssk_id,b.ho_ten,b.ma_hsskcn,  b.ngay_sinh, b.thang_sinh, b.nam_sinh, b.gioi_tinh, b.dia_chi , b.dien_thoai_dd, b.email, b.cmnd, b.ngaycapnhat FROM HSSK_CN b where b.hssk_id in (" + idSt + ")";
+                // newest demographic record, to gather the identifiers and contacts, and to decide
+                // early whether there is anything to return. A missing birth day, month or sex
+                // reads as 0, as the other visit lookups read it.
+                string sql = @"select b.hssk_id,b.ho_ten,b.ma_hsskcn,  coalesce(b.ngay_sinh, 0) as ngay_sinh, coalesce(b.thang_sinh, 0) as thang_sinh, b.nam_sinh, coalesce(b.gioi_tinh, 0) as gioi_tinh, b.dia_chi , b.dien_thoai, b.dien_thoai_dd, b.email, b.cmnd, b.ngaycapnhat FROM HSSK_CN b where b.hssk_id in (" + idSt + ")";
                 List<EncounterEHR> ehrEncounterInfos = content.Database.SqlQuery<EncounterEHR>(sql, idParams).ToList();
                 // No matching personal record gives null, not an empty CacLanVaoVien. The endpoint
                 // then returns Success with null Data.
@@ -62,8 +63,9 @@ namespace Spark.Controllers
                     // There is one row per visit-detail line, with visit header and detail joined.
                     // A visit with several department rows therefore yields several rows and
                     // several ThongTinVaoVien entries. The left joins keep rows whose result,
-                    // discharge status, department or facility lookup is missing.
-                    sql = @"select c.hssk_id,c.ma_bn ,c.ma_lk, c.ma_cskcb, c.ngay_batdau, c.ngay_ketthuc, c.ket_qua_dtri as id_ket_qua_dtri, h.dien_giai as ket_qua_dtri, c.tinh_trang_rv as id_tinh_trang_rv, i.dien_giai as tinh_trang_rv, c.can_nang, d.ma_khoa, case when d.ten_khoa is null then k.dien_giai else d.ten_khoa end as ten_khoa, d.ma_benh, d.ten_benh, d.ma_benh_khac, d.ma_loai_kcb,l.ten_cskcb from HS_khambenh c inner join HS_khambenh_dt d on c.hs_id = d.hs_id left join ket_qua_dtri h on c.ket_qua_dtri = h.ket_qua_dtri left join tinh_trang_rv i on c.tinh_trang_rv = i.tinh_trang_rv left join khoa k on d.ma_khoa=k.ma_khoa left join cskcb l on c.ma_cskcb=l.ma_cskcb where c.hssk_id in (" + idSt + ") ";
+                    // discharge status, department or facility lookup is missing. A missing result,
+                    // discharge status, weight or visit type reads as 0.
+                    sql = @"select c.hssk_id,c.ma_bn ,c.ma_lk, c.ma_cskcb, c.ngay_batdau, c.ngay_ketthuc, coalesce(c.ket_qua_dtri, 0) as id_ket_qua_dtri, h.dien_giai as ket_qua_dtri, coalesce(c.tinh_trang_rv, 0) as id_tinh_trang_rv, i.dien_giai as tinh_trang_rv, coalesce(c.can_nang, 0) as can_nang, d.ma_khoa, case when d.ten_khoa is null then k.dien_giai else d.ten_khoa end as ten_khoa, d.ma_benh, d.ten_benh, d.ma_benh_khac, coalesce(d.ma_loai_kcb, 0) as ma_loai_kcb,l.ten_cskcb from HS_khambenh c inner join HS_khambenh_dt d on c.hs_id = d.hs_id left join ket_qua_dtri h on c.ket_qua_dtri = h.ket_qua_dtri left join tinh_trang_rv i on c.tinh_trang_rv = i.tinh_trang_rv left join khoa k on d.ma_khoa=k.ma_khoa left join cskcb l on c.ma_cskcb=l.ma_cskcb where c.hssk_id in (" + idSt + ") ";
 
                     // This reuses the same positional parameters. A fresh array is built because
                     // each SqlQuery call takes its own parameter objects.
@@ -115,9 +117,9 @@ namespace Spark.Controllers
                             Gender = record.gioi_tinh.ToString() == "1" ? AdministrativeGender.Male : AdministrativeGender.Female
                         };
 
-                        // Extra identifiers are collected from the visit rows. The first query's
-                        // records are not used here.
-                        var patientIdentifier = sql_ehrEncounterInfos.Where(x => x.ma_hsskcn.IsNotNullAndNotEmpty() || x.cmnd.IsNotNullAndNotEmpty());
+                        // Extra identifiers are collected from the personal records of the first
+                        // query, which carry them; the visit rows do not.
+                        var patientIdentifier = ehrEncounterInfos.Where(x => x.ma_hsskcn.IsNotNullAndNotEmpty() || x.cmnd.IsNotNullAndNotEmpty());
 
                         if (patientIdentifier != null && patientIdentifier.Count() > 0)
                         {
@@ -150,9 +152,9 @@ namespace Spark.Controllers
                             patient.Address = new List<Address>() { new Address() { Text = record.dia_chi.ToString() } };
                         }
 
-                        // Contacts are also gathered from every visit row. Containment-based dedup
-                        // applies here as well.
-                        var telecom = sql_ehrEncounterInfos.Where(x => x.dien_thoai.IsNotNullAndNotEmpty() || x.dien_thoai_dd.IsNotNullAndNotEmpty() || x.email.IsNotNullAndNotEmpty());
+                        // Contacts are also gathered from every personal record. Containment-based
+                        // dedup applies here as well.
+                        var telecom = ehrEncounterInfos.Where(x => x.dien_thoai.IsNotNullAndNotEmpty() || x.dien_thoai_dd.IsNotNullAndNotEmpty() || x.email.IsNotNullAndNotEmpty());
                         if (telecom != null && telecom.Count() > 0)
                         {
                             patient.Telecom = new List<ContactPoint>();
