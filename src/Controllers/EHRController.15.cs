@@ -418,10 +418,10 @@ namespace Spark.Controllers
             }
             catch (Exception ex)
             {
-                // Any failure while reading or mapping is logged and turned into null. The caller
-                // cannot tell this apart from "no visits".
+                // Any failure while reading or mapping is logged and passed on, so the caller
+                // reports it instead of "no visits".
                 ExceptionExtend.LogError(this, ex);
-                return null;
+                throw;
             }
             return cacLanVaoVien;
         }
@@ -523,8 +523,9 @@ namespace Spark.Controllers
                             CacLanVaoVien cacLanVaoVien = GetDotVaoVienByHSSKID(content, hSSK_IDs);
 
 
-                            // Success is true even when cacLanVaoVien is null, whether from no
-                            // visits or a caught failure inside the helper.
+                            // Success is true even when cacLanVaoVien is null, which means the
+                            // records have no visits; a failure inside the helper reaches the catch
+                            // below.
                             var ouput = new MedilinkHL7.SDK.Output()
                             {
                                 Data = cacLanVaoVien,
@@ -562,7 +563,7 @@ namespace Spark.Controllers
                 return new MedilinkHL7.SDK.Output()
                 {
                     Message = "Lỗi phát sinh",
-                    Error = ex,
+                    Error = new Exception(ex.Message),
                     Data = null,
                     Success = false
                 };
