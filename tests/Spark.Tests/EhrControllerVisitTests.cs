@@ -16,38 +16,90 @@ namespace Spark.Tests
     {
         private const string App = "EHR-TESTS", His = "HISBHYT2022";
 
-        private static Guid Person(string code)
+        /// <summary>A person of the province 98 with a visit to its clinic; located: with a PHR locator to the province.</summary>
+        private static Guid Person(string code, bool located = false, Action<HSSK_CN> more = null)
         {
             EhrData.Ready();
             var id = Guid.NewGuid();
+            var person = new HSSK_CN { HSSK_Id = id, HO_TEN = "LÊ VĂN " + code, NAM_SINH = 1975, THANG_SINH = 1, NGAY_SINH = 2, GIOI_TINH = 1, COS_MATHE_DANGKY = code, ngaycapnhat = DateTime.Now };
+            more?.Invoke(person);
             using (var ehr = EhrData.Open("EHR98"))
             {
-                ehr.HSSK_CN.Add(new HSSK_CN { HSSK_Id = id, HO_TEN = "LÊ VĂN " + code, NAM_SINH = 1975, THANG_SINH = 1, NGAY_SINH = 2, GIOI_TINH = 1, COS_MATHE_DANGKY = code, ngaycapnhat = DateTime.Now });
+                ehr.HSSK_CN.Add(person);
                 ehr.SaveChanges();
                 EhrData.Visit(ehr, id, "BN" + code, "LK" + code);
             }
+            if (located)
+                using (var phr = EhrData.Open("PHR"))
+                {
+                    phr.locators.Add(new locator { hssk_id = id.ToString(), cos_mathe_dangky = code, matinhthanh = EhrData.Province });
+                    phr.SaveChanges();
+                }
             return id;
+        }
+
+        private static void Store(Resource resource)
+        {
+            var document = BsonDocument.Parse(new FhirJsonSerializer().SerializeToString(resource));
+            document.Add("@typename", resource.TypeName).Add("@state", "current");
+            MongoDatabaseFactory.GetMongoDatabase(Settings.MongoUrl).GetCollection("resources").Insert(document);
         }
 
         [Fact]
         public void TheVisits_ComeBackByTheRegistrationCode_ThroughTheLocatorsProvince()
         {
             var code = EhrData.Code();
-            var id = Person(code);
-            using (var phr = EhrData.Open("PHR"))
-            {
-                phr.locators.Add(new locator { hssk_id = id.ToString(), cos_mathe_dangky = code, matinhthanh = EhrData.Province });
-                phr.SaveChanges();
-            }
+            Person(code, located: true);
             var token = Tokens.List(App);
 
-            foreach (var query in new[] { "?MaDangKy=" + code, "?token=" + token + "&ApplicationCode=" + App + "&MaDangKy=" + code })
-            {
-                var visits = Api.Get("api/EHR/GetDotVaoVienByMaDangKy" + query);
-                Assert.Equal(EhrData.Clinic + "^^^^LK" + code, (string)visits["ThongTinVaoVien"].Single()["Encounter"]["id"]["value"]);
-                Assert.Equal("Tăng huyết áp", (string)visits["ThongTinVaoVien"].Single()["Condition"]["code"]["text"]["value"]);
-            }
+            var visits = Api.Get("api/EHR/GetDotVaoVienByMaDangKy?token=" + token + "&ApplicationCode=" + App + "&MaDangKy=" + code);
+            Assert.Equal("BN" + code, (string)visits["HanhChinh"]["id"]["value"]);
+            Assert.Equal("1975-01-02", (string)visits["HanhChinh"]["birthDate"]["value"]);
+            var visit = visits["ThongTinVaoVien"].Single();
+            Assert.Equal(EhrData.Clinic + "^^^^LK" + code, (string)visit["Encounter"]["id"]["value"]);
+            Assert.Equal("Tăng huyết áp", (string)visit["Condition"]["code"]["text"]["value"]);
+            // Without a token the registration code answers nothing.
+            Assert.Equal(HttpStatusCode.NotFound, Api.Send(HttpMethod.Get, "api/EHR/GetDotVaoVienByMaDangKy?MaDangKy=" + code).StatusCode);
             Assert.Equal(HttpStatusCode.InternalServerError, Api.Send(HttpMethod.Get, "api/EHR/GetDotVaoVienByMaDangKy?token=unlisted&ApplicationCode=" + App + "&MaDangKy=" + code).StatusCode);
+        }
+
+        [Fact]
+        public void AStoredEncounterOfThePatient_JoinsItsVisits_WithItsLocation()
+        {
+            var code = EhrData.Code();
+            Person(code, located: true);
+            Store(new Location { Id = "L" + code, Name = "Khoa Nhi" });
+            Store(new Encounter
+            {
+                Id = "E" + code, Identifier = { new Identifier { Value = EhrData.Clinic }, new Identifier { Value = "BN" + code } }, Status = Encounter.EncounterStatus.Finished,
+                Location = { new Encounter.LocationComponent { Location = new ResourceReference("Location/L" + code) } }
+            });
+
+            var visits = Api.Get("api/EHR/GetDotVaoVienByMaDangKy?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&MaDangKy=" + code)["ThongTinVaoVien"];
+            Assert.Equal("Khoa Nhi", (string)visits.Single(v => (string)v["Encounter"]["id"]["value"] == "E" + code)["Location"]["name"]["value"]);
+        }
+
+        [Fact]
+        public void TheVisitsByAdministrativeDetails_CarryTheRecordsIdentifiersAndContacts_AndTakeMissingDetails()
+        {
+            string code = EhrData.Code(), other = EhrData.Code();
+            Person(code, more: p => { p.CMND = code; p.DIEN_THOAI_DD = "0909" + code; });
+            Person(other, more: p => { p.CMND = other; p.THANG_SINH = null; p.NGAY_SINH = null; p.GIOI_TINH = null; });
+            using (var ehr = EhrData.Open("EHR98"))
+            {
+                ehr.Database.ExecuteSqlCommand("update HS_khambenh set ket_qua_dtri = null, tinh_trang_rv = null, can_nang = null where ma_lk = {0}", "LK" + other);
+                ehr.Database.ExecuteSqlCommand("update HS_khambenh_dt set ma_loai_kcb = null where hs_id in (select hs_id from HS_khambenh where ma_lk = {0})", "LK" + other);
+            }
+            var query = "api/EHR/GetDotVaoVienByBoHanhChanh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&MaTinhThanhSoYTe=" + EhrData.Province;
+            JToken Visits(string card) => JToken.Parse(EhrData.Post(query, new { SoCMND = card }).Content.ReadAsStringAsync().Result)["Data"];
+
+            var patient = Visits(code)["HanhChinh"];
+            Assert.Equal("1975-01-02", (string)patient["birthDate"]["value"]);
+            Assert.Contains(patient["identifier"], i => (string)i["value"]["value"] == code);
+            Assert.Equal("0909" + code, (string)patient["telecom"].Single()["value"]["value"]);
+            var visits = Visits(other);
+            Assert.Equal("1975", (string)visits["HanhChinh"]["birthDate"]["value"]);
+            Assert.Equal("Outpatients", (string)visits["ThongTinVaoVien"].Single()["Encounter"]["serviceType"]["text"]["value"]);
         }
 
         [Fact]
@@ -78,6 +130,54 @@ namespace Spark.Tests
         }
 
         [Fact]
+        public void SeveralVisitsAskedTogether_AllComeBack()
+        {
+            string code = EhrData.Code(), other = EhrData.Code();
+            Person(code);
+            Person(other);
+            var query = "?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&IDDotKhamChuaBenh=" + EhrData.Clinic + "^^^^LK" + code + ",LK" + other;
+
+            Assert.Equal(2, Api.Get("api/EHR/GetKQCLSByIDDotKhamChuaBenh" + query).Count());
+            Assert.Equal(2, Api.Get("api/EHR/GetPTTTByIDDotKhamChuaBenh" + query).Count());
+        }
+
+        [Fact]
+        public void VisitsAskedAtTheSameTime_EachComeBackWhole()
+        {
+            var codes = Enumerable.Range(0, 2).Select(_ => EhrData.Code()).ToList();
+            codes.ForEach(code => Person(code, located: true));
+            var token = "?token=" + Tokens.List(App) + "&ApplicationCode=" + App;
+            var calls = codes.SelectMany(code => new Func<bool>[]
+            {
+                () => (string)Api.Get("api/EHR/GetDotVaoVienByMaDangKy" + token + "&MaDangKy=" + code)["ThongTinVaoVien"].Single()["Encounter"]["id"]["value"] == EhrData.Clinic + "^^^^LK" + code,
+                () => Api.Get("api/EHR/GetChiPhiByIDDotKhamChuaBenh" + token + "&IDDotKhamChuaBenh=" + EhrData.Clinic + "^^^^LK" + code)["ServiceRequests"].Count() == 2,
+                () => (string)Api.Get("api/EHR/GetKQCLSByIDDotKhamChuaBenh" + token + "&IDDotKhamChuaBenh=" + EhrData.Clinic + "^^^^LK" + code).Single()["TenChiSo"] == "Glucose",
+                () => (string)Api.Get("api/EHR/GetPTTTByIDDotKhamChuaBenh" + token + "&IDDotKhamChuaBenh=" + EhrData.Clinic + "^^^^LK" + code).Single()["TenDichVu"] == "Cắt ruột thừa",
+            }).ToList();
+
+            // One answer first, so the token is known; then each visit's four answers, three times
+            // over, all at once.
+            Assert.True(calls[0]());
+            var answers = Enumerable.Repeat(calls, 3).SelectMany(c => c).AsParallel().WithDegreeOfParallelism(8).Select(call => call()).ToList();
+            Assert.All(answers, Assert.True);
+        }
+
+        [Fact]
+        public void AStoredMedicationStatementOfAVisit_ComesBackWithItsMedication()
+        {
+            var visit = EhrData.Code();
+            Store(new Medication { Id = "M" + visit, Code = new CodeableConcept { Text = "Paracetamol" } });
+            Store(new MedicationStatement
+            {
+                Id = "S" + visit, Identifier = { new Identifier { Value = visit } }, Status = MedicationStatement.MedicationStatementStatusCodes.Completed,
+                Medication = new ResourceReference("Medication/M" + visit)
+            });
+
+            var costs = Api.Get("api/EHR/GetChiPhiByIDDotKhamChuaBenh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&IDDotKhamChuaBenh=" + visit);
+            Assert.Equal("Paracetamol", (string)costs["MedicationStatements"].Single()["Medication"]["code"]["text"]["value"]);
+        }
+
+        [Fact]
         public void TheAsyncCosts_AnswerOtherApplicationsThatTheApiIsNotTheirs()
         {
             var code = EhrData.Code();
@@ -92,13 +192,6 @@ namespace Spark.Tests
         public void TheCostsByCard_ComeFromTheFhirStore()
         {
             var card = EhrData.Code();
-            var resources = MongoDatabaseFactory.GetMongoDatabase(Settings.MongoUrl).GetCollection("resources");
-            void Store(Resource resource)
-            {
-                var document = BsonDocument.Parse(new FhirJsonSerializer().SerializeToString(resource));
-                document.Add("@typename", resource.TypeName).Add("@state", "current");
-                resources.Insert(document);
-            }
             Store(new Patient { Id = card, Identifier = { new Identifier { Value = card } } });
             Store(new Observation { Id = Guid.NewGuid().ToString("N"), Identifier = { new Identifier { Value = card } }, Status = ObservationStatus.Final, Code = new CodeableConcept { Text = "Glucose" } });
             Store(new Observation { Id = Guid.NewGuid().ToString("N"), Identifier = { new Identifier { Value = EhrData.Code() } }, Status = ObservationStatus.Final, Code = new CodeableConcept { Text = "Ure" } });
