@@ -24,8 +24,7 @@ namespace Spark.Controllers
         #region api/EHR/GetDotVaoVienByMaDangKy
 
         [Description("Lấy chi phí của bệnh nhân theo mã số đăng ký")]
-        [HttpGet]
-        [System.Web.Http.Route("api/EHR/GetDotVaoVienByMaDangKy")]
+        [NonAction]
         public CacLanVaoVien GetDotVaoVienByMaDangKy([FromUri] string MaDangKy)
         {
             CacLanVaoVien rs = null;
@@ -42,26 +41,26 @@ namespace Spark.Controllers
                     watch.Start();
                     using (new MedilinkHL7.SDK.UnitOfWork())
                     {
+                        // Each locator's database is read through a session of this request alone.
+                        Session session = new Session();
                         try
                         {
-                            if (Session.DefaultSession.IsConnected)
-                            {
-                                Session.DefaultSession.Disconnect();
-                            }
                             string pass = Converter.Decrypt(locator.password);
-                            Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(locator.servername, locator.username, pass, locator.databasename);
-                            Session.DefaultSession.Connect();
-                            if (Session.DefaultSession.IsConnected)
+                            session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(locator.servername, locator.username, pass, locator.databasename);
+                            session.Connect();
+                            if (session.IsConnected)
                             {
-                                if (!MaDangKy.Contains("','"))
-                                    MaDangKy = MaDangKy.Replace(",", @"','");
-                                MaDangKy = MaDangKy.Trim('\'').ToUpper();
-                                MaDangKy = string.Join("','", MaDangKy.Split(new[] { "','" }, StringSplitOptions.None).Select(v => v.Replace("'", "''")));
-                                if (!MaDangKy.StartsWith("'"))
-                                    MaDangKy = "'" + MaDangKy + "'";
-                                string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + MaDangKy + ") or g.cos_mathe in (" + MaDangKy + "))";
-                                var classInfo = Session.DefaultSession.GetClassInfo<BHYTEHR>();
-                                var query = Session.DefaultSession.GetObjectsFromQuery(classInfo, cmd);
+                                // The codes as a quoted SQL list, built afresh for each locator.
+                                string maDangKy = MaDangKy;
+                                if (!maDangKy.Contains("','"))
+                                    maDangKy = maDangKy.Replace(",", @"','");
+                                maDangKy = maDangKy.Trim('\'').ToUpper();
+                                maDangKy = string.Join("','", maDangKy.Split(new[] { "','" }, StringSplitOptions.None).Select(v => v.Replace("'", "''")));
+                                if (!maDangKy.StartsWith("'"))
+                                    maDangKy = "'" + maDangKy + "'";
+                                string cmd = "select g.HSSK_Id as bhyt_id,c.ma_cskcb,c.ma_bn FROM HS_khambenh c inner join hssk_cn g on g.HSSK_Id = c.HSSK_Id where (g.cos_mathe_dangky in (" + maDangKy + ") or g.cos_mathe in (" + maDangKy + "))";
+                                var classInfo = session.GetClassInfo<BHYTEHR>();
+                                var query = session.GetObjectsFromQuery(classInfo, cmd);
                                 if (query != null && query.Count > 0)
                                 {
                                     var RsL = query.Cast<BHYTEHR>().ToList();
@@ -74,8 +73,10 @@ namespace Spark.Controllers
                                         var value = GetDotVaoVienByMaBenhNhan(mer.ma_cskcb, mer.ma_bn);
                                         if (rs == null)
                                             rs = value;
-                                        else
+                                        else if (value?.ThongTinVaoVien != null)
                                         {
+                                            if (rs.ThongTinVaoVien == null)
+                                                rs.ThongTinVaoVien = new List<ThongTinVaoVien>();
                                             rs.ThongTinVaoVien.AddRange(value.ThongTinVaoVien);
                                         }
                                     }
@@ -91,7 +92,7 @@ namespace Spark.Controllers
                         }
                         finally
                         {
-
+                            session.Disconnect();
                             try
                             {
                                 Tracking track = new Tracking()

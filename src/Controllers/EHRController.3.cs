@@ -80,19 +80,19 @@ namespace Spark.Controllers
                 {
                     using (UnitOfWork unitOfWork = new UnitOfWork())
                     {
+                        // The hospital's database is read through a session of this request alone,
+                        // released when the database step ends.
+                        Session session = new Session();
                         // Database errors are logged and swallowed here, so the clinical data
                         // store lookup below still runs.
                         try
                         {
-                            // DefaultSession is shared. The connection string is set only when it
-                            // is not yet connected, so an open connection is reused whatever
-                            // database it points to.
-                            if (!Session.DefaultSession.IsConnected)
+                            if (!session.IsConnected)
                             {
-                                Session.DefaultSession.ConnectionString = MSSqlConnectionProvider.GetConnectionString(host, username, pass, dbname);
-                                Session.DefaultSession.Connect();
+                                session.ConnectionString = MSSqlConnectionProvider.GetConnectionString(host, username, pass, dbname);
+                                session.Connect();
                             }
-                            if (Session.DefaultSession.IsConnected)
+                            if (session.IsConnected)
                             {
                                 //bắt đầu tìm kiếm
                                 #region chuẩn bị dữ liệu
@@ -103,8 +103,8 @@ namespace Spark.Controllers
                                     MaBenhNhan = MaBenhNhan.Replace(",", "','");
                                 }
                                 // From here on MaBenhNhan is uppercased and wrapped in single
-                                // quotes. The Patient Id and its identifiers below carry this
-                                // quoted form, for example "'BN1','BN2'".
+                                // quotes, for example "'BN1','BN2'". The Patient and its
+                                // identifiers below take the bare codes.
                                 MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' }).ToUpper();
                                 if (!MaBenhNhan.StartsWith("'"))
                                 {
@@ -130,8 +130,8 @@ left join khoa k on  d.ma_khoa=k.ma_khoa
 left join cskcb l on c.ma_cskcb=l.ma_cskcb
 where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                 #endregion
-                                var xpclassInfo = Session.DefaultSession.GetClassInfo<EncounterEHR>();
-                                var encounterEHRs = Session.DefaultSession.GetObjectsFromQuery(xpclassInfo, sql);
+                                var xpclassInfo = session.GetClassInfo<EncounterEHR>();
+                                var encounterEHRs = session.GetObjectsFromQuery(xpclassInfo, sql);
                                 if (encounterEHRs != null && encounterEHRs.Count > 0)
                                 {
                                     List<EncounterEHR> encounterEHRs_ = encounterEHRs.Cast<EncounterEHR>().ToList();
@@ -152,16 +152,17 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         string ngaysinh = item.nam_sinh + "";
                                         // Uses a full date only when day and month are both
                                         // non-zero. Example: year 1980, month 5, day 7 gives
-                                        // "1980-5-7"; with day 0 it gives "1980". Parts are not
-                                        // zero-padded.
+                                        // "1980-05-07"; with day 0 it gives "1980".
                                         if (item.ngay_sinh.ToString() != "" && item.thang_sinh.ToString() != "" && item.ngay_sinh.ToString() != "0" && item.thang_sinh.ToString() != "0")
                                         {
-                                            ngaysinh = $"{item.nam_sinh}-{item.thang_sinh}-{item.ngay_sinh}";
+                                            ngaysinh = $"{item.nam_sinh}-{item.thang_sinh:00}-{item.ngay_sinh:00}";
                                         }
+                                        // The Id is the newest row's patient code; each code asked
+                                        // for is an identifier of its own.
                                         var pt = new Hl7.Fhir.Model.Patient()
                                         {
-                                            Id = MaBenhNhan,
-                                            Identifier = new List<Identifier>() { new Identifier() { Value = MaBenhNhan }, new Identifier() { Value = MaBenhVien } },
+                                            Id = item.ma_bn,
+                                            Identifier = MaBenhNhan.Trim(new[] { '\'' }).Split(new[] { "','" }, StringSplitOptions.None).Select(x => new Identifier() { Value = x }).Append(new Identifier() { Value = MaBenhVien }).ToList(),
                                             Name = new List<HumanName>() { new HumanName() { Family = lastname, Given = new string[] { $"{firstname.Trim() + " " + cmt.Trim()}".Trim() } } },
                                             BirthDate = ngaysinh,
                                             Gender = (item.gioi_tinh.ToString() == "1" ? Hl7.Fhir.Model.AdministrativeGender.Male : Hl7.Fhir.Model.AdministrativeGender.Female)
@@ -179,7 +180,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                 {
                                                     // Duplicates are detected by substring. A value
                                                     // contained in an existing identifier, for example
-                                                    // "BN1" inside "'BN1'", is not added again.
+                                                    // "BN1" inside "XBN1", is not added again.
                                                     if (!ptFromBenhVien.Identifier.Any(x => x.Value.Contains(_temp)))
                                                     {
                                                         ptFromBenhVien.Identifier.Add(new Identifier() { Value = _temp });
@@ -265,15 +266,14 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                     }
                                                 }
                                             };
-                                            // The reference is built from the patient Id, that is,
-                                            // the quoted code form.
+                                            // The reference is built from the patient Id.
                                             enc.Subject = ptFromBenhVien?.GetResourceReference();
                                             var enc_ = enc;
-                                            // Identifiers are the patient code, the hospital code
-                                            // and the Encounter Id, followed by any further
+                                            // Identifiers are the row's patient code, the hospital
+                                            // code and the Encounter Id, followed by any further
                                             // patient identifiers not already matched by
                                             // substring.
-                                            enc_.Identifier = new List<Identifier>() { new Identifier() { Value = MaBenhNhan }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
+                                            enc_.Identifier = new List<Identifier>() { new Identifier() { Value = item_.ma_bn }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
                                             foreach (var item2 in ptFromBenhVien.Identifier)
                                             {
                                                 if (!enc_.Identifier.Any(x => x.Value.Contains(item2.Value)))
@@ -419,13 +419,14 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                             }
                         }
                         catch (Exception ex) { this.LogError(ex); }
+                        finally { session.Disconnect(); }
                     }
                 }
 
-                // Strips the wrapping quotes so the store search uses bare codes. Inner "','"
-                // separators of a multi-code input remain.
+                // Strips the wrapping quotes so the store search uses bare codes. Several codes
+                // become one comma list, which the search takes as any one of them.
                 MaBenhVien = MaBenhVien.Trim(new[] { '\'' });
-                MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' });
+                MaBenhNhan = MaBenhNhan.Trim(new[] { '\'' }).Replace("','", ",");
                 // Paging offset for the store searches, taken from the "start" query parameter;
                 // defaults to 0.
                 int start = FhirParameterParser.ParseIntParameter(Request.GetParameter("start")) ?? 0;
@@ -482,11 +483,11 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                     // Encounters without a readable location are not added.
                                     foreach (var item_ in item.Location)
                                     {
-                                        if (item_.Location != null)
+                                        if (item_.Location?.Reference != null)
                                         {
-                                            var location = item_.Location.Reference;
-                                            // Treats the location reference string as the Location
-                                            // id for the key.
+                                            // The Location id is the reference's last part:
+                                            // "Location/K01" gives "K01".
+                                            var location = new ResourceIdentity(item_.Location.Reference).Id;
                                             var key = Key.Create(Hl7.Fhir.Model.ResourceType.Location.GetLiteral(), location);
                                             var stuff = new ConditionalHeaderParameters(Request);
                                             fRepsone = _fhirService.Read(key, stuff);
