@@ -154,10 +154,10 @@ namespace Spark.Controllers
         }
 
         /// <summary>
-        /// Shared by all requests. The tracking code above reads it and treats null or empty as "no
-        /// token details available".
+        /// Shared by all requests, which may add to it at the same time. The tracking code above reads
+        /// it and treats null or empty as "no token details available".
         /// </summary>
-        public static List<TokenData> TokenList = null;
+        public static System.Collections.Concurrent.ConcurrentBag<TokenData> TokenList = null;
         internal static string EHRHost = null;
         internal static string EHRUserID = null;
         internal static string EHRPassword = null;

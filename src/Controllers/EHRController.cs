@@ -42,7 +42,7 @@ namespace Spark.Controllers
             // controller instances.
             if (TokenList == null)
             {
-                TokenList = new List<Inventec.Token.Core.TokenData>();
+                TokenList = new System.Collections.Concurrent.ConcurrentBag<Inventec.Token.Core.TokenData>();
             }
 
             Common.Winforms.PublicVariables.IsDesktop = false;

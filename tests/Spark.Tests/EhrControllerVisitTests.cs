@@ -155,9 +155,7 @@ namespace Spark.Tests
                 () => (string)Api.Get("api/EHR/GetPTTTByIDDotKhamChuaBenh" + token + "&IDDotKhamChuaBenh=" + EhrData.Clinic + "^^^^LK" + code).Single()["TenDichVu"] == "Cắt ruột thừa",
             }).ToList();
 
-            // One answer first, so the token is known; then each visit's four answers, three times
-            // over, all at once.
-            Assert.True(calls[0]());
+            // Each visit's four answers, three times over, all at once, with a token not yet known.
             var answers = Enumerable.Repeat(calls, 3).SelectMany(c => c).AsParallel().WithDegreeOfParallelism(8).Select(call => call()).ToList();
             Assert.All(answers, Assert.True);
         }
