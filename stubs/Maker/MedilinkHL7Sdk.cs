@@ -13,7 +13,7 @@ namespace MedilinkHL7.SDK
         public object Data { get; set; }
     }
 
-    /// <summary>A scope of database work; the callers work through the shared XPO session inside it.</summary>
+    /// <summary>A scope of database work; the callers work through an XPO session of their own inside it.</summary>
     public class UnitOfWork : IDisposable
     {
         public void Dispose()
