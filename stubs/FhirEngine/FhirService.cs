@@ -49,12 +49,13 @@ namespace Spark.Service
 
         /// <summary>
         /// The current resources of a type that have every identifier asked for (FHIR ANDs
-        /// repeated parameters), from the offset start; other parameters are not supported.
+        /// repeated parameters, and a comma list asks for any one of its values), from the offset
+        /// start; other parameters are not supported.
         /// </summary>
         public FhirResponse Search(string type, SearchParams searchCommand, int start)
         {
             var identifiers = searchCommand.Parameters.Where(p => p.Item1 == "identifier").Select(p => p.Item2).ToList();
-            var matches = Current(type).Where(d => identifiers.All(value => Identifiers(d).Contains(value))).ToList();
+            var matches = Current(type).Where(d => identifiers.All(value => value.Split(',').Any(Identifiers(d).Contains))).ToList();
             var bundle = new Bundle { Type = Bundle.BundleType.Searchset, Total = matches.Count };
             bundle.Entry = matches.Skip(start).Select(d => new Bundle.EntryComponent { Resource = Parse(d) }).ToList();
             return new FhirResponse(HttpStatusCode.OK, bundle);

@@ -161,18 +161,21 @@ namespace Spark.Tests
         }
 
         [Fact]
-        public void AStoredMedicationStatementOfAVisit_ComesBackWithItsMedication()
+        public void TheStoredMedicationStatementsOfVisitsAskedTogether_ComeBackWithTheirMedication()
         {
-            var visit = EhrData.Code();
-            Store(new Medication { Id = "M" + visit, Code = new CodeableConcept { Text = "Paracetamol" } });
-            Store(new MedicationStatement
+            var visits = new[] { EhrData.Code(), EhrData.Code() };
+            foreach (var visit in visits)
             {
-                Id = "S" + visit, Identifier = { new Identifier { Value = visit } }, Status = MedicationStatement.MedicationStatementStatusCodes.Completed,
-                Medication = new ResourceReference("Medication/M" + visit)
-            });
+                Store(new Medication { Id = "M" + visit, Code = new CodeableConcept { Text = "Paracetamol " + visit } });
+                Store(new MedicationStatement
+                {
+                    Id = "S" + visit, Identifier = { new Identifier { Value = visit } }, Status = MedicationStatement.MedicationStatementStatusCodes.Completed,
+                    Medication = new ResourceReference("Medication/M" + visit)
+                });
+            }
 
-            var costs = Api.Get("api/EHR/GetChiPhiByIDDotKhamChuaBenh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&IDDotKhamChuaBenh=" + visit);
-            Assert.Equal("Paracetamol", (string)costs["MedicationStatements"].Single()["Medication"]["code"]["text"]["value"]);
+            var costs = Api.Get("api/EHR/GetChiPhiByIDDotKhamChuaBenh?token=" + Tokens.List(App) + "&ApplicationCode=" + App + "&IDDotKhamChuaBenh=" + string.Join(",", visits));
+            Assert.Equal(visits.Select(v => "Paracetamol " + v).OrderBy(t => t), costs["MedicationStatements"].Select(m => (string)m["Medication"]["code"]["text"]["value"]).OrderBy(t => t));
         }
 
         [Fact]
