@@ -102,10 +102,10 @@ namespace Spark.Provider
             if (mail == null)
                 return Task.FromResult<ClaimsIdentity>(null);
             var pass = Database.EnCode(password);
-            var client = new MongoUrl(Settings.MongoUrl);
-            var clients = new MongoClient(client);
-            var server = clients.GetServer();
-            var database = server.GetDatabase(client.DatabaseName);
+            var url = new MongoUrl(Settings.MongoUrl);
+            var client = new MongoClient(url);
+            var server = client.GetServer();
+            var database = server.GetDatabase(url.DatabaseName);
             var accounts = database.GetCollection<Account>("Account");
             // The e-mail matches case-insensitively. The password must equal the stored value in
             // its encoded form.
