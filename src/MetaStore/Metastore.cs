@@ -24,9 +24,7 @@ namespace Spark.MetaStore
                 var server = client.GetServer();
                 var database = server.GetDatabase(url.DatabaseName);
                 var collection = database.GetCollection<T>(typeof(T).ToString());
-                var lstResult = collection.FindAll().ToList();
-
-                return lstResult;
+                return collection.FindAll().ToList();
             }
             catch
             {
