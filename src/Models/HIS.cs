@@ -269,7 +269,7 @@ namespace Spark.Models
         {
             actionExecutedContext.Response.Headers.CacheControl = new System.Net.Http.Headers.CacheControlHeaderValue
             {
-                MaxAge = new System.TimeSpan?(System.TimeSpan.FromSeconds((double)Duration)),
+                MaxAge = new System.TimeSpan?(System.TimeSpan.FromSeconds(Duration)),
                 MustRevalidate = true,
                 Public = true
             };
