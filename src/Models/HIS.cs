@@ -136,10 +136,10 @@ namespace Spark.Models
             if (ThongTinDatLich == null) { return new Output() { Data = null, Error = new System.Exception("ThongTinDatLich đang rỗng"), Success = false, }; }
             if (ThongTinDatLich.patient == null) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính đang rỗng"), Success = false, }; }
             if (ThongTinDatLich.patient.Identifier == null || ThongTinDatLich.patient.Identifier.Count == 0) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu mã bệnh nhân"), Success = false, }; }
-            int manycheck = 0;
+            int namesWithGiven = 0;
             if (ThongTinDatLich.patient.Name == null || ThongTinDatLich.patient.Name.Count == 0) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu họ và tên bệnh nhân"), Success = false, }; }
-            manycheck = ThongTinDatLich.patient.Name.Where(w => w.Given.IsNotNullOrEmpty()).Count();
-            if (manycheck == 0) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu họ và tên bệnh nhân"), Success = false, }; }
+            namesWithGiven = ThongTinDatLich.patient.Name.Where(w => w.Given.IsNotNullOrEmpty()).Count();
+            if (namesWithGiven == 0) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu họ và tên bệnh nhân"), Success = false, }; }
             if (ThongTinDatLich.patient.BirthDate.IsNullOrEmpty()) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu ngày sinh bệnh nhân"), Success = false, }; }
             if (ThongTinDatLich.patient.Gender == null) { return new Output() { Data = null, Error = new System.Exception("Thông tinh hành chính thiếu giới tính bệnh nhân"), Success = false, }; }
             if (ThongTinDatLich.location == null) { return new Output() { Data = null, Error = new System.Exception("Thông tinh phòng khám đang rỗng"), Success = false, }; }
