@@ -10,7 +10,7 @@ namespace Spark.MetaStore
     /// </summary>
     public static class LibraryExtend
     {
-        public const int SoNgayToKen = 1;
+        public const int SoNgayToken = 1;
         public const string FULLNAME = "HoVaTenDangNhap";
         public const string QUANTRIHETHONG = "Account.QuanTriHeThong";
 
