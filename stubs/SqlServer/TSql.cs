@@ -39,40 +39,40 @@ namespace SqlServer
             bool createTable = Regex.IsMatch(sql, @"^\s*(--[^\n]*\n\s*)*create\s+table\b", RegexOptions.IgnoreCase);
             for (int i = 0; i < tokens.Count; i++)
             {
-                var t = tokens[i];
+                var token = tokens[i];
                 int next = NextSignificant(tokens, i + 1);
                 // N'text' -> 'text'
-                if (t.Kind == Kind.Word && t.Value.Equals("N", StringComparison.OrdinalIgnoreCase) && i + 1 < tokens.Count && tokens[i + 1].Kind == Kind.Text)
+                if (token.Kind == Kind.Word && token.Value.Equals("N", StringComparison.OrdinalIgnoreCase) && i + 1 < tokens.Count && tokens[i + 1].Kind == Kind.Text)
                 {
                     tokens.RemoveAt(i--);
                 }
                 // [dbo].X -> X
-                else if (t.Is("dbo") && next >= 0 && tokens[next].Value == ".")
+                else if (token.Is("dbo") && next >= 0 && tokens[next].Value == ".")
                 {
                     tokens.RemoveRange(i, next - i + 1);
                     i--;
                 }
                 // INSERT X -> INSERT INTO X; DELETE X -> DELETE FROM X (at the start of a statement)
-                else if ((t.Is("INSERT") || t.Is("DELETE")) && t.Kind == Kind.Word && StartsStatement(tokens, i) && next >= 0
+                else if ((token.Is("INSERT") || token.Is("DELETE")) && token.Kind == Kind.Word && StartsStatement(tokens, i) && next >= 0
                     && !tokens[next].Is("INTO") && !tokens[next].Is("FROM"))
                 {
-                    tokens.Insert(i + 1, new Token(Kind.Word, t.Is("INSERT") ? " INTO" : " FROM"));
+                    tokens.Insert(i + 1, new Token(Kind.Word, token.Is("INSERT") ? " INTO" : " FROM"));
                 }
                 // nvarchar(max) -> nvarchar
-                else if (t.Value == "(" && next >= 0 && tokens[next].Is("max") && Next(tokens, next) is int close && close >= 0 && tokens[close].Value == ")")
+                else if (token.Value == "(" && next >= 0 && tokens[next].Is("max") && Next(tokens, next) is int close && close >= 0 && tokens[close].Value == ")")
                 {
                     tokens.RemoveRange(i, close - i + 1);
                     i--;
                 }
                 // int IDENTITY(1,1) -> integer, the rowid of SQLite (the column must be the PRIMARY KEY)
-                else if ((t.Is("int") || t.Is("bigint")) && next >= 0 && tokens[next].Is("IDENTITY"))
+                else if ((token.Is("int") || token.Is("bigint")) && next >= 0 && tokens[next].Is("IDENTITY"))
                 {
                     int end = tokens.FindIndex(next, x => x.Value == ")");
                     tokens.RemoveRange(i, end - i + 1);
                     tokens.Insert(i, new Token(Kind.Word, "integer"));
                 }
                 // SELECT [DISTINCT] TOP (n) ... -> SELECT [DISTINCT] ... LIMIT n, at the end of the same SELECT
-                else if (t.Is("TOP") && t.Kind == Kind.Word && next >= 0)
+                else if (token.Is("TOP") && token.Kind == Kind.Word && next >= 0)
                 {
                     int last = tokens[next].Value == "(" ? Closing(tokens, next) : next;
                     var limit = string.Concat(tokens.GetRange(next, last - next + 1));
@@ -80,13 +80,13 @@ namespace SqlServer
                     tokens.Insert(EndOfSelect(tokens, i), new Token(Kind.Word, " LIMIT " + limit + " "));
                     i--;
                 }
-                else if (t.Kind == Kind.Word && Renamed.TryGetValue(t.Value, out var name))
+                else if (token.Kind == Kind.Word && Renamed.TryGetValue(token.Value, out var name))
                 {
-                    t.Value = name;
+                    token.Value = name;
                     i--;
                 }
                 // Text columns compare without regard to case, as under SQL Server's default collation.
-                else if (createTable && t.Kind == Kind.Word && TextType.IsMatch(t.Value))
+                else if (createTable && token.Kind == Kind.Word && TextType.IsMatch(token.Value))
                 {
                     int at = next >= 0 && tokens[next].Value == "(" ? Closing(tokens, next) + 1 : i + 1;
                     tokens.Insert(at, new Token(Kind.Word, " COLLATE CI_AS"));
@@ -106,14 +106,14 @@ namespace SqlServer
             Token previous = null;
             for (int i = 0; i < tokens.Count; i++)
             {
-                var t = tokens[i];
-                if (t.Kind == Kind.Space) continue;
-                if (t.Value == "(") depth++;
-                else if (t.Value == ")") depth--;
-                else if (t.Value == ";" && depth == 0) head = null;
-                else if (depth == 0 && t.Kind == Kind.Word)
+                var token = tokens[i];
+                if (token.Kind == Kind.Space) continue;
+                if (token.Value == "(") depth++;
+                else if (token.Value == ")") depth--;
+                else if (token.Value == ";" && depth == 0) head = null;
+                else if (depth == 0 && token.Kind == Kind.Word)
                 {
-                    var word = t.Value.ToUpperInvariant();
+                    var word = token.Value.ToUpperInvariant();
                     if (head == null) { head = word; values = false; }
                     else if (word == "VALUES") values = true;
                     else if (Array.IndexOf(Statements, word) >= 0 && Array.IndexOf(Statements, head) >= 0
@@ -125,7 +125,7 @@ namespace SqlServer
                         values = false;
                     }
                 }
-                previous = t;
+                previous = token;
             }
             return tokens;
         }
@@ -163,10 +163,10 @@ namespace SqlServer
             int depth = 0;
             for (int j = i; j < tokens.Count; j++)
             {
-                var v = tokens[j].Value;
-                if (v == "(") depth++;
-                else if (v == ")" && --depth < 0) return j;
-                else if (v == ";" && depth == 0) return j;
+                var value = tokens[j].Value;
+                if (value == "(") depth++;
+                else if (value == ")" && --depth < 0) return j;
+                else if (value == ";" && depth == 0) return j;
             }
             return tokens.Count;
         }
