@@ -118,9 +118,9 @@ namespace MongoDB.Driver
         public void Insert(TDefaultDocument document)
         {
             var serializer = BsonSerializer.LookupSerializer<TDefaultDocument>();
-            if (serializer is IBsonIdProvider ids && ids.GetDocumentId(document, out var id, out _, out var generator)
+            if (serializer is IBsonIdProvider idProvider && idProvider.GetDocumentId(document, out var id, out _, out var generator)
                 && generator != null && generator.IsEmpty(id))
-                ids.SetDocumentId(document, generator.GenerateId(this, document));
+                idProvider.SetDocumentId(document, generator.GenerateId(this, document));
             var bson = document.ToBsonDocument(serializer);
             if (!bson.Contains("_id"))
                 bson.InsertAt(0, new BsonElement("_id", ObjectId.GenerateNewId()));
