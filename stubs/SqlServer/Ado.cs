@@ -1,7 +1,7 @@
-// Stand-in for SQL Server's ADO.NET provider under the invariant name System.Data.SqlClient: each database is one SQLite file, chosen by the connection string's data source and
-// initial catalog, under the appSettings folder DataFolder. A new file gets the schema script named
-// by the appSettings key SqlSchema (an embedded resource of the program). Commands are T-SQL,
-// rewritten by TSql.
+// Stand-in for SQL Server's ADO.NET provider under the invariant name System.Data.SqlClient: each
+// database is one SQLite file, chosen by the connection string's data source and initial catalog,
+// under the appSettings folder DataFolder. A new file gets the schema script named by the appSettings
+// key SqlSchema (an embedded resource of the program). Commands are T-SQL, rewritten by TSql.
 using System;
 using System.Configuration;
 using System.Data;
