@@ -38,8 +38,7 @@ namespace Spark.Controllers
             // without a token check.
             if (MaDangKyOrMaThe.IsNullOrEmpty())
             {
-                var ex = new Exception("GetHSSK_CN_EHIS: MaDangKyOrMaThe đang rỗng");
-                throw ex;
+                throw new Exception("GetHSSK_CN_EHIS: MaDangKyOrMaThe đang rỗng");
             }
             // A separate EHRController instance is created only to reach its token and
             // connection-string helpers.
@@ -48,8 +47,7 @@ namespace Spark.Controllers
             // to pass.
             if (!ehrController.TokenIsValid(token, ApplicationCode))
 			{
-                var ex = new Exception("GetHSSK_CN_EHIS: token không hợp lệ");
-                throw ex;
+                throw new Exception("GetHSSK_CN_EHIS: token không hợp lệ");
 			}
 
             try
@@ -59,16 +57,15 @@ namespace Spark.Controllers
                 var ehr_domain_ConnectionString = ehrController.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (ehr_domain_ConnectionString.IsNullOrEmpty())
                 {
-                    var ex = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    throw ex;
+                    throw new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
                 }
-                var p = new HSSKProvider();
+                var provider = new HSSKProvider();
 				List<string> hsskIDList = null;
 				using (var db = new EHREntities(ehr_domain_ConnectionString))
 				{
                     // The ID lookup always passes NguonEHR.HPHR, whatever nguonEHR the caller
                     // chose. Only the section read below uses the caller's source.
-                    hsskIDList = p.GetListHSSKIDOfHSSK_CN(db, MaDangKyOrMaThe, NguonEHR.HPHR);
+                    hsskIDList = provider.GetListHSSKIDOfHSSK_CN(db, MaDangKyOrMaThe, NguonEHR.HPHR);
                 }
 
                 // No IDs for this number is logged but not thrown, so the endpoint answers 200
@@ -80,8 +77,7 @@ namespace Spark.Controllers
                     var hphr_domain_ConnectionString = ehrController.GetConnectionStringHPHR(MaTinhThanhSoYTe);
                     if (hphr_domain_ConnectionString.IsNullOrEmpty())
                     {
-                        var ex = new Exception($"Chưa cấu hình HPHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                        throw ex;
+                        throw new Exception($"Chưa cấu hình HPHR cho Sở y tế '{MaTinhThanhSoYTe}'");
                     }
                     // Each database context is disposed before the next is opened. IDs are carried
                     // across as a plain list, never as a live query.
@@ -89,12 +85,12 @@ namespace Spark.Controllers
                     {
                         // T selects the table. The caller must pass an entity type that
                         // HSSKProvider.GetHistory supports.
-                        var list = p.GetHistory<T>(db, hsskIDList, nguonEHR);
+                        var list = provider.GetHistory<T>(db, hsskIDList, nguonEHR);
                         if (list != null && list.Count > 0)
                         {
                             // The list is returned as a non-generic IList, so callers Cast it back
                             // to T.
-                            return list as IList;
+                            return list;
                         }
                         else
                         {
