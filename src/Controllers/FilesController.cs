@@ -26,9 +26,9 @@ namespace Spark.Controllers
                 FileInfo fileInfo = new FileInfo(PathFile);
 
                 byte[] fileBytes = File.ReadAllBytes(PathFile);
-                var respone = new MemoryStream(fileBytes);
+                var stream = new MemoryStream(fileBytes);
 
-                return new FileResult(respone, base.Request, fileInfo.Name);
+                return new FileResult(stream, base.Request, fileInfo.Name);
             }
             return NotFound();
         }
