@@ -14,11 +14,11 @@ namespace Spark.Controllers
         {
             try
             {
-                string realm = Guid.NewGuid().ToString() + Guid.NewGuid().ToString();
-                byte[] realmBytes = Encoding.UTF8.GetBytes(realm);
+                string key = Guid.NewGuid().ToString() + Guid.NewGuid().ToString();
+                byte[] keyBytes = Encoding.UTF8.GetBytes(key);
                 Spark.Models.TokensManager tokensManager = new Spark.Models.TokensManager()
                 {
-                    TokenKey = Convert.ToBase64String(realmBytes),
+                    TokenKey = Convert.ToBase64String(keyBytes),
                     CreatedOn = DateTime.Now,
                     ExpiresOn = DateTime.Now.AddDays(1),                   
                 };
