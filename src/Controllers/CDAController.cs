@@ -35,10 +35,10 @@ namespace Spark.Controllers
                 {
                     entries.Insert(CDAFile);
                 }
-                catch (Exception insert)
+                catch (Exception ex)
                 {
-                    this.LogError(insert, 38, "Insert");
-                    throw insert;
+                    this.LogError(ex, 38, "Insert");
+                    throw ex;
                 }
 
 
