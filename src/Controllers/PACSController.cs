@@ -67,7 +67,7 @@ namespace Spark.Controllers
             string traceId = Guid.NewGuid().ToString();
             this.Log($"Start Insert '{traceId}'");
             var host = eHRControllerBasic.getHost().Trim(';');
-            var outPut = "";
+            var dicomJson = "";
             var sw = new Stopwatch();
             sw.Start();
             try
@@ -77,7 +77,7 @@ namespace Spark.Controllers
                 {
                     Dicom.ID = Guid.NewGuid();
                 }
-                outPut = JsonConvert.SerializeObject(Dicom);
+                dicomJson = JsonConvert.SerializeObject(Dicom);
                 string stringConnecttionPHR = eHRControllerBasic.GetConnectionStringPHR();
                 if (stringConnecttionPHR.IsNullOrEmpty())
                 {
@@ -140,7 +140,7 @@ namespace Spark.Controllers
                     {
                         User = (userName.IsNullOrEmpty() ? "token: " + token : userName),
                         Table = "HinhAnh",
-                        NoiDung = "Cập nhật thông tin: " + outPut,
+                        NoiDung = "Cập nhật thông tin: " + dicomJson,
                         GhiChu = "Of database PHR appCode=" + ApplicationCode,
                         Computer = host,
                         Ngay = DateTime.Now
@@ -439,9 +439,7 @@ namespace Spark.Controllers
                     };
                     return output;
                 }
-                MedilinkHL7.SDK.Output SendGetWadolink = new MedilinkHL7.SDK.Output();
-
-                return SendGetWadolink;
+                return new MedilinkHL7.SDK.Output();
 
             }
             catch (Exception ex)
