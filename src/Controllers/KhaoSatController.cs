@@ -128,10 +128,10 @@ namespace Spark.Controllers
                             if (_data != null)
                             {
                                 List<HoSo831> _listData = new List<HoSo831>();
-                                HSSKProvider.HoSo831 DaTa = provider.GetHoSo831(context, _data, null, false, false);
-                                if (DaTa != null)
+                                HSSKProvider.HoSo831 hoSo831 = provider.GetHoSo831(context, _data, null, false, false);
+                                if (hoSo831 != null)
                                 {
-                                    _listData.Add(DaTa);
+                                    _listData.Add(hoSo831);
                                     return Request.CreateResponse(System.Net.HttpStatusCode.OK, _listData);
                                 }
                             }
