@@ -29,19 +29,19 @@ namespace Spark.Controllers
                 // The connection-string lookup runs inside the try, so any exception it throws is
                 // logged and answered as a bad request with the department code appended.
                 EHRController sv = new EHRController();
-                string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+                string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 // A department with no EHR connection configured is rejected here, before any
                 // database context is opened.
-                if (conntionstr.IsNullOrEmpty())
+                if (connectionString.IsNullOrEmpty())
                 {
-                    var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                    this.LogError(errorLicense);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                    var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
 
                 // The context is disposed when this block ends. The response holds the List built
                 // by LoadDanhMuc, not a query over db.
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
                     // The "as" cast yields null when LoadDanhMuc returns something other than a
                     // List<CSKCB>. That case falls into the DBNull branch below, like an empty
@@ -89,12 +89,12 @@ namespace Spark.Controllers
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
             EHRController sv = new EHRController();
-            string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-            if (conntionstr.IsNullOrEmpty())
+            string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+            if (connectionString.IsNullOrEmpty())
             {
-                var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                this.LogError(errorLicense);
-                return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                this.LogError(notConfigured);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
             }
             if (MaTinhThanh.IsNullOrEmpty())
             {
@@ -104,7 +104,7 @@ namespace Spark.Controllers
             }
             try
             {
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
                     // The department's full list is loaded and filtered in memory. Each call reads
                     // the whole list, however few rows match.
@@ -154,12 +154,12 @@ namespace Spark.Controllers
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
             EHRController sv = new EHRController();
-            string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-            if (conntionstr.IsNullOrEmpty())
+            string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+            if (connectionString.IsNullOrEmpty())
             {
-                var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                this.LogError(errorLicense);
-                return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                this.LogError(notConfigured);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
             }
             if (MaQuanHuyen.IsNullOrEmpty())
             {
@@ -169,7 +169,7 @@ namespace Spark.Controllers
             }
             try
             {
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
                     var dm = sv.LoadDanhMuc<CSKCB>(db, token, ApplicationCode, MaTinhThanhSoYTe) as List<CSKCB>;
                     if (dm != null && dm.Count() > 0)
@@ -216,12 +216,12 @@ namespace Spark.Controllers
                 return Request.CreateResponse(HttpStatusCode.BadRequest, e);
             }
             EHRController sv = new EHRController();
-            string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-            if (conntionstr.IsNullOrEmpty())
+            string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+            if (connectionString.IsNullOrEmpty())
             {
-                var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                this.LogError(errorLicense);
-                return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                this.LogError(notConfigured);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
             }
             if (MaPhuongXa.IsNullOrEmpty())
             {
@@ -232,7 +232,7 @@ namespace Spark.Controllers
 
             try
             {
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
                     var dm = sv.LoadDanhMuc<CSKCB>(db, token, ApplicationCode, MaTinhThanhSoYTe) as List<CSKCB>;
                     if (dm != null && dm.Count() > 0)
@@ -268,15 +268,15 @@ namespace Spark.Controllers
             try
             {
                 EHRController sv = new EHRController();
-                string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-                if (conntionstr.IsNullOrEmpty())
+                string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+                if (connectionString.IsNullOrEmpty())
                 {
-                    var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                    this.LogError(errorLicense);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                    var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
 
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
 
                     // A result that is not a List<TON_GIAO> becomes null through "as" and is
@@ -315,15 +315,15 @@ namespace Spark.Controllers
             try
             {
                 EHRController sv = new EHRController();
-                string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-                if (conntionstr.IsNullOrEmpty())
+                string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+                if (connectionString.IsNullOrEmpty())
                 {
-                    var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                    this.LogError(errorLicense);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                    var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
 
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
                     // A result that is not a List<KHUYET_TAT> becomes null through "as" and is
                     // answered like an empty list.
@@ -360,15 +360,15 @@ namespace Spark.Controllers
             try
             {
                 EHRController sv = new EHRController();
-                string conntionstr = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
-                if (conntionstr.IsNullOrEmpty())
+                string connectionString = sv.GetConnectionStringEHR(MaTinhThanhSoYTe);
+                if (connectionString.IsNullOrEmpty())
                 {
-                    var errorLicense = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                    this.LogError(errorLicense);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, errorLicense);
+                    var notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
 
-                using (EHREntities db = new EHREntities(conntionstr))
+                using (EHREntities db = new EHREntities(connectionString))
                 {
 
                     // A result that is not a List<KHOA> becomes null through "as" and is answered
