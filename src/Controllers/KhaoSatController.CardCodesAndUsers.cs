@@ -249,7 +249,7 @@ namespace Spark.Controllers
             }
 
             var stopwatch = new Stopwatch();
-            var type = Guid.NewGuid().ToString();
+            var sessionId = Guid.NewGuid().ToString();
 
             stopwatch.Start();
 
@@ -277,7 +277,7 @@ namespace Spark.Controllers
                     return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
                 }
 
-                this.Log($"Start LoadDMUser '{type}'");
+                this.Log($"Start LoadDMUser '{sessionId}'");
 
 
                 using (var dbPhrContext = new EHR.DataService.EHREntities(connectionString))
@@ -344,7 +344,7 @@ namespace Spark.Controllers
             finally
             {
                 stopwatch.Stop();
-                this.Log($"End LoadDMUser '{type}'. Total {stopwatch.ElapsedMilliseconds} ms");
+                this.Log($"End LoadDMUser '{sessionId}'. Total {stopwatch.ElapsedMilliseconds} ms");
             }
         }
 
@@ -363,7 +363,7 @@ namespace Spark.Controllers
             }
 
             var stopwatch = new Stopwatch();
-            var type = Guid.NewGuid().ToString() + (MaTinhThanhSoYTe.IsNullOrEmpty() ? "" : $" of MaTinhThanhSoYTe: '{MaTinhThanhSoYTe}'");
+            var sessionId = Guid.NewGuid().ToString() + (MaTinhThanhSoYTe.IsNullOrEmpty() ? "" : $" of MaTinhThanhSoYTe: '{MaTinhThanhSoYTe}'");
 
             stopwatch.Start();
 
@@ -391,7 +391,7 @@ namespace Spark.Controllers
                     return this.Request.CreateResponse(HttpStatusCode.BadRequest, exception);
                 }
 
-                this.Log($"Start LoadDMUser '{type}'");
+                this.Log($"Start LoadDMUser '{sessionId}'");
 
 
                 using (var dbPhrContext = new EHR.DataService.EHREntities(connectionString))
@@ -456,7 +456,7 @@ namespace Spark.Controllers
             finally
             {
                 stopwatch.Stop();
-                this.Log($"End LoadDMUser '{type}'. Total {stopwatch.ElapsedMilliseconds} ms");
+                this.Log($"End LoadDMUser '{sessionId}'. Total {stopwatch.ElapsedMilliseconds} ms");
             }
         }
 
