@@ -102,8 +102,8 @@ namespace Spark.Controllers
                 }
                 else
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
                 }
 
                 if (result == null || result.Count == 0)
@@ -160,8 +160,8 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        var acquireNull = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
-                        this.LogError(acquireNull);
+                        var notConfigured = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
+                        this.LogError(notConfigured);
                     }
                 }
                 if (result != null && result.Count > 0)
@@ -226,9 +226,9 @@ namespace Spark.Controllers
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
@@ -270,22 +270,22 @@ namespace Spark.Controllers
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
-                HSSKProvider HSSKProvider = new HSSKProvider();
+                HSSKProvider provider = new HSSKProvider();
 
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
-                    var checker = await HSSKProvider.GetHSSK_CNByIDAsync(HSSKCN_ID, db);
-                    if (checker == null)
+                    var record = await provider.GetHSSK_CNByIDAsync(HSSKCN_ID, db);
+                    if (record == null)
                     {
-                        return Request.CreateResponse(HttpStatusCode.OK, checker);
+                        return Request.CreateResponse(HttpStatusCode.OK, record);
 
                     }
 
-                    List<HSSKProvider.HoSo831> listHsHSSK_CN = await HSSKProvider.GetListHoSo831Async(checker.MA_DOT_CC, db, 1);
+                    List<HSSKProvider.HoSo831> listHsHSSK_CN = await provider.GetListHoSo831Async(record.MA_DOT_CC, db, 1);
                     if (listHsHSSK_CN == null || !listHsHSSK_CN.Any())
                     {
                         return Request.CreateResponse(HttpStatusCode.OK, listHsHSSK_CN);
@@ -335,21 +335,21 @@ namespace Spark.Controllers
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
-                HSSKProvider HSSKProvider = new HSSKProvider();
+                HSSKProvider provider = new HSSKProvider();
 
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
-                    List<dynamic> checker = await HSSKProvider.GetHSSK_CNByMaDangKyAsync(new List<string> { MaDangKy }, db);
-                    if (checker == null || checker.Count == 0)
+                    List<dynamic> records = await provider.GetHSSK_CNByMaDangKyAsync(new List<string> { MaDangKy }, db);
+                    if (records == null || records.Count == 0)
                     {
                         return Request.CreateResponse(HttpStatusCode.OK, new List<HSSKProvider.HoSo831>());
                     }
 
-                    List<HSSKProvider.HoSo831> listHsHSSK_CN = await HSSKProvider.GetListHoSo831Async(checker[0].MA_DOT_CC, db, 3);
+                    List<HSSKProvider.HoSo831> listHsHSSK_CN = await provider.GetListHoSo831Async(records[0].MA_DOT_CC, db, 3);
                     if (listHsHSSK_CN == null || !listHsHSSK_CN.Any())
                     {
                         return Request.CreateResponse(HttpStatusCode.OK, listHsHSSK_CN);
@@ -395,15 +395,15 @@ namespace Spark.Controllers
                 var acquiredConnectionStringPHR = Controller.GetConnectionStringPHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringPHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình PHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình PHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringPHR))
                 {
-                    var phrAcPRoV = db.PHR_ACOUNT;
-                    var sqlQuerry = $"select * from {phrAcPRoV.GetTableName()} where MA_CSKCB_CAP_CHA={{0}}";
-                    return Request.CreateResponse(HttpStatusCode.OK, await phrAcPRoV.SqlQuery(sqlQuerry, MaCSKCB ?? string.Empty).ToListAsync());
+                    var phrAccounts = db.PHR_ACOUNT;
+                    var sql = $"select * from {phrAccounts.GetTableName()} where MA_CSKCB_CAP_CHA={{0}}";
+                    return Request.CreateResponse(HttpStatusCode.OK, await phrAccounts.SqlQuery(sql, MaCSKCB ?? string.Empty).ToListAsync());
                 }
             }
             catch (Exception ex)
@@ -430,15 +430,15 @@ namespace Spark.Controllers
                 var acquiredConnectionStringPHR = Controller.GetConnectionStringPHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringPHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình PHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình PHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringPHR))
                 {
-                    var phrAcPRoV = db.PHR_ACOUNT;
-                    var sqlQuerry = $"select * from {phrAcPRoV.GetTableName()} where UserName={{0}} and TYPE_ACCOUNT=2";
-                    return Request.CreateResponse(HttpStatusCode.OK, await phrAcPRoV.SqlQuery(sqlQuerry, UserName ?? string.Empty).ToListAsync());
+                    var phrAccounts = db.PHR_ACOUNT;
+                    var sql = $"select * from {phrAccounts.GetTableName()} where UserName={{0}} and TYPE_ACCOUNT=2";
+                    return Request.CreateResponse(HttpStatusCode.OK, await phrAccounts.SqlQuery(sql, UserName ?? string.Empty).ToListAsync());
                 }
             }
             catch (Exception ex)
@@ -530,8 +530,8 @@ namespace Spark.Controllers
                 }
                 else
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
                 }
 
                 if (result == null || result.Count == 0)
@@ -588,8 +588,8 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        var acquireNull = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
-                        this.LogError(acquireNull);
+                        var notConfigured = new Exception($"Chưa cấu hình hệ thống EHR cho Sở y tế: '{MaTinhThanhSoYTe}'");
+                        this.LogError(notConfigured);
                     }
                 }
                 if (result != null && result.Count > 0)
@@ -654,9 +654,9 @@ namespace Spark.Controllers
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
@@ -688,9 +688,9 @@ namespace Spark.Controllers
                 var acquiredConnectionStringEHR = Controller.GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (acquiredConnectionStringEHR.IsNullOrEmpty())
                 {
-                    var acquireNull = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                    this.LogError(acquireNull);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, acquireNull);
+                    var notConfigured = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
+                    this.LogError(notConfigured);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured);
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
