@@ -46,7 +46,7 @@ namespace Spark.Controllers
                     this.LogError(ex);
                     return Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, ex);
                 }
-                // step 1: check if has local EHR
+                // check if has local EHR
                 var EHRConn = ehrCtrl.GetConnectionStringEHR(MaTinhThanhSoYTe);
 
                 if (EHRConn.IsNullOrEmpty())
@@ -58,15 +58,15 @@ namespace Spark.Controllers
 
                 using (EHREntities context = new EHREntities(EHRConn))
                 {
-                    var Tokens = context.HSSK_CN.Where(w => w.CreateBy.ToUpper() == UserName.ToUpper()).ToList();
-                    if (Tokens != null)
+                    var records = context.HSSK_CN.Where(w => w.CreateBy.ToUpper() == UserName.ToUpper()).ToList();
+                    if (records != null)
                     {
-                        List<PHR_HSSK_CN> lstResult = Tokens.Select(o => o.Convert2PHRHSSKCN()).ToList();
+                        List<PHR_HSSK_CN> lstResult = records.Select(o => o.Convert2PHRHSSKCN()).ToList();
                         return Request.CreateResponse(System.Net.HttpStatusCode.OK, lstResult);
                     }
                     else
                     {
-                        return Request.CreateResponse(System.Net.HttpStatusCode.OK, Tokens);
+                        return Request.CreateResponse(System.Net.HttpStatusCode.OK, records);
                     }
                 }
             }
