@@ -23,10 +23,10 @@ namespace Spark.Controllers
         {
             try
             {
-                HttpResponseMessage httpRequest = LoadDMTinhThanh_KS(token, ApplicationCode, MaTinhThanhSoYTe);
-                if (httpRequest.IsSuccessStatusCode)
+                HttpResponseMessage httpResponse = LoadDMTinhThanh_KS(token, ApplicationCode, MaTinhThanhSoYTe);
+                if (httpResponse.IsSuccessStatusCode)
                 {
-                    string jsonData = httpRequest.Content.ReadAsStringAsync().Result;
+                    string jsonData = httpResponse.Content.ReadAsStringAsync().Result;
                     List<TINH> lstData = JsonConvert.DeserializeObject<List<TINH>>(jsonData);
                     if (lstData != null)
                     {
@@ -38,10 +38,10 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, 2279, "LoadDMTinhThanh_KSAsync");
-                Exception exxx = new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                Exception error = new Exception(ex.Message + "\nKhông load đươc danh mục tỉnh thành của Sở y tế '" + MaTinhThanhSoYTe + "'");
                 // This branch returns directly instead of through Task.FromResult; the outcome is
                 // the same bad-request reply.
-                return Request.CreateResponse(HttpStatusCode.BadRequest, exxx);
+                return Request.CreateResponse(HttpStatusCode.BadRequest, error);
             }
         }
 
@@ -63,9 +63,9 @@ namespace Spark.Controllers
                 // configured; the error is logged and returned without touching the database.
                 if (connectionString.IsNullOrEmpty())
                 {
-                    Exception exx = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
-                    MDB.ExceptionExtend.LogError(this, exx, 2303, "LoadDMQuanHuyen_KSAsync");
-                    return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exx));
+                    Exception notConfigured = new Exception("Chưa cấu hình EHR cho Sở y tế '" + MaTinhThanhSoYTe + "'");
+                    MDB.ExceptionExtend.LogError(this, notConfigured, 2303, "LoadDMQuanHuyen_KSAsync");
+                    return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, notConfigured));
                 }
                 // The context is built per call from the department's own connection string, so
                 // each health department reads its own EHR database; the using block disposes it
@@ -86,8 +86,8 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, 2324, "LoadDMQuanHuyen_KSAsync");
-                Exception exxx = new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
-                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, exxx));
+                Exception error = new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, error));
             }
         }
         #endregion
@@ -106,10 +106,10 @@ namespace Spark.Controllers
             if (httpResponse.IsSuccessStatusCode)
             {
                 string jsonData = httpResponse.Content.ReadAsStringAsync().Result;
-                Models.PHR_HSSK_CN lstData = JsonConvert.DeserializeObject<Models.PHR_HSSK_CN>(jsonData);
-                if (lstData != null)
+                Models.PHR_HSSK_CN record = JsonConvert.DeserializeObject<Models.PHR_HSSK_CN>(jsonData);
+                if (record != null)
                 {
-                    return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, lstData));
+                    return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, record));
                 }
                 return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, DBNull.Value));
             }

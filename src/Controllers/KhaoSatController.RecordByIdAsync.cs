@@ -22,15 +22,15 @@ namespace Spark.Controllers
 			HttpResponseMessage httpResponseMessage = GetHSSK_CN(token, ApplicationCode, MaTinhThanhSoYTe, HSSKCN_ID);
 			if (httpResponseMessage.IsSuccessStatusCode)
 			{
-				string myContent = httpResponseMessage.Content.ReadAsStringAsync().Result;
+				string json = httpResponseMessage.Content.ReadAsStringAsync().Result;
 				// A single record is expected here, not a list; a body holding a JSON array would
 				// make deserialization throw.
-				PHR_HSSK_CN pHR_HSSK_CN = JsonConvert.DeserializeObject<PHR_HSSK_CN>(myContent);
-				if (pHR_HSSK_CN != null)
+				PHR_HSSK_CN record = JsonConvert.DeserializeObject<PHR_HSSK_CN>(json);
+				if (record != null)
 				{
-					return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, pHR_HSSK_CN));
+					return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, record));
 				}
-				return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, pHR_HSSK_CN));
+				return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, record));
 			}
 			return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, string.Empty));
 		}
