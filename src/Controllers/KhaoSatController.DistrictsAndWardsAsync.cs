@@ -33,7 +33,7 @@ namespace Spark.Controllers
         [ResponseType(typeof(List<QUAN_HUYEN>))]
         public async Task<HttpResponseMessage> LoadDMQuanHuyen_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, string MaTinhThanh)
         {
-            string Id = Guid.NewGuid().ToString();
+            string sessionId = Guid.NewGuid().ToString();
             if (MaTinhThanh.IsNullOrEmpty())
             {
                 var MaTinhThanhNULL = new Exception("MaTinhThanh is null");
@@ -61,7 +61,7 @@ namespace Spark.Controllers
                 // district list is cached per province within one department's configuration; two
                 // departments never share an entry.
                 string nameCache = "QUAN_HUYEN_" + MaTinhThanh + "_" + MaTinhThanhSoYTe;
-                MDB.ExceptionExtend.Log(this, "Start LoadDanhMuc of QUAN_HUYEN: '" + Id + "'", "LoadDMQuanHuyen_KSAsync");
+                MDB.ExceptionExtend.Log(this, "Start LoadDanhMuc of QUAN_HUYEN: '" + sessionId + "'", "LoadDMQuanHuyen_KSAsync");
                 List<EHR.DataService.QUAN_HUYEN> listQUAN_HUYEN = new List<EHR.DataService.QUAN_HUYEN>();
                 listQUAN_HUYEN = ehrController.LoadCache<EHR.DataService.QUAN_HUYEN>(nameCache, MaTinhThanhSoYTe) as List<EHR.DataService.QUAN_HUYEN>;
                 // An empty cached list is treated the same as a miss, so a province with no
@@ -106,8 +106,8 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, "LoadDMQuanHuyen_KSAsync");
-                var exThow = new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, exThow));
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục quận huyện của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, error));
             }
             finally
             {
@@ -121,11 +121,11 @@ namespace Spark.Controllers
                     // runs; the user then falls back to the raw token text.
                     try
                     {
-                        var tokenIfno = EHRController.TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
+                        var tokenInfo = EHRController.TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
                         // The whole token entry is serialized as JSON and stored in the User
                         // field, not only a login name.
-                        if (tokenIfno != null) loginname = JsonConvert.SerializeObject(tokenIfno);
-                        tokenIfno = null;
+                        if (tokenInfo != null) loginname = JsonConvert.SerializeObject(tokenInfo);
+                        tokenInfo = null;
                     }
                     catch (Exception)
                     {
@@ -170,9 +170,9 @@ namespace Spark.Controllers
                     MDB.ExceptionExtend.LogError(this, CauHinhSoYteNull, "LoadDMPhuongXa_KSAsync");
                     return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, CauHinhSoYteNull));
                 }
-                using (EHR.DataService.EHREntities ehrEnities = new EHR.DataService.EHREntities(connection))
+                using (EHR.DataService.EHREntities ehrEntities = new EHR.DataService.EHREntities(connection))
                 {
-                    List<EHR.DataService.PHUONG_XA> listPHUONG_XA = ehrController.LoadDanhMuc<EHR.DataService.PHUONG_XA>(ehrEnities, token, ApplicationCode, MaTinhThanhSoYTe) as List<EHR.DataService.PHUONG_XA>;
+                    List<EHR.DataService.PHUONG_XA> listPHUONG_XA = ehrController.LoadDanhMuc<EHR.DataService.PHUONG_XA>(ehrEntities, token, ApplicationCode, MaTinhThanhSoYTe) as List<EHR.DataService.PHUONG_XA>;
                     // A null result is still answered with OK and an empty body, not an error.
                     if (listPHUONG_XA == null)
                     {
@@ -187,8 +187,8 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, "LoadDMPhuongXa_KSAsync");
-                var exThow = new Exception(ex.Message + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, exThow));
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, error));
             }
         }
 
@@ -206,8 +206,8 @@ namespace Spark.Controllers
         [ResponseType(typeof(List<PHUONG_XA>))]
         public async Task<HttpResponseMessage> LoadDMPhuongXa_KSAsync(string token, string ApplicationCode, string MaTinhThanhSoYTe, string MaTinhThanh, string MaQuanHuyen)
         {
-            string Id = Guid.NewGuid().ToString();
-            MDB.ExceptionExtend.Log(this, "Start LoadDanhMuc of PHUONG_XA: '" + Id + "'", "LoadDMPhuongXa_KSAsync");
+            string sessionId = Guid.NewGuid().ToString();
+            MDB.ExceptionExtend.Log(this, "Start LoadDanhMuc of PHUONG_XA: '" + sessionId + "'", "LoadDMPhuongXa_KSAsync");
             // Only the province code is required. A null or empty MaQuanHuyen is not rejected; it
             // then only matches wards whose MA_QUAN equals that value.
             if (MaTinhThanh.IsNullOrEmpty())
@@ -273,8 +273,8 @@ namespace Spark.Controllers
             catch (Exception ex)
             {
                 MDB.ExceptionExtend.LogError(this, ex, "LoadDMPhuongXa_KSAsync");
-                var exThow = new Exception(ex.Message + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
-                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, exThow));
+                var error = new Exception(ex.Message + "\nKhông load đươc danh mục phường xã của Sở y tế '" + MaTinhThanhSoYTe + "'");
+                return await Task.FromResult(this.Request.CreateResponse(System.Net.HttpStatusCode.BadRequest, error));
             }
             finally
             {
@@ -283,9 +283,9 @@ namespace Spark.Controllers
                 {
                     try
                     {
-                        var tokenIfno = EHRController.TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
-                        if (tokenIfno != null) loginname = JsonConvert.SerializeObject(tokenIfno);
-                        tokenIfno = null;
+                        var tokenInfo = EHRController.TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
+                        if (tokenInfo != null) loginname = JsonConvert.SerializeObject(tokenInfo);
+                        tokenInfo = null;
                     }
                     catch (Exception)
                     {
