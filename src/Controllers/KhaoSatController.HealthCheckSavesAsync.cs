@@ -30,22 +30,22 @@ namespace Spark.Controllers
         {
             try
             {
-                EHRController ehrHSSK = new EHRController();
+                EHRController ehrController = new EHRController();
                 // Every endpoint in this class tags its entries with NguonEHR.KSK as the source.
                 // Callers cannot pick a different source.
-                var s = ehrHSSK.SaveHSSK_VANDE_KHAC(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
+                var res = ehrController.SaveHSSK_VANDE_KHAC(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
                 // A null or empty result counts as failure, so an empty input list also ends in
                 // 400 instead of 200 with an empty array.
-                if (s != null && s.Count > 0)
+                if (res != null && res.Count > 0)
                 {
                     // The "as" cast gives null instead of throwing when the service returns
                     // another list type. That case falls through to the 400 below.
-                    var data1 = s as List<EHR.DataService.HSSK_VANDE_KHAC>;
-                    if (data1 != null)
+                    var list = res as List<EHR.DataService.HSSK_VANDE_KHAC>;
+                    if (list != null)
                     {
                         // Task.FromResult is awaited only to fit the async signature. The save
                         // above runs synchronously on the request thread.
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, data1));
+                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, list));
                     }
                 }
                 // The failure body is DBNull.Value rather than an error message. Clients can only
@@ -72,14 +72,14 @@ namespace Spark.Controllers
         {
             try
             {
-                EHRController ehrHSSK = new EHRController();
-                var s = ehrHSSK.SaveHSSK_PTHUAT(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
-                if (s != null && s.Count > 0)
+                EHRController ehrController = new EHRController();
+                var res = ehrController.SaveHSSK_PTHUAT(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
+                if (res != null && res.Count > 0)
                 {
-                    var data1 = s as List<EHR.DataService.HSSK_PTHUAT>;
-                    if (data1 != null)
+                    var list = res as List<EHR.DataService.HSSK_PTHUAT>;
+                    if (list != null)
                     {
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, data1));
+                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, list));
                     }
                 }
                 return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, DBNull.Value));
@@ -103,16 +103,16 @@ namespace Spark.Controllers
             try
             {
 
-                EHRController ehrHSSK = new EHRController();
-                var s = ehrHSSK.SaveHSSK_SKSS(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
-                if (s != null && s.Count > 0)
+                EHRController ehrController = new EHRController();
+                var res = ehrController.SaveHSSK_SKSS(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
+                if (res != null && res.Count > 0)
                 {
                     // The service returns a list even for one record, so only its first element is
                     // sent back.
-                    var data1 = (s as List<EHR.DataService.HSSK_SKSS>).FirstOrDefault();
-                    if (data1 != null)
+                    var record = (res as List<EHR.DataService.HSSK_SKSS>).FirstOrDefault();
+                    if (record != null)
                     {
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, data1));
+                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, record));
                     }
                 }
                 return await Task.FromResult(Request.CreateResponse(HttpStatusCode.BadRequest, DBNull.Value));
@@ -136,16 +136,16 @@ namespace Spark.Controllers
         {
             try
             {
-                EHRController ehrHSSK = new EHRController();
-                var s = ehrHSSK.SaveHSSK_DIUNG(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
-                if (s != null && s.Count > 0)
+                EHRController ehrController = new EHRController();
+                var res = ehrController.SaveHSSK_DIUNG(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
+                if (res != null && res.Count > 0)
                 {
-                    var data1 = s as List<EHR.DataService.HSSK_DIUNG>;
-                    if (data1 != null)
+                    var list = res as List<EHR.DataService.HSSK_DIUNG>;
+                    if (list != null)
                     {
                         // Only these six fields are copied back. Any other field on the service
                         // entity is dropped from the response.
-                        var result = data1.Select(x => new Spark.Models.PHR_HSSK_DIUNG
+                        var result = list.Select(x => new Spark.Models.PHR_HSSK_DIUNG
                         {
                         DIUNG_Id = x.DIUNG_Id,
                         HSSK_Id = x.HSSK_Id,
@@ -177,16 +177,16 @@ namespace Spark.Controllers
         {
             try
             {
-                EHRController ehrHSSK = new EHRController();
-                var s = ehrHSSK.SaveHSSK_DIUNG_GD(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
-                if (s != null && s.Count > 0)
+                EHRController ehrController = new EHRController();
+                var res = ehrController.SaveHSSK_DIUNG_GD(token, ApplicationCode, data, EHR.DataService.NguonEHR.KSK, MaTinhThanhSoYTe);
+                if (res != null && res.Count > 0)
                 {
-                    var data1 = s as List<EHR.DataService.HSSK_DIUNG_GD>;
-                    if (data1 != null)
+                    var list = res as List<EHR.DataService.HSSK_DIUNG_GD>;
+                    if (list != null)
                     {
                         // The mapping mirrors the allergy one, plus NGUOI_MAC. A field added to
                         // the model has to be added here too, or it comes back empty.
-                        var result = data1.Select(x => new Spark.Models.PHR_HSSK_DIUNG_GD
+                        var result = list.Select(x => new Spark.Models.PHR_HSSK_DIUNG_GD
                         {
                             DIUNG_Id= x.DIUNG_Id,
                             HSSK_Id = x.HSSK_Id,

@@ -39,15 +39,15 @@ namespace Spark.Controllers
                     // The `as` cast yields null if the service returns a list of another type; the
                     // null check below then falls through to the BadRequest response instead of
                     // throwing.
-                    var hssk_ks1 = (res as List<HSSK_CN>).FirstOrDefault();
-                    if (hssk_ks1 != null)
+                    var saved = (res as List<HSSK_CN>).FirstOrDefault();
+                    if (saved != null)
                     {
-                        var hssk_ks = LibraryExtend.Convert2PHRHSSKCN(hssk_ks1);
+                        var hssk_ks = LibraryExtend.Convert2PHRHSSKCN(saved);
                         // The guardian is converted separately because Convert2PHRHSSKCN is not
                         // relied on to map it; a null guardian leaves the converted record's value
                         // unchanged.
-                        if (hssk_ks1.NguoiGiamHo != null)
-                            hssk_ks.NguoiGiamHo = LibraryExtend.Convert2NguoiGiamHo(hssk_ks1.NguoiGiamHo);
+                        if (saved.NguoiGiamHo != null)
+                            hssk_ks.NguoiGiamHo = LibraryExtend.Convert2NguoiGiamHo(saved.NguoiGiamHo);
                         // The work is synchronous; Task.FromResult only wraps the finished
                         // response to fit the async signature.
                         return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, hssk_ks));
