@@ -236,8 +236,7 @@ namespace Spark.Controllers
                     if (khaoSatResult != null)
                     {
 
-                        var rp = Spark.MetaStore.LibraryExtend.Convert2PHRHSSKCN(khaoSatResult);
-                        return Request.CreateResponse(HttpStatusCode.OK, rp);
+                        return Request.CreateResponse(HttpStatusCode.OK, Spark.MetaStore.LibraryExtend.Convert2PHRHSSKCN(khaoSatResult));
                     }
                     return Request.CreateResponse(HttpStatusCode.OK, khaoSatResult);
                 }
@@ -664,8 +663,7 @@ namespace Spark.Controllers
                     if (khaoSatResult != null)
                     {
 
-                        var rp = Spark.MetaStore.LibraryExtend.Convert2PHRHSSKCN(khaoSatResult);
-                        return Request.CreateResponse(HttpStatusCode.OK, rp);
+                        return Request.CreateResponse(HttpStatusCode.OK, Spark.MetaStore.LibraryExtend.Convert2PHRHSSKCN(khaoSatResult));
                     }
                     return Request.CreateResponse(HttpStatusCode.OK, khaoSatResult);
                 }
@@ -694,9 +692,7 @@ namespace Spark.Controllers
                 }
                 using (var db = new EHR.DataService.EHREntities(acquiredConnectionStringEHR))
                 {
-                    var QUOC_GIAResult = await db.QUOC_GIA.ToListAsync();
-
-                    return Request.CreateResponse(HttpStatusCode.OK, QUOC_GIAResult);
+                    return Request.CreateResponse(HttpStatusCode.OK, await db.QUOC_GIA.ToListAsync());
                 }
             }
             catch (Exception ex)
