@@ -17,7 +17,6 @@ namespace Spark.Controllers
     public partial class KhaoSatController : ApiController
     {
         #region Dữ liệu nhập từ EHR, ứng dụng, phần mềm bên ngoài
-        #region Dữ liệu nhập từ EHR, ứng dụng, phần mềm bên ngoài
 
         /// <summary>
         /// Each endpoint posts a list to the matching EHRController save method with source
@@ -115,8 +114,7 @@ namespace Spark.Controllers
                     {
                         // The list is returned without copying, so the reply holds the same
                         // objects the save call gave back.
-                        var result = list;
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, result));
+                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, list));
                     }
                     else
                     {
@@ -164,8 +162,7 @@ namespace Spark.Controllers
                     // follows HSSK_TCHUNG_UVAN directly.
                     if (res is List<EHR.DataService.HSSK_TCHUNG_UVAN> list)
                     {
-                        var result = list;
-                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, result));
+                        return await Task.FromResult(Request.CreateResponse(HttpStatusCode.OK, list));
                     }
                     else
                     {
@@ -255,8 +252,6 @@ namespace Spark.Controllers
                 return await Task.FromResult(Request.CreateErrorResponse(HttpStatusCode.BadRequest, ex.Message));
             }
         }
-
-        #endregion
 
         #endregion
 
