@@ -34,8 +34,8 @@ namespace Spark.Controllers
             {
                 if (MaDangKy.IsNullOrEmpty())
                     throw new Exception("Mã số đăng ký đang rỗng");
-                var t = GetLocator(MaDangKy);
-                foreach (var locator in t)
+                var locators = GetLocator(MaDangKy);
+                foreach (var locator in locators)
                 {
                     this.Log("Start GetDotVaoVienByMaDangKy: '" + key + "'", 591, "GetDotVaoVienByMaDangKy");
                     watch.Start();
@@ -63,14 +63,14 @@ namespace Spark.Controllers
                                 var query = session.GetObjectsFromQuery(classInfo, cmd);
                                 if (query != null && query.Count > 0)
                                 {
-                                    var RsL = query.Cast<BHYTEHR>().ToList();
+                                    var rows = query.Cast<BHYTEHR>().ToList();
 
-                                    var xx = RsL.Select(a => new z<string, string>(a.ma_cskcb, a.ma_bn)).Distinct();
+                                    var pairs = rows.Select(a => new ClinicPatientPair<string, string>(a.ma_cskcb, a.ma_bn)).Distinct();
 
-                                    var mers = xx.GroupBy(a => a.ma_cskcb).Select(gro => new z<string, string>(gro.Key, string.Join(",", gro.Select(x => "'" + x.ma_bn + "'").ToArray()).Trim(',')));
-                                    foreach (var mer in mers)
+                                    var patientsByClinic = pairs.GroupBy(a => a.ma_cskcb).Select(gro => new ClinicPatientPair<string, string>(gro.Key, string.Join(",", gro.Select(x => "'" + x.ma_bn + "'").ToArray()).Trim(',')));
+                                    foreach (var clinicPatients in patientsByClinic)
                                     {
-                                        var value = GetDotVaoVienByMaBenhNhan(mer.ma_cskcb, mer.ma_bn);
+                                        var value = GetDotVaoVienByMaBenhNhan(clinicPatients.ma_cskcb, clinicPatients.ma_bn);
                                         if (rs == null)
                                             rs = value;
                                         else if (value?.ThongTinVaoVien != null)
@@ -131,8 +131,7 @@ namespace Spark.Controllers
 
                 if (!TokenIsValid(token, ApplicationCode))
                 {
-                    Exception e = new Exception("token không hợp lệ");
-                    throw e;
+                    throw new Exception("token không hợp lệ");
                 }
                 rs = GetDotVaoVienByMaDangKy(MaDangKy);
 
@@ -183,9 +182,9 @@ namespace Spark.Controllers
     /// A clinic code and a patient code taken as one value: two pairs with equal parts are equal,
     /// so Distinct drops repeats.
     /// </summary>
-    public class z<T1, T2>
+    public class ClinicPatientPair<T1, T2>
     {
-        public z(T1 ma_cskcb, T2 ma_bn)
+        public ClinicPatientPair(T1 ma_cskcb, T2 ma_bn)
         {
             this.ma_cskcb = ma_cskcb;
             this.ma_bn = ma_bn;
@@ -194,7 +193,7 @@ namespace Spark.Controllers
         public T1 ma_cskcb { get; }
         public T2 ma_bn { get; }
 
-        public override bool Equals(object obj) => obj is z<T1, T2> other && Equals(ma_cskcb, other.ma_cskcb) && Equals(ma_bn, other.ma_bn);
+        public override bool Equals(object obj) => obj is ClinicPatientPair<T1, T2> other && Equals(ma_cskcb, other.ma_cskcb) && Equals(ma_bn, other.ma_bn);
 
         public override int GetHashCode() => (ma_cskcb, ma_bn).GetHashCode();
     }
