@@ -159,7 +159,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         }
                                         // The Id is the newest row's patient code; each code asked
                                         // for is an identifier of its own.
-                                        var pt = new Hl7.Fhir.Model.Patient()
+                                        var ptFromBenhVien = new Hl7.Fhir.Model.Patient()
                                         {
                                             Id = item.ma_bn,
                                             Identifier = MaBenhNhan.Trim(new[] { '\'' }).Split(new[] { "','" }, StringSplitOptions.None).Select(x => new Identifier() { Value = x }).Append(new Identifier() { Value = MaBenhVien }).ToList(),
@@ -167,7 +167,6 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                             BirthDate = ngaysinh,
                                             Gender = (item.gioi_tinh.ToString() == "1" ? Hl7.Fhir.Model.AdministrativeGender.Male : Hl7.Fhir.Model.AdministrativeGender.Female)
                                         };
-                                        var ptFromBenhVien = pt;
                                         // Identifiers are gathered from every row, not just the
                                         // newest, so codes recorded on older admissions are kept.
                                         var encounterEHRs_HSSK__ = encounterEHRs_.Where(x => x.ma_hsskcn.IsNotNullAndNotEmpty() || x.cmnd.IsNotNullAndNotEmpty());
@@ -268,17 +267,16 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                             };
                                             // The reference is built from the patient Id.
                                             enc.Subject = ptFromBenhVien?.GetResourceReference();
-                                            var enc_ = enc;
                                             // Identifiers are the row's patient code, the hospital
                                             // code and the Encounter Id, followed by any further
                                             // patient identifiers not already matched by
                                             // substring.
-                                            enc_.Identifier = new List<Identifier>() { new Identifier() { Value = item_.ma_bn }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
+                                            enc.Identifier = new List<Identifier>() { new Identifier() { Value = item_.ma_bn }, new Identifier() { Value = MaBenhVien }, new Identifier() { Value = $@"{MaBenhVien}^^^^{item_.ma_lk}" } };
                                             foreach (var item2 in ptFromBenhVien.Identifier)
                                             {
-                                                if (!enc_.Identifier.Any(x => x.Value.Contains(item2.Value)))
+                                                if (!enc.Identifier.Any(x => x.Value.Contains(item2.Value)))
                                                 {
-                                                    enc_.Identifier.Add(new Identifier() { Value = item2.Value });
+                                                    enc.Identifier.Add(new Identifier() { Value = item2.Value });
                                                 }
                                             }
                                             if (item_.ngay_batdau.HasValue)
@@ -286,13 +284,13 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                 DateTime _start = item_.ngay_batdau.Value;
                                                 // Period is set only when a start date exists. An
                                                 // end date without a start date is dropped.
-                                                enc_.Period = new Period()
+                                                enc.Period = new Period()
                                                 {
                                                     Start = new FhirDateTime(_start).Value
                                                 };
                                                 if (item_.ngay_ketthuc.HasValue)
                                                 {
-                                                    enc_.Period.End = new FhirDateTime(item_.ngay_ketthuc.Value).Value;
+                                                    enc.Period.End = new FhirDateTime(item_.ngay_ketthuc.Value).Value;
                                                 }
                                             }
                                             //location
@@ -310,7 +308,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                 Status = Hl7.Fhir.Model.Location.LocationStatus.Active,
                                                 Mode = Hl7.Fhir.Model.Location.LocationMode.Kind
                                             };
-                                            enc_.Location = new List<Encounter.LocationComponent>()
+                                            enc.Location = new List<Encounter.LocationComponent>()
                                             {
                                                 new Encounter.LocationComponent()
                                                 {
@@ -319,7 +317,7 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                     // encounter's Period object.
                                                     Location=location?.GetResourceReference(),
                                                     Status=Encounter.EncounterLocationStatus.Completed,
-                                                    Period=enc_.Period
+                                                    Period=enc.Period
                                                 }
                                             };
                                             // The display name is set only when a department name
@@ -327,14 +325,14 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                             // text.
                                             if (item_.ten_khoa.IsNotNullAndNotEmpty())
                                             {
-                                                enc_.Location[0].Location.Display = item_.ten_khoa;
+                                                enc.Location[0].Location.Display = item_.ten_khoa;
                                             }
 
                                             //ThongTinVaoVien
                                             ThongTinVaoVien thongTinVaoVien = new ThongTinVaoVien()
                                             {
                                                 Location = location,
-                                                Encounter = enc_
+                                                Encounter = enc
                                             };
 
                                             //cskb
@@ -355,8 +353,8 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                                     },
                                                     Name = item_.ten_cskcb,
                                                 };
-                                                enc_.Hospitalization = new Encounter.HospitalizationComponent() { Origin = reportingOrganization?.GetResourceReference() };
-                                                enc_.Hospitalization.Origin.Display = item_.ten_cskcb;
+                                                enc.Hospitalization = new Encounter.HospitalizationComponent() { Origin = reportingOrganization?.GetResourceReference() };
+                                                enc.Hospitalization.Origin.Display = item_.ten_cskcb;
 
                                                 thongTinVaoVien.Organization = reportingOrganization;
                                             }
@@ -442,12 +440,12 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                 // Patient in the result bundle wins.
                 if (cacLanVaoVien == null || cacLanVaoVien.HanhChinh == null)
                 {
-                    var fRepsone = _fhirService.Search(ResourceType.Patient.GetLiteral(), fhirParams, start);
-                    if (fRepsone.StatusCode == HttpStatusCode.OK)
+                    var fhirResponse = _fhirService.Search(ResourceType.Patient.GetLiteral(), fhirParams, start);
+                    if (fhirResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        if (fRepsone.Resource is Bundle patientBundlex)
+                        if (fhirResponse.Resource is Bundle patientBundle)
                         {
-                            var patient = patientBundlex.Entry.Select(x => x.Resource as Patient).FirstOrDefault();
+                            var patient = patientBundle.Entry.Select(x => x.Resource as Patient).FirstOrDefault();
                             if (patient != null)
                             {
                                 cacLanVaoVien = new CacLanVaoVien() { HanhChinh = patient };
@@ -468,10 +466,10 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                             searchParams.Add(new Tuple<string, string>("identifier", item.Value));
                         }
                     }
-                    var fRepsone = _fhirService.Search(ResourceType.Encounter.GetLiteral(), fhirParams, start);
-                    if (fRepsone.StatusCode == HttpStatusCode.OK)
+                    var fhirResponse = _fhirService.Search(ResourceType.Encounter.GetLiteral(), fhirParams, start);
+                    if (fhirResponse.StatusCode == HttpStatusCode.OK)
                     {
-                        if (fRepsone.Resource is Bundle encounterBundle)
+                        if (fhirResponse.Resource is Bundle encounterBundle)
                         {
                             // Entries that are not Encounters become null in this list.
                             var encounterList = encounterBundle.Entry.Select(x => x.Resource as Encounter).ToList();
@@ -489,11 +487,11 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                             // "Location/K01" gives "K01".
                                             var location = new ResourceIdentity(item_.Location.Reference).Id;
                                             var key = Key.Create(Hl7.Fhir.Model.ResourceType.Location.GetLiteral(), location);
-                                            var stuff = new ConditionalHeaderParameters(Request);
-                                            fRepsone = _fhirService.Read(key, stuff);
-                                            if (fRepsone.StatusCode == HttpStatusCode.OK)
+                                            var headers = new ConditionalHeaderParameters(Request);
+                                            fhirResponse = _fhirService.Read(key, headers);
+                                            if (fhirResponse.StatusCode == HttpStatusCode.OK)
                                             {
-                                                var loc = fRepsone.Resource as Hl7.Fhir.Model.Location;
+                                                var loc = fhirResponse.Resource as Hl7.Fhir.Model.Location;
                                                 if (cacLanVaoVien.ThongTinVaoVien == null)
                                                 {
                                                     cacLanVaoVien.ThongTinVaoVien = new List<ThongTinVaoVien>();
