@@ -563,9 +563,9 @@ namespace Spark.Controllers
 								data.maynhap += tracking;
 
 
-								// A vaccine type cast to -1 selects the VX_MAC_DINH table. Every
-								// other value selects VX_BOSUNG.
-								string tableName = (int)LoaiVacXin.Value == -1 ? LoaiHoSo.VX_MAC_DINH.Description() : LoaiHoSo.VX_BOSUNG.Description();
+								// A vaccine type of VX_MAC_DINH selects its table. Every other
+								// value selects VX_BOSUNG.
+								string tableName = LoaiVacXin.Value == LoaiHoSo.VX_MAC_DINH ? LoaiHoSo.VX_MAC_DINH.Description() : LoaiHoSo.VX_BOSUNG.Description();
 								IList hoso = new System.Collections.Generic.List<HSSK_TIEM_CHUNG> { data };
 
 								logValue = Newtonsoft.Json.JsonConvert.SerializeObject(data);
