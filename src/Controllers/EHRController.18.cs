@@ -34,15 +34,14 @@ namespace Spark.Controllers
                 var list = SaveHSSK_PTHUAT(token, ApplicationCode, data, NguonEHR.BACKEND, MaTinhThanhSoYTe);
                 if (list != null && list.Count > 0)
                 {
-                    // The cast goes through object, so a runtime list of another element type
-                    // gives null instead of a compile error. The request then ends in the
-                    // bad-request reply.
-                    var reslut = ((object)list) as List<HSSK_PTHUAT>;
-                    if (reslut!=null)
+                    // A runtime list of another element type gives null. The request then ends
+                    // in the bad-request reply.
+                    var result = list as List<HSSK_PTHUAT>;
+                    if (result!=null)
                     {
                         // Task.FromResult completes at once. The save above runs synchronously on
                         // the request thread.
-                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, reslut));
+                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, result));
                     }
                 }
                
@@ -81,7 +80,7 @@ namespace Spark.Controllers
                     // This section takes a single record, so only the first saved entry is
                     // returned. If the cast fails, FirstOrDefault is called on null and the
                     // NullReferenceException goes to the catch below.
-                    var first = (((object)list) as System.Collections.Generic.List<EHR.DataService.HSSK_SKSS>).FirstOrDefault();
+                    var first = (list as System.Collections.Generic.List<EHR.DataService.HSSK_SKSS>).FirstOrDefault();
                     if (first != null)
                     {
                         return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, first));
@@ -115,10 +114,10 @@ namespace Spark.Controllers
                 {
                     // As with surgeries, a list of another runtime type yields null and leads to
                     // the bad-request reply.
-                    var reslut = ((object)list) as List<HSSK_VANDE_KHAC>;
-                    if (reslut!=null)
+                    var result = list as List<HSSK_VANDE_KHAC>;
+                    if (result!=null)
                     {
-                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, reslut));
+                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, result));
                     }
                 }
                
@@ -151,12 +150,12 @@ namespace Spark.Controllers
                     // The saved entries come back as HSSK_DIUNG, not the PHR_HSSK_DIUNG type that
                     // was posted. The cast goes through object, so any other runtime list type
                     // gives null and ends in the bad-request reply.
-                    var reslut = ((object)list) as List<HSSK_DIUNG>;
-                    if (reslut!=null)
+                    var result = list as List<HSSK_DIUNG>;
+                    if (result!=null)
                     {
                         // Only these six fields are copied back into PHR_HSSK_DIUNG. Any other
                         // field of the saved entry is left out of the reply.
-                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, reslut.Select(x=>new PHR_HSSK_DIUNG { 
+                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, result.Select(x=>new PHR_HSSK_DIUNG { 
                         DIUNG_Id = x.DIUNG_Id,
                         HSSK_Id = x.HSSK_Id,
                         MOTA =x.MOTA,
@@ -197,12 +196,12 @@ namespace Spark.Controllers
                     // The cast targets HSSK_DIUNG_GD, not the posted PHR_HSSK_DIUNG_GD. A list of
                     // any other runtime type becomes null and falls through to the bad-request
                     // reply.
-                    var reslut = ((object)list) as List<HSSK_DIUNG_GD>;
-                    if (reslut != null)
+                    var result = list as List<HSSK_DIUNG_GD>;
+                    if (result != null)
                     {
                         // NGUOI_MAC is copied here as well as the fields that the personal allergy
                         // reply uses. Fields not listed are not returned.
-                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, reslut.Select(x => new PHR_HSSK_DIUNG_GD
+                        return await Task.FromResult(this.Request.CreateResponse(HttpStatusCode.OK, result.Select(x => new PHR_HSSK_DIUNG_GD
                         {
                             DIUNG_Id = x.DIUNG_Id,
                             HSSK_Id = x.HSSK_Id,
