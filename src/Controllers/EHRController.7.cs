@@ -104,7 +104,7 @@ namespace Spark.Controllers
                     if (nguonEHR == EHR.DataService.NguonEHR.Web)
                     {
                         _NguoiGiamHo.UserID_thuthap = new Guid(_NguoiGiamHo.CreateBy);
-                        _NguoiGiamHo.NGUON_NHAP = 0;
+                        _NguoiGiamHo.NGUON_NHAP = (int)EHR.DataService.NguonEHR.EHR;
                     }
                     // The guardian is saved first, in its own context, so the person record can
                     // refer to the guardian row the database returns.
@@ -120,7 +120,7 @@ namespace Spark.Controllers
                 {
                     nguonEHR = EHR.DataService.NguonEHR.EHR;
                     hssk_cn.UserID_thuthap = new Guid(hssk_cn.CreateBy);
-                    hssk_cn.NGUON_NHAP = 0;
+                    hssk_cn.NGUON_NHAP = (int)EHR.DataService.NguonEHR.EHR;
                 }
 
                 // The guardian is attached only when its save returned a row. A failed guardian
@@ -301,7 +301,7 @@ namespace Spark.Controllers
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
                 }).ToList();
-                return this.SaveHSSK(_lsttBenh, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe); ;
+                return this.SaveHSSK(_lsttBenh, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
             }
             catch (Exception ex)
             {
