@@ -36,7 +36,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình EHR");
-                    this.LogError(exception); //4161
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -69,7 +69,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình PHR");
-                    this.LogError(exception); //4194
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -99,7 +99,7 @@ namespace Spark.Controllers
             if (MaTinhThanhSoYTe.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaTinhThanhSoYTe đang rỗng.");
-                this.LogError(exception); //4227
+                this.LogError(exception);
                 // Validation failures come back as 400 with the exception object as the body
                 // instead of being thrown.
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
@@ -111,13 +111,13 @@ namespace Spark.Controllers
             if (connectionString.IsNullOrEmpty())
             {
                 var exception = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                this.LogError(exception); //4234
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             if (MaTinhThanh.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaTinhThanh đang rỗng.");
-                this.LogError(exception); //4240
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             try
@@ -166,20 +166,20 @@ namespace Spark.Controllers
             if (MaTinhThanhSoYTe.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaTinhThanhSoYTe đang rỗng.");
-                this.LogError(exception); //4282
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             var connectionString = GetConnectionStringPHR(MaTinhThanhSoYTe);
             if (connectionString.IsNullOrEmpty())
             {
                 var exception = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                this.LogError(exception); //4289
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             if (MaQuanHuyen.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaQuanHuyen đang rỗng.");
-                this.LogError(exception); //4295
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             try
@@ -220,20 +220,20 @@ namespace Spark.Controllers
             if (MaTinhThanhSoYTe.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaTinhThanhSoYTe đang rỗng.");
-                this.LogError(exception); //4337
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             var connectionString = GetConnectionStringPHR(MaTinhThanhSoYTe);
             if (connectionString.IsNullOrEmpty())
             {
                 var exception = new Exception($"Chưa cấu hình EHR cho Sở y tế '{MaTinhThanhSoYTe}'");
-                this.LogError(exception); //4344
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             if (MaPhuongXa.IsNullOrEmpty())
             {
                 var exception = new Exception($"MaPhuongXa đang rỗng.");
-                this.LogError(exception); //4350
+                this.LogError(exception);
                 return Request.CreateResponse(HttpStatusCode.BadRequest, exception);
             }
             try
@@ -276,7 +276,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình PHR");
-                    this.LogError(exception); //4392
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -306,7 +306,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình PHR");
-                    this.LogError(exception);//4425
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -336,7 +336,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình PHR");
-                    this.LogError(exception); //4458
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -358,7 +358,7 @@ namespace Spark.Controllers
             if (ThongTinThe == null)
             {
                 var ex = new Exception("Data is null");
-                this.LogError(ex);//4482
+                this.LogError(ex);
                 throw ex;
             }
             try
@@ -374,7 +374,7 @@ namespace Spark.Controllers
                 if (connectionString.IsNullOrEmpty())
                 {
                     var exception = new Exception("Chưa cấu hình EHR");
-                    this.LogError(exception); //4496
+                    this.LogError(exception);
                     throw exception;
                 }
                 using (EHREntities entities = new EHREntities(connectionString))
@@ -414,7 +414,7 @@ namespace Spark.Controllers
                         // is case-insensitive because both sides are upper-cased.
                         sql += $" where ((upper(ho_ten)={hoTen} and gioi_tinh={gioiTinh} and nam_sinh={ThongTinThe.NgaySinh.Year} and thang_sinh={ThongTinThe.NgaySinh.Month} and ngay_sinh={ThongTinThe.NgaySinh.Day} and ((dien_thoai={dienThoai} or dien_thoai_dd={dienThoai}) and {dienThoai}!='')) or (cmnd={cmnd} and {cmnd}!=''))";
                         var soDong = entities.Database.ExecuteSqlCommand(sql, parameters.ToArray());
-                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng HSSK_CN"); //4523
+                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng HSSK_CN");
                     }
                     if (ThongTinThe.SoTheBHYT.IsNotNullAndNotEmpty())
                     {
@@ -442,7 +442,7 @@ namespace Spark.Controllers
                         // insurance card or a phone number, or matches by ID number alone.
                         sql += $" where exists(select 1 from hssk_cn b where b.hssk_id=hssk_bhyt.hssk_id and ((upper(ho_ten)={hoTen} and gioi_tinh={gioiTinh} and nam_sinh={ThongTinThe.NgaySinh.Year} and thang_sinh={ThongTinThe.NgaySinh.Month} and ngay_sinh={ThongTinThe.NgaySinh.Day}  and ((upper(hssk_bhyt.ma_the)={theBHYT} and {theBHYTGoc}!='') or ((dien_thoai={dienThoai} or dien_thoai_dd={dienThoai}) and {dienThoai}!=''))) or (cmnd={cmnd} and {cmnd}!='')))";
                         var soDong = entities.Database.ExecuteSqlCommand(sql, parameters.ToArray());
-                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng BHYT"); //4542
+                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng BHYT");
                         //Cập nhật mã thẻ của HSSK_CN
                         parameters = new List<object>();
                         sql = "update hssk_cn set ";
@@ -461,7 +461,7 @@ namespace Spark.Controllers
                         // row whose card number equals the supplied one, case-insensitively.
                         sql += $" where (upper(ho_ten)={hoTen} and gioi_tinh={gioiTinh} and nam_sinh={ThongTinThe.NgaySinh.Year} and thang_sinh={ThongTinThe.NgaySinh.Month} and ngay_sinh={ThongTinThe.NgaySinh.Day} and hssk_id in(select hssk_id from hssk_bhyt where upper(ma_the)={theBHYT}))";
                         soDong = entities.Database.ExecuteSqlCommand(sql, parameters.ToArray());
-                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng HSSK_CN"); //4560
+                        this.Log($"Cập nhật thông tin thẻ: {ThongTinThe.HoVaTen} {soDong} dòng HSSK_CN");
                     }
                     // Returns true whenever no exception occurs, including when every update
                     // touched zero rows. The row counts appear only in the log.
@@ -470,7 +470,7 @@ namespace Spark.Controllers
             }
             catch (Exception ex)
             {
-                this.LogError(ex); //4570
+                this.LogError(ex);
                 throw new Exception(ex.Message + "\nKhông cập nhật được thông tin thẻ");
             }
         }
@@ -516,7 +516,7 @@ namespace Spark.Controllers
             }
             catch (Exception ex)
             {
-                this.LogError(ex); //4594
+                this.LogError(ex);
                 throw ex;
             }
             // Returns null when the URL is not configured, so callers must check for null.
@@ -534,7 +534,7 @@ namespace Spark.Controllers
                 // null is returned.
                 if (Settings.DWHHost.IsNotNullAndNotEmpty() && Settings.DWHPort.IsNotNullAndNotEmpty() && Settings.DWHDatabase.IsNotNullAndNotEmpty())
                 {
-                    string conventionName = $"Ignore null values";
+                    string conventionName = "Ignore null values";
                     var conventionPack = new MongoDB.Bson.Serialization.Conventions.ConventionPack();
                     conventionPack.Add(new MongoDB.Bson.Serialization.Conventions.IgnoreIfNullConvention(true));
                     MongoDB.Bson.Serialization.Conventions.ConventionRegistry.Register(conventionName, conventionPack, t => true);
@@ -546,7 +546,7 @@ namespace Spark.Controllers
             }
             catch (Exception ex)
             {
-                this.LogError(ex); //4619
+                this.LogError(ex);
                 throw ex;
             }
             return null;
