@@ -93,9 +93,9 @@ namespace Spark.Controllers
                     // the text is not all digits.
                     if (!Int64.TryParse(tungay, out timetungayld))
                     {
-                        var excel = new Exception("TuNgay is invalid");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("TuNgay is invalid");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -108,9 +108,9 @@ namespace Spark.Controllers
                 {
                     if (!Int64.TryParse(denngay, out timedenngayld))
                     {
-                        var excel = new Exception("DenNgay is invalid");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("DenNgay is invalid");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -122,17 +122,17 @@ namespace Spark.Controllers
                 // Equal bounds are allowed. A single day still spans 000000 to 235959.
                 if (timetungayld > timedenngayld)
                 {
-                    var excel = new Exception("TuNgay is invalid: TuNgay>DenNgay");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("TuNgay is invalid: TuNgay>DenNgay");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
 
                 // The token is checked only after the dates pass. A failed token check writes no
                 // log and no audit record.
                 if (!TokenIsValid(token, ApplicationCode))
                 {
-                    var excel = new Exception("token không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("token không hợp lệ");
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
                 
                 // A null database means the warehouse is not configured. That path answers 500.
@@ -273,9 +273,9 @@ namespace Spark.Controllers
                 }
                 else
                 {
-                    var excel = new Exception("Chưa cấu hình hệ thống Datawarehouse");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    var error = new Exception("Chưa cấu hình hệ thống Datawarehouse");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, error);
                 }
             }
             catch (Exception ex)
@@ -353,9 +353,9 @@ namespace Spark.Controllers
                 {
                     if (!Int64.TryParse(tungay, out timetungayld))
                     {
-                        var excel = new Exception("TuNgay is invalid");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("TuNgay is invalid");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -368,9 +368,9 @@ namespace Spark.Controllers
                 {
                     if (!Int64.TryParse(denngay, out timedenngayld))
                     {
-                        var excel = new Exception("DenNgay is invalid");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("DenNgay is invalid");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -382,16 +382,16 @@ namespace Spark.Controllers
                 // Equal bounds are allowed, meaning one full day.
                 if (timetungayld > timedenngayld)
                 {
-                    var excel = new Exception("TuNgay is invalid: TuNgay>DenNgay");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("TuNgay is invalid: TuNgay>DenNgay");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
 
                 // The token is checked only after the dates pass, so date errors take priority.
                 if (!TokenIsValid(token, ApplicationCode))
                 {
-                    var excel = new Exception("token không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("token không hợp lệ");
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
 
                 var databaseDWH = GetDatabaseDWH();
@@ -508,9 +508,9 @@ namespace Spark.Controllers
                 }
                 else
                 {
-                    var excel = new Exception("Chưa cấu hình hệ thống Datawarehouse");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    var error = new Exception("Chưa cấu hình hệ thống Datawarehouse");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, error);
                 }
             }
             catch (Exception ex)
@@ -563,8 +563,8 @@ namespace Spark.Controllers
                 // without logging.
                 if (!TokenIsValid(token, ApplicationCode))
                 {
-                    var excel = new Exception("token không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("token không hợp lệ");
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
 
                 Stopwatch stopwatch0 = new Stopwatch();
@@ -579,9 +579,9 @@ namespace Spark.Controllers
                     {                        
                         if (data.HSSK_LINK_HSSK_CN.SOCCCD.IsNullOrEmpty())
                         {
-                            var excel = new Exception("SOCCCD is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("SOCCCD is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -594,9 +594,9 @@ namespace Spark.Controllers
                         var HOTENKH = data.HSSK_LINK_HSSK_CN.HOTENKH + "";
                         if (HOTENKH.IsNullOrEmpty())
                         {
-                            var excel = new Exception("HOTENKH is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HOTENKH is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -606,9 +606,9 @@ namespace Spark.Controllers
                         var GIOITINH = data.HSSK_LINK_HSSK_CN.GIOITINH + "";
                         if (GIOITINH.IsNullOrEmpty())
                         {
-                            var excel = new Exception("GIOITINH is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("GIOITINH is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -618,9 +618,9 @@ namespace Spark.Controllers
                         var NGAYSINH = data.HSSK_LINK_HSSK_CN.NGAYSINH + "";
                         if (NGAYSINH.IsNullOrEmpty())
                         {
-                            var excel = new Exception("NGAYSINH is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("NGAYSINH is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -646,9 +646,9 @@ namespace Spark.Controllers
                         }
                         else
                         {
-                            var excel = new Exception("DIACHITHUONGTRUK is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("DIACHITHUONGTRUK is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         #endregion
 
@@ -677,17 +677,17 @@ namespace Spark.Controllers
                         }
                         else
                         {
-                            var excel = new Exception("DIACHILIENHE is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("DIACHILIENHE is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         #endregion
                     }
                     else
                     {
-                        var excel = new Exception("LINK_HSSK_CN is required");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("LINK_HSSK_CN is required");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -712,9 +712,9 @@ namespace Spark.Controllers
                         var HOSOSUCKHOEID = data.HSSK_CN.HOSOSUCKHOEID + "";
                         if (HOSOSUCKHOEID.IsNullOrEmpty())
                         {
-                            var excel = new Exception("HOSOSUCKHOEID is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HOSOSUCKHOEID is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -723,9 +723,9 @@ namespace Spark.Controllers
 
                         if (data.HSSK_CN.SOCMND.IsNullOrEmpty())
                         {
-                            var excel = new Exception("SOCMND is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("SOCMND is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -735,9 +735,9 @@ namespace Spark.Controllers
                         var MASOHOSO = data.HSSK_CN.MASOHOSO + "";
                         if (MASOHOSO.IsNullOrEmpty())
                         {
-                            var excel = new Exception("MASOHOSO is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("MASOHOSO is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -752,9 +752,9 @@ namespace Spark.Controllers
                             var TUYENCUTRU = data.HSSK_CN.CUTRUKHAIBAO.TUYENCUTRU + "";
                             if (TUYENCUTRU.IsNullOrEmpty())
                             {
-                                var excel = new Exception("TUYENCUTRU is required");
-                                this.LogError(excel);
-                                return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                                var error = new Exception("TUYENCUTRU is required");
+                                this.LogError(error);
+                                return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                             }
                             else
                             {
@@ -772,9 +772,9 @@ namespace Spark.Controllers
                         }
                         else
                         {
-                            var excel = new Exception("CUTRUKHAIBAO is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("CUTRUKHAIBAO is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         #endregion
 
@@ -804,9 +804,9 @@ namespace Spark.Controllers
                         }
                         else
                         {
-                            var excel = new Exception("HONNHANKHAMSUCKHOE is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HONNHANKHAMSUCKHOE is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         #endregion
 
@@ -846,9 +846,9 @@ namespace Spark.Controllers
                     }
                     else
                     {
-                        var excel = new Exception("HSSK_CN is required");
-                        this.LogError(excel);
-                        return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                        var error = new Exception("HSSK_CN is required");
+                        this.LogError(error);
+                        return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                     }
                 }
                 catch (Exception ex)
@@ -876,9 +876,9 @@ namespace Spark.Controllers
                         var HOSOSUCKHOEID = data.HSSK_CN.HOSOSUCKHOEID + "";
                         if (HOSOSUCKHOEID.IsNullOrEmpty())
                         {
-                            var excel = new Exception("HOSOSUCKHOEID is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HOSOSUCKHOEID is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -891,9 +891,9 @@ namespace Spark.Controllers
                         // NGAYLAPHOSO is the only required field of CN_BODY besides the shared id.
                         if (data.HSSK_CN_BODY.NGAYLAPHOSO.IsNullOrEmpty())
                         {
-                            var excel = new Exception("NGAYLAPHOSO is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("NGAYLAPHOSO is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -932,9 +932,9 @@ namespace Spark.Controllers
                 // A null or empty id list is treated as a failed insert and returns 500.
                 if (vs==null || vs.Count == 0)
                 {
-                    var excel = new Exception("SQL: Insert failed");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    var error = new Exception("SQL: Insert failed");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, error);
                 }
                 else
                 {
@@ -973,8 +973,8 @@ namespace Spark.Controllers
                 // The token is checked first. An invalid token returns BadRequest without logging.
                 if (!TokenIsValid(token, ApplicationCode))
                 {
-                    var excel = new Exception("token không hợp lệ");
-                    return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                    var error = new Exception("token không hợp lệ");
+                    return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                 }
 
                 EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH BE_MOI_SINH = new EHR.DataService.HSSK_TAM_THOI_BE_MOI_SINH();
@@ -990,9 +990,9 @@ namespace Spark.Controllers
                         var HOSOSUCKHOEID = data.HSSK_TT_LUC_SINH.HOSOSUCKHOEID + "";
                         if (HOSOSUCKHOEID.IsNullOrEmpty())
                         {
-                            var excel = new Exception("HOSOSUCKHOEID is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HOSOSUCKHOEID is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -1031,9 +1031,9 @@ namespace Spark.Controllers
                         // Every other field is copied as text, with null becoming "".
                         if (data.HSSK_TAM_THOI_BE_MOI_SINH.NHOMMAU.IsNullOrEmpty())
                         {
-                            var excel = new Exception("NHOMMAU is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("NHOMMAU is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -1070,9 +1070,9 @@ namespace Spark.Controllers
                         var HOSOSUCKHOEID = data.HSSK_TT_LUC_SINH.HOSOSUCKHOEID + "";
                         if (HOSOSUCKHOEID.IsNullOrEmpty())
                         {
-                            var excel = new Exception("HOSOSUCKHOEID is required");
-                            this.LogError(excel);
-                            return Request.CreateResponse(HttpStatusCode.BadRequest, excel);
+                            var error = new Exception("HOSOSUCKHOEID is required");
+                            this.LogError(error);
+                            return Request.CreateResponse(HttpStatusCode.BadRequest, error);
                         }
                         else
                         {
@@ -1134,9 +1134,9 @@ namespace Spark.Controllers
                 // A null or empty id list counts as a failed insert and returns 500.
                 if (vs == null || vs.Count == 0)
                 {
-                    var excel = new Exception("SQL: Insert failed");
-                    this.LogError(excel);
-                    return Request.CreateResponse(HttpStatusCode.InternalServerError, excel);
+                    var error = new Exception("SQL: Insert failed");
+                    this.LogError(error);
+                    return Request.CreateResponse(HttpStatusCode.InternalServerError, error);
                 }
 
                 // The id list is returned as it is, not wrapped in response_INFO as
