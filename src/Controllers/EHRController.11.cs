@@ -45,10 +45,10 @@ namespace Spark.Controllers
                     lst = LoadCache<Models.dmxetnghiem>(danhMucName, MaTinhThanhSoYTe) as List<Models.dmxetnghiem>;
                     if (lst == null || lst.Count == 0)
                     {
-                        var m = GetDatabaseHL7();
-                        var clt = m.GetCollection<Models.dmxetnghiem>("dmxetnghiem");
+                        var database = GetDatabaseHL7();
+                        var collection = database.GetCollection<Models.dmxetnghiem>("dmxetnghiem");
 
-                        lst = clt.AsQueryable().ToList();
+                        lst = collection.AsQueryable().ToList();
                         AddCache(lst, danhMucName, MaTinhThanhSoYTe);
                         return lst;
                     }
@@ -67,14 +67,14 @@ namespace Spark.Controllers
                 {
                     try
                     {
-                        Tracking t = new Tracking
+                        Tracking track = new Tracking
                         {
                             Table = danhMucName,
                             NoiDung = "LoadDanhMuc: " + danhMucName,
                             Computer = getHost(),
                             Ngay = DateTime.Now
                         };
-                        SaveTrackingAsync(t);
+                        SaveTrackingAsync(track);
                     }
                     catch
                     {
