@@ -118,8 +118,8 @@ namespace Spark.Controllers
                                 }
                                 // Rows are mapped by column name onto the persistent class, so the
                                 // select list must match its member names.
-                                var sy = session.GetClassInfo<HS_DON_THUOCEHR>();
-                                var data = session.GetObjectsFromQuery(sy, qr);
+                                var classInfo = session.GetClassInfo<HS_DON_THUOCEHR>();
+                                var data = session.GetObjectsFromQuery(classInfo, qr);
                                 // With no drug rows, chiPhiBenhNhan stays null here. Later
                                 // sections create it on demand.
                                 if (data != null && data.Count > 0)
@@ -299,8 +299,8 @@ namespace Spark.Controllers
                                 {
                                     qr += " and c.ma_cskcb='" + safeMaCSKCB + "'";
                                 }
-                                var sy = session.GetClassInfo<HS_DICHVUEHR>();
-                                var data = session.GetObjectsFromQuery(sy, qr);
+                                var classInfo = session.GetClassInfo<HS_DICHVUEHR>();
+                                var data = session.GetObjectsFromQuery(classInfo, qr);
                                 if (data != null && data.Count > 0)
                                 {
                                     // Rows with neither a service code nor a supply code fall
@@ -546,8 +546,8 @@ namespace Spark.Controllers
                                 }
                                 // The select aliases must match KQ_CLS member names, as with the
                                 // other queries.
-                                var sy = session.GetClassInfo<KQ_CLS>();
-                                var data = session.GetObjectsFromQuery(sy, qr);
+                                var classInfo = session.GetClassInfo<KQ_CLS>();
+                                var data = session.GetObjectsFromQuery(classInfo, qr);
                                 if (data != null && data.Count > 0)
                                 {
                                     var hS_DICHVUCLSs = data.Cast<KQ_CLS>().ToList();
@@ -877,13 +877,13 @@ namespace Spark.Controllers
                             }
                             // Each statement is returned only together with its resolved
                             // medication. One that cannot be resolved is dropped without logging.
-                            foreach (var m in result)
+                            foreach (var statement in result)
                             {
                                 try
                                 {
                                     // A statement coded inline instead of by reference gives null
                                     // here. The catch below then drops it.
-                                    var reference = m.Medication as Hl7.Fhir.Model.ResourceReference;
+                                    var reference = statement.Medication as Hl7.Fhir.Model.ResourceReference;
                                     // Keeps only the last two path segments as type and id. For
                                     // "/fhir/Medication/abc" the result is "Medication/abc". An
                                     // absolute URL gives its path; a relative reference, such as
@@ -907,12 +907,12 @@ namespace Spark.Controllers
                                     var key = Spark.Engine.Core.Key.Create(resourceType, id);
                                     // A missing medication gives a null Medication in the pair,
                                     // while the statement is still kept.
-                                    var mes = _fhirService.Read(key, null);
-                                    var medication = mes.Resource as Hl7.Fhir.Model.Medication;
+                                    var medicationResponse = _fhirService.Read(key, null);
+                                    var medication = medicationResponse.Resource as Hl7.Fhir.Model.Medication;
                                     chiPhiBenhNhan.MedicationStatements.Add(new ThongTinThuoc()
                                     {
                                         Medication = medication,
-                                        MedicationStatements = m,
+                                        MedicationStatements = statement,
                                     });
                                 }
                                 catch { }
