@@ -40,7 +40,7 @@ namespace Spark.Controllers
         List<KetQuaCLS> GetKQCLSByIDDotKhamChuaBenh(string IDDotKhamChuaBenh, string MaCSKCB)
         {
             string log = string.Format("{0}-{1}", IDDotKhamChuaBenh, MaCSKCB);
-            Stopwatch stt = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
 
             try
             {
@@ -61,7 +61,7 @@ namespace Spark.Controllers
                     try
                     {
                         DBEHR? dbEHR = GetDBFromMaCSKCB(MaCSKCB);
-                        if (dbEHR.HasValue && dbEHR.HasValue)
+                        if (dbEHR.HasValue)
                         {
                             hostEHR = dbEHR.Value.Host;
                             userEHR = dbEHR.Value.UserID;
@@ -94,7 +94,7 @@ namespace Spark.Controllers
                 {
                     List<KetQuaCLS> kqclss = null;
                     this.Log("Start GetKQCLSByIDDotKhamChuaBenh: '" + log + "'");
-                    stt.Start();
+                    stopwatch.Start();
                     using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
                         // A session of this request alone, so a request for another facility
@@ -156,8 +156,8 @@ namespace Spark.Controllers
 
 
                                     {
-                                        List<KetQuaCLS> kqclskcbxnefst = kqclss.Where(s => s.LoaiCanLamSang == "Xét nghiệm" && s.MaChiSo.IsNotNullAndNotEmpty() && (s.GiaTriBinhThuong.IsNullOrEmpty() || s.DonVi.IsNullOrEmpty())).ToList();
-                                        if (kqclskcbxnefst != null && kqclskcbxnefst.Count > 0)
+                                        List<KetQuaCLS> labResultsMissingRange = kqclss.Where(s => s.LoaiCanLamSang == "Xét nghiệm" && s.MaChiSo.IsNotNullAndNotEmpty() && (s.GiaTriBinhThuong.IsNullOrEmpty() || s.DonVi.IsNullOrEmpty())).ToList();
+                                        if (labResultsMissingRange != null && labResultsMissingRange.Count > 0)
                                         {
                                             string connectionStringPhr = GetConnectionStringPHR("");
                                             if (connectionStringPhr.IsNullOrEmpty())
@@ -168,26 +168,26 @@ namespace Spark.Controllers
                                             }
                                             try
                                             {
-                                                using (EHR.DataService.EHREntities ieHREntities = new EHR.DataService.EHREntities(connectionStringPhr))
+                                                using (EHR.DataService.EHREntities phrEntities = new EHR.DataService.EHREntities(connectionStringPhr))
                                                 {
-                                                    List<EHR.DataService.XETNGHIEM_KETQUA> xetnghiem_ketquas = this.LoadDanhMuc<EHR.DataService.XETNGHIEM_KETQUA>(ieHREntities, null, null) as List<EHR.DataService.XETNGHIEM_KETQUA>;
+                                                    List<EHR.DataService.XETNGHIEM_KETQUA> xetnghiem_ketquas = this.LoadDanhMuc<EHR.DataService.XETNGHIEM_KETQUA>(phrEntities, null, null) as List<EHR.DataService.XETNGHIEM_KETQUA>;
 
                                                     if (xetnghiem_ketquas != null && xetnghiem_ketquas.Count > 0)
                                                     {
-                                                        foreach (KetQuaCLS iitem in kqclss)
+                                                        foreach (KetQuaCLS ketQua in kqclss)
                                                         {
-                                                            if (iitem.MaChiSo.IsNotNullAndNotEmpty())
+                                                            if (ketQua.MaChiSo.IsNotNullAndNotEmpty())
                                                             {
-                                                                EHR.DataService.XETNGHIEM_KETQUA iKQ = xetnghiem_ketquas.Where(w => w.MA_KETQUA.ToUpper() == iitem.MaChiSo).FirstOrDefault();
-                                                                if (iKQ != null)
+                                                                EHR.DataService.XETNGHIEM_KETQUA catalogEntry = xetnghiem_ketquas.Where(w => w.MA_KETQUA.ToUpper() == ketQua.MaChiSo).FirstOrDefault();
+                                                                if (catalogEntry != null)
                                                                 {
-                                                                    if (iitem.GiaTriBinhThuong.IsNullOrEmpty())
+                                                                    if (ketQua.GiaTriBinhThuong.IsNullOrEmpty())
                                                                     {
-                                                                        iitem.GiaTriBinhThuong = iKQ.CHISO_NAM;
+                                                                        ketQua.GiaTriBinhThuong = catalogEntry.CHISO_NAM;
                                                                     }
-                                                                    if (iitem.DonVi.IsNullOrEmpty())
+                                                                    if (ketQua.DonVi.IsNullOrEmpty())
                                                                     {
-                                                                        iitem.DonVi = iKQ.DVT;
+                                                                        ketQua.DonVi = catalogEntry.DVT;
                                                                     }
                                                                 }
                                                             }
@@ -227,8 +227,8 @@ namespace Spark.Controllers
                             }
                             catch (Exception E)
                             { }
-                            stt.Stop();
-                            this.Log("Stop GetKQCLSByIDDotKhamChuaBenh: '" + log + "'. Total " + stt.ElapsedMilliseconds + " ms");
+                            stopwatch.Stop();
+                            this.Log("Stop GetKQCLSByIDDotKhamChuaBenh: '" + log + "'. Total " + stopwatch.ElapsedMilliseconds + " ms");
                         }
                     }
                 }
@@ -266,7 +266,7 @@ namespace Spark.Controllers
                 try
                 {
                     DBEHR? dbEHR = GetDBFromMaCSKCB(MaCSKCB);
-                    if (dbEHR.HasValue && dbEHR.HasValue)
+                    if (dbEHR.HasValue)
                     {
                         hostEHR = dbEHR.Value.Host;
                         userEHR = dbEHR.Value.UserID;
@@ -294,7 +294,7 @@ namespace Spark.Controllers
             }
 
             string log = string.Format("{0}-{1}", IDDotKhamChuaBenh, MaCSKCB);
-            Stopwatch stt = new Stopwatch();
+            Stopwatch stopwatch = new Stopwatch();
             List<KetQuaCLS> kqclss = null;
             try
             {
@@ -303,7 +303,7 @@ namespace Spark.Controllers
                     databaseEHR.IsNotNullAndNotEmpty())
                 {
                     this.Log("Start GetPTTTByIDDotKhamChuaBenh: '" + log + "'");
-                    stt.Start();
+                    stopwatch.Start();
                     using (MedilinkHL7.SDK.UnitOfWork unitOfWork = new MedilinkHL7.SDK.UnitOfWork())
                     {
                         // A session of this request alone, so a request for another facility
@@ -369,8 +369,8 @@ namespace Spark.Controllers
                             }
                             catch (Exception E)
                             { }
-                            stt.Stop();
-                            this.Log("Stop GetPTTTByIDDotKhamChuaBenh: '" + log + "'. Total " + stt.ElapsedMilliseconds + " ms");
+                            stopwatch.Stop();
+                            this.Log("Stop GetPTTTByIDDotKhamChuaBenh: '" + log + "'. Total " + stopwatch.ElapsedMilliseconds + " ms");
                         }
                     }
                 }

@@ -243,7 +243,7 @@ namespace Spark.Controllers
                 if (!string.IsNullOrEmpty(MaTinhThanhSoYTe))
                 {
                     DBEHR? dbEHR = LoadConfig(NguonEHR.EHR, MaTinhThanhSoYTe);
-                    if (dbEHR.HasValue && dbEHR.HasValue)
+                    if (dbEHR.HasValue)
                     {
                         string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                         return connectionString;
@@ -275,7 +275,7 @@ namespace Spark.Controllers
                 if (!string.IsNullOrEmpty(MaTinhThanhSoYTe))
                 {
                     DBEHR? dbEHR = LoadConfig(NguonEHR.PHR_CONFIG, MaTinhThanhSoYTe);
-                    if (dbEHR.HasValue && dbEHR.HasValue)
+                    if (dbEHR.HasValue)
                     {
                         string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                         return connectionString;
@@ -307,7 +307,7 @@ namespace Spark.Controllers
                 if (!string.IsNullOrEmpty(MaTinhThanhSoYTe))
                 {
                     DBEHR? dbEHR = LoadConfig(NguonEHR.HPHR, MaTinhThanhSoYTe);
-                    if (dbEHR.HasValue && dbEHR.HasValue)
+                    if (dbEHR.HasValue)
                     {
                         string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                         return connectionString;
