@@ -84,9 +84,9 @@ namespace Spark.Controllers
                         EncounterEHR record = ehrEncounterInfos.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
                         string ho_ten = record.ho_ten;
                         string family = "";
-                        string Firt_name = "";
+                        string First_name = "";
                         string Middle_name = "";
-                        ThuVien.SplitHoTenBN(ho_ten, ref family, ref Firt_name, ref Middle_name);
+                        ThuVien.SplitHoTenBN(ho_ten, ref family, ref First_name, ref Middle_name);
                         // The birth date starts as the year only. Month and day are appended only
                         // when both are present and non-zero, so 1985 with month 0 stays "1985".
                         string fhir_birthdate = record.nam_sinh.ToString();
@@ -110,7 +110,7 @@ namespace Spark.Controllers
                             new HumanName()
                             {
                                 Family = family,
-                                Given = new string[] {(Firt_name.Trim() + " " + Middle_name.Trim()).Trim()}
+                                Given = new string[] {(First_name.Trim() + " " + Middle_name.Trim()).Trim()}
                             }
                         },
                             BirthDate = fhir_birthdate,
@@ -496,12 +496,11 @@ namespace Spark.Controllers
 
             Stopwatch stopWatch = new Stopwatch();
             stopWatch.Start();
-            // The random GUID only ties the start and stop log lines of one call together. It is
-            // not a time value.
-            string time = Guid.NewGuid().ToString();
+            // The random GUID only ties the start and stop log lines of one call together.
+            string requestId = Guid.NewGuid().ToString();
             try
             {
-                ExceptionExtend.Log(this, "Start GetDotVaoVienByBoHanhChanh: '" + time + "'");
+                ExceptionExtend.Log(this, "Start GetDotVaoVienByBoHanhChanh: '" + requestId + "'");
                 string ConnectionString = GetConnectionStringEHR(MaTinhThanhSoYTe);
                 if (ConnectionString.IsNotNullAndNotEmpty())
                 {
@@ -526,12 +525,11 @@ namespace Spark.Controllers
                             // Success is true even when cacLanVaoVien is null, which means the
                             // records have no visits; a failure inside the helper reaches the catch
                             // below.
-                            var ouput = new MedilinkHL7.SDK.Output()
+                            return new MedilinkHL7.SDK.Output()
                             {
                                 Data = cacLanVaoVien,
                                 Success = true
                             };
-                            return ouput;
                         }
 
                         return new MedilinkHL7.SDK.Output()
@@ -573,8 +571,8 @@ namespace Spark.Controllers
                 // The finally block runs on every exit, including token failures handled before
                 // try. Those return before try, so they are neither timed nor tracked.
                 stopWatch.Stop();
-                ExceptionExtend.Log(this, "Stop GetHoSo831ByBoHanhChanh: '" + time + "'. Total " + stopWatch.ElapsedMilliseconds + " ms");
-                string s = "";
+                ExceptionExtend.Log(this, "Stop GetHoSo831ByBoHanhChanh: '" + requestId + "'. Total " + stopWatch.ElapsedMilliseconds + " ms");
+                string user = "";
 
                 // The caller's known token data is looked up for the audit entry. Lookup errors
                 // are swallowed so that auditing never changes the response.
@@ -585,7 +583,7 @@ namespace Spark.Controllers
                         TokenData tokenData = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
                         if (tokenData != null)
                         {
-                            s = Newtonsoft.Json.JsonConvert.SerializeObject(tokenData);
+                            user = Newtonsoft.Json.JsonConvert.SerializeObject(tokenData);
                         }
                     }
                     catch { }
@@ -595,7 +593,7 @@ namespace Spark.Controllers
                 {
                     Spark.Models.Tracking tracking = new Spark.Models.Tracking()
                     {
-                        User = s.IsNullOrEmpty() ? "token: " + token : s,
+                        User = user.IsNullOrEmpty() ? "token: " + token : user,
                         Computer = getHost(),
                         NoiDung = "GetDotVaoVienByBoHanhChanh from '" + Newtonsoft.Json.JsonConvert.SerializeObject(BoHanhChinhTimKiem) + "'",
                         Ngay = DateTime.Now,
