@@ -74,9 +74,9 @@ namespace Spark.Controllers
 
                         if (hsskList != null && hsskList.Count > 0)
                         {
-                            var maxNgayCapNhat = hsskList.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
+                            var newestRecord = hsskList.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
                             var hssk_idList = hsskList.Select(s => s.HSSK_Id.ToString()).Distinct().ToList();
-                            var hSo = hSSKProvider.GetHoSo831(context, maxNgayCapNhat, hssk_idList);
+                            var hSo = hSSKProvider.GetHoSo831(context, newestRecord, hssk_idList);
                             Output ot = new Output { Success = true, Data = hSo };
                             var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.OK, ot));
                             return await msg;
