@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Spark.Tests
 {
-    /// <summary>The jobs of EHRController.10: the warehouse reports and the DHTH saves.</summary>
+    /// <summary>The jobs of EHRController.VisitCountsAndDhthSaves: the warehouse reports and the DHTH saves.</summary>
     public class EhrControllerWarehouseTests
     {
         private const string App = "EHR-TESTS";
