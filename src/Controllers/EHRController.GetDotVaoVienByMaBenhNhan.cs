@@ -130,16 +130,16 @@ left join khoa k on  d.ma_khoa=k.ma_khoa
 left join cskcb l on c.ma_cskcb=l.ma_cskcb
 where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                 #endregion
-                                var xpclassInfo = session.GetClassInfo<EncounterEHR>();
-                                var encounterEHRs = session.GetObjectsFromQuery(xpclassInfo, sql);
-                                if (encounterEHRs != null && encounterEHRs.Count > 0)
+                                var classInfo = session.GetClassInfo<EncounterEHR>();
+                                var queryResult = session.GetObjectsFromQuery(classInfo, sql);
+                                if (queryResult != null && queryResult.Count > 0)
                                 {
-                                    List<EncounterEHR> encounterEHRs_ = encounterEHRs.Cast<EncounterEHR>().ToList();
-                                    if (encounterEHRs_ != null && encounterEHRs_.Count() > 0)
+                                    List<EncounterEHR> encounterEHRs = queryResult.Cast<EncounterEHR>().ToList();
+                                    if (encounterEHRs != null && encounterEHRs.Count() > 0)
                                     {
                                         // Newest admission first. Rows with a null start date sort
                                         // last.
-                                        var ordered = encounterEHRs_.OrderByDescending(x => x.ngay_batdau);
+                                        var ordered = encounterEHRs.OrderByDescending(x => x.ngay_batdau);
                                         cacLanVaoVien = new CacLanVaoVien();
                                         // Demographics (name, birth date, gender, address) come
                                         // from the newest row only.
@@ -169,10 +169,10 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         };
                                         // Identifiers are gathered from every row, not just the
                                         // newest, so codes recorded on older admissions are kept.
-                                        var encounterEHRs_HSSK__ = encounterEHRs_.Where(x => x.ma_hsskcn.IsNotNullAndNotEmpty() || x.cmnd.IsNotNullAndNotEmpty());
-                                        if (encounterEHRs_HSSK__ != null && encounterEHRs_HSSK__.Count() > 0)
+                                        var rowsWithIdentifiers = encounterEHRs.Where(x => x.ma_hsskcn.IsNotNullAndNotEmpty() || x.cmnd.IsNotNullAndNotEmpty());
+                                        if (rowsWithIdentifiers != null && rowsWithIdentifiers.Count() > 0)
                                         {
-                                            foreach (var item_ in encounterEHRs_HSSK__)
+                                            foreach (var item_ in rowsWithIdentifiers)
                                             {
                                                 var _temp = item_.ma_hsskcn;
                                                 if (_temp.IsNotNullAndNotEmpty())
@@ -202,11 +202,11 @@ where c.ma_bn in ({maBenhNhanSql}) and c.ma_cskcb='{maBenhVienSql}'";
                                         // Telecom is filled from all rows. Rank order is mobile 1,
                                         // home phone 2, email 3. The same substring check skips
                                         // repeats.
-                                        var encounterEHRs_dienthoai = encounterEHRs_.Where(x => x.dien_thoai.IsNotNullAndNotEmpty() || x.dien_thoai_dd.IsNotNullAndNotEmpty() || x.email.IsNotNullAndNotEmpty());
-                                        if (encounterEHRs_dienthoai != null && encounterEHRs_dienthoai.Count() > 0)
+                                        var rowsWithContacts = encounterEHRs.Where(x => x.dien_thoai.IsNotNullAndNotEmpty() || x.dien_thoai_dd.IsNotNullAndNotEmpty() || x.email.IsNotNullAndNotEmpty());
+                                        if (rowsWithContacts != null && rowsWithContacts.Count() > 0)
                                         {
                                             ptFromBenhVien.Telecom = new List<ContactPoint>();
-                                            foreach (var item_ in encounterEHRs_dienthoai)
+                                            foreach (var item_ in rowsWithContacts)
                                             {
                                                 var _temp = item_.dien_thoai;
                                                 if (_temp.IsNotNullAndNotEmpty())
