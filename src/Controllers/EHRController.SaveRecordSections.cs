@@ -32,13 +32,8 @@ namespace Spark.Controllers
                 throw ex;
             }
 
-            var _Uid = Guid.NewGuid().ToString();
             try
             {
-                // Stopwatch and _Uid are started here but never read again; timing and id play no
-                // part in the save.
-                var watch = new Stopwatch();
-                watch.Start();
                 var connectioninfo = "";
                 // The data source picks the connection string: PHR and HPHR have their own
                 // lookups, and every other value, Web included, falls through to the EHR
