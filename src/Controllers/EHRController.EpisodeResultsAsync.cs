@@ -100,11 +100,7 @@ namespace Spark.Controllers
         [ResponseType(typeof(List<KetQuaCLS>))]
         public async Task<HttpResponseMessage> GetKQCLSByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
         {
-            string IDDotKhamChuaBenhold = IDDotKhamChuaBenh;
-            Stopwatch stopWatch = new Stopwatch();
-
             Exception exx = null;
-            List<KetQuaCLS> cls = null;
             try
             {
                 if (!TokenIsValid(token, ApplicationCode))
@@ -141,11 +137,7 @@ namespace Spark.Controllers
         [ResponseType(typeof(List<KetQuaCLS>))]
         public async Task<HttpResponseMessage> GetPTTTByIDDotKhamChuaBenhAsync([FromUri] string token, [FromUri] string ApplicationCode, [FromUri] string IDDotKhamChuaBenh, [FromUri] string MaCSKCB)
         {
-            string IDDotKhamChuaBenhold = IDDotKhamChuaBenh;
-            Stopwatch stopWatch = new Stopwatch();
-
             Exception exx = null;
-            List<KetQuaCLS> cls = null;
             try
             {
                 if (!TokenIsValid(token, ApplicationCode))
