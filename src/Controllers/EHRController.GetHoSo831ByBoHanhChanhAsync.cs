@@ -27,24 +27,21 @@ namespace Spark.Controllers
                 Exception exception = new Exception("token '" + token + "' không hợp lệ");
                 this.LogError(exception, 6788, "GetHoSo831ByBoHanhChanhAsync");
                 Output ot = new Output { Error = exception, Message = "token '" + token + "' không hợp lệ", Success = false, Data = null };
-                var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.NonAuthoritativeInformation, ot));
-                return await msg;
+                return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.NonAuthoritativeInformation, ot));
             }
             if (MaTinhThanhSoYTe.IsNullOrEmpty())
             {
                 Exception exception = new Exception("MaTinhThanhSoYTe đang rỗng");
                 this.LogError(exception, 6801, "GetHoSo831ByBoHanhChanhAsync");
                 Output ot = new Output { Error = exception, Message = "MaTinhThanhSoYTe đang rỗng", Success = false, Data = null };
-                var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
-                return await msg;
+                return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
             }
             if (BoHanhChinhTimKiem == null)
             {
                 Exception exception = new Exception("Thông tin tìm kiếm đang rỗng");
                 this.LogError(exception, 6814, "GetHoSo831ByBoHanhChanhAsync");
                 Output ot = new Output { Error = exception, Message = "Thông tin tìm kiếm đang rỗng", Success = false, Data = null };
-                var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
-                return await msg;
+                return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
             }
             if (!BoHanhChinhTimKiem.IsValid())
             {
@@ -52,8 +49,7 @@ namespace Spark.Controllers
                 this.LogError(exception, 6827, "GetHoSo831ByBoHanhChanhAsync");
                 this.LogError(JsonConvert.SerializeObject(BoHanhChinhTimKiem), "", 6828, "GetHoSo831ByBoHanhChanhAsync");
                 Output ot = new Output { Error = exception, Message = "Thông tin tìm kiếm không hợp lệ", Success = false, Data = null };
-                var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
-                return await msg;
+                return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.BadRequest, ot));
             }
 
             Stopwatch TotalTimer = new Stopwatch();
@@ -78,14 +74,12 @@ namespace Spark.Controllers
                             var hssk_idList = hsskList.Select(s => s.HSSK_Id.ToString()).Distinct().ToList();
                             var hSo = hSSKProvider.GetHoSo831(context, newestRecord, hssk_idList);
                             Output ot = new Output { Success = true, Data = hSo };
-                            var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.OK, ot));
-                            return await msg;
+                            return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.OK, ot));
                         }
                         else
                         {
                             Output ot = new Output { Message = "Không tìm thấy dữ liệu", Success = true, Data = null };
-                            var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.OK, ot));
-                            return await msg;
+                            return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.OK, ot));
                         }
                     }
                 }
@@ -95,8 +89,7 @@ namespace Spark.Controllers
                     this.LogError(exception, 6878, "GetHoSo831ByBoHanhChanhAsync");
                     this.LogError(JsonConvert.SerializeObject(BoHanhChinhTimKiem), "", 6879, "GetHoSo831ByBoHanhChanhAsync");
                     Output ot = new Output { Error = exception, Message = "Không lấy được thông tinh database của tỉnh: " + MaTinhThanhSoYTe, Success = false };
-                    var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.InternalServerError, ot));
-                    return await msg;
+                    return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.InternalServerError, ot));
                 }
             }
             catch (Exception e)
@@ -104,8 +97,7 @@ namespace Spark.Controllers
                 this.LogError(e, 6891, "GetHoSo831ByBoHanhChanhAsync");
                 this.LogError(JsonConvert.SerializeObject(BoHanhChinhTimKiem), "", 6892, "GetHoSo831ByBoHanhChanhAsync");
                 Output ot = new Output { Error = new Exception(e.Message), Message = "Lỗi phát sinh", Success = false };
-                var msg = Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.InternalServerError, ot));
-                return await msg;
+                return await Task.FromResult(this.Request.CreateResponse<Output>(HttpStatusCode.InternalServerError, ot));
             }
             finally
             {
