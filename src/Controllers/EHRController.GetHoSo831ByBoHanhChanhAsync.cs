@@ -108,12 +108,12 @@ namespace Spark.Controllers
                 {
                     try
                     {
-                        var tokenData_CheckLogin = TokenList.Where(s => s.TokenCode == token).FirstOrDefault();
-                        if (tokenData_CheckLogin != null)
+                        var tokenData = TokenList.Where(s => s.TokenCode == token).FirstOrDefault();
+                        if (tokenData != null)
                         {
-                            username = JsonConvert.SerializeObject(tokenData_CheckLogin);
+                            username = JsonConvert.SerializeObject(tokenData);
                         }
-                        tokenData_CheckLogin = null;
+                        tokenData = null;
                     }
                     catch
                     {

@@ -644,9 +644,9 @@ namespace Spark.Controllers
 								// The token owner is looked up for the audit entry only. Any
 								// failure here leaves username empty and must not stop the
 								// tracking write.
-								var spark = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
-								if (spark != null)
-									username = Newtonsoft.Json.JsonConvert.SerializeObject(spark);
+								var tokenData = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
+								if (tokenData != null)
+									username = Newtonsoft.Json.JsonConvert.SerializeObject(tokenData);
 							}
 							catch
 							{
