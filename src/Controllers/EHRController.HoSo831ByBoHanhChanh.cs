@@ -129,12 +129,12 @@ namespace Spark.Controllers
                             // with the latest ngaycapnhat is taken as the main entry. The list is
                             // non-empty here, so FirstOrDefault yields a record as long as the
                             // provider returns no null elements.
-                            var hski_cn = listHSSK_CN.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
+                            var newestRecord = listHSSK_CN.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
                             // Every distinct HSSK_Id among the matches is passed on, so records
                             // split across several entries are gathered together. For example,
                             // three matches with ids 5, 5 and 9 give the list "5", "9".
                             var hssk_id = listHSSK_CN.Select(s => s.HSSK_Id.ToString()).Distinct().ToList();
-                            var HoSo = _HSSKProvider.GetHoSo831(ehrContext, hski_cn, hssk_id, false, true);
+                            var HoSo = _HSSKProvider.GetHoSo831(ehrContext, newestRecord, hssk_id, false, true);
 
                             return new Output()
                             {
@@ -287,9 +287,9 @@ namespace Spark.Controllers
                         {
                             // As in the EHR endpoint, the most recently updated match is the main
                             // entry and every distinct HSSK_Id among the matches is gathered.
-                            var hski_cn = listHSSK_CN.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
+                            var newestRecord = listHSSK_CN.OrderByDescending(s => s.ngaycapnhat).FirstOrDefault();
                             var hssk_id = listHSSK_CN.Select(s => s.HSSK_Id.ToString()).Distinct().ToList();
-                            var HoSo = _HSSKProvider.GetHoSo831(ehrContext, hski_cn, hssk_id, false, true);
+                            var HoSo = _HSSKProvider.GetHoSo831(ehrContext, newestRecord, hssk_id, false, true);
 
                             return new Output()
                             {
