@@ -506,7 +506,7 @@ namespace Spark.Controllers
                     catch { }
                 }
 
-                Tracking db = new Tracking()
+                Tracking track = new Tracking()
                 {
                     User = userData.IsNullOrEmpty() ? "token: " + token : userData,
                     Table = "QUAN_HUYEN",
@@ -515,7 +515,7 @@ namespace Spark.Controllers
                     Computer = getHost(),
                     Ngay = DateTime.Now
                 };
-                SaveTrackingAsync(db);
+                SaveTrackingAsync(track);
             }
         }
 
@@ -650,7 +650,7 @@ namespace Spark.Controllers
                     catch { }
                 }
 
-                Tracking db = new Tracking()
+                Tracking track = new Tracking()
                 {
                     User = userData.IsNullOrEmpty() ? "token: " + token : userData,
                     Table = "PHUONG_XA",
@@ -659,7 +659,7 @@ namespace Spark.Controllers
                     Computer = getHost(),
                     Ngay = DateTime.Now
                 };
-                SaveTrackingAsync(db);
+                SaveTrackingAsync(track);
             }
         }
 
