@@ -223,11 +223,10 @@ namespace Spark.Controllers
             try
             {
                 var ip = this.GetClientIp();
-                IPAddress _addr = IPAddress.Parse(ip);
-                IPHostEntry _host = Dns.GetHostEntry(_addr);
-                var _ipString = _addr == null ? "" : _addr.ToString();
-                var result = "IP:" + _ipString + ";" + "Host:" + _host?.HostName;
-                return result;
+                IPAddress address = IPAddress.Parse(ip);
+                IPHostEntry hostEntry = Dns.GetHostEntry(address);
+                var ipString = address == null ? "" : address.ToString();
+                return "IP:" + ipString + ";" + "Host:" + hostEntry?.HostName;
             }
             catch
             {
