@@ -218,8 +218,7 @@ namespace Spark.Controllers
                 connStr.Metadata = "res://*/EHRModel.csdl|res://*/EHRModel.ssdl|res://*/EHRModel.msl";
                 connStr.ProviderConnectionString = connection;
 
-                string connectionString = connStr.ConnectionString;
-                return connectionString;
+                return connStr.ConnectionString;
             }
             else
             {
@@ -245,16 +244,14 @@ namespace Spark.Controllers
                     DBEHR? dbEHR = LoadConfig(NguonEHR.EHR, MaTinhThanhSoYTe);
                     if (dbEHR.HasValue)
                     {
-                        string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
-                        return connectionString;
+                        return GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                     }
 
                     return null;
                 }
                 else
                 {
-                    string connectionString = GetConnectionString(EHRHost, EHRUserID, EHRPassword, EHRDatabase);
-                    return connectionString;
+                    return GetConnectionString(EHRHost, EHRUserID, EHRPassword, EHRDatabase);
                 }
             }
             catch (Exception ex)
@@ -277,16 +274,14 @@ namespace Spark.Controllers
                     DBEHR? dbEHR = LoadConfig(NguonEHR.PHR_CONFIG, MaTinhThanhSoYTe);
                     if (dbEHR.HasValue)
                     {
-                        string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
-                        return connectionString;
+                        return GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                     }
 
                     return null;
                 }
                 else
                 {
-                    string connectionString = GetConnectionString(PHRHost, PHRUserID, PHRPassword, PHRDatabase);
-                    return connectionString;
+                    return GetConnectionString(PHRHost, PHRUserID, PHRPassword, PHRDatabase);
                 }
             }
             catch (Exception ex)
@@ -309,16 +304,14 @@ namespace Spark.Controllers
                     DBEHR? dbEHR = LoadConfig(NguonEHR.HPHR, MaTinhThanhSoYTe);
                     if (dbEHR.HasValue)
                     {
-                        string connectionString = GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
-                        return connectionString;
+                        return GetConnectionString(dbEHR.Value.Host, dbEHR.Value.UserID, dbEHR.Value.Password, dbEHR.Value.Database);
                     }
 
                     return null;
                 }
                 else
                 {
-                    string connectionString = GetConnectionString(HPHRHost, HPHRUserID, HPHRPassword, HPHRDatabase);
-                    return connectionString;
+                    return GetConnectionString(HPHRHost, HPHRUserID, HPHRPassword, HPHRDatabase);
                 }
             }
             catch (Exception ex)
@@ -384,8 +377,7 @@ namespace Spark.Controllers
                     this.LogError(ex);
                 }
             }
-            EHREntities data1 = new EHREntities();
-            return data1;
+            return new EHREntities();
         }
 
         /// <summary>
