@@ -32,13 +32,8 @@ namespace Spark.Controllers
                 throw ex;
             }
 
-            var _Uid = Guid.NewGuid().ToString();
             try
             {
-                // Stopwatch and _Uid are started here but never read again; timing and id play no
-                // part in the save.
-                var watch = new Stopwatch();
-                watch.Start();
                 var connectioninfo = "";
                 // The data source picks the connection string: PHR and HPHR have their own
                 // lookups, and every other value, Web included, falls through to the EHR
@@ -104,7 +99,7 @@ namespace Spark.Controllers
                     if (nguonEHR == EHR.DataService.NguonEHR.Web)
                     {
                         _NguoiGiamHo.UserID_thuthap = new Guid(_NguoiGiamHo.CreateBy);
-                        _NguoiGiamHo.NGUON_NHAP = 0;
+                        _NguoiGiamHo.NGUON_NHAP = (int)EHR.DataService.NguonEHR.EHR;
                     }
                     // The guardian is saved first, in its own context, so the person record can
                     // refer to the guardian row the database returns.
@@ -120,7 +115,7 @@ namespace Spark.Controllers
                 {
                     nguonEHR = EHR.DataService.NguonEHR.EHR;
                     hssk_cn.UserID_thuthap = new Guid(hssk_cn.CreateBy);
-                    hssk_cn.NGUON_NHAP = 0;
+                    hssk_cn.NGUON_NHAP = (int)EHR.DataService.NguonEHR.EHR;
                 }
 
                 // The guardian is attached only when its save returned a row. A failed guardian
@@ -301,7 +296,7 @@ namespace Spark.Controllers
                     maynhap = x.maynhap,
                     ngaynhap = DateTime.Now
                 }).ToList();
-                return this.SaveHSSK(_lsttBenh, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe); ;
+                return this.SaveHSSK(_lsttBenh, token, ApplicationCode, null, nguonEHR, MaTinhThanhSoYTe);
             }
             catch (Exception ex)
             {

@@ -563,9 +563,9 @@ namespace Spark.Controllers
 								data.maynhap += tracking;
 
 
-								// A vaccine type cast to -1 selects the VX_MAC_DINH table. Every
-								// other value selects VX_BOSUNG.
-								string tableName = (int)LoaiVacXin.Value == -1 ? LoaiHoSo.VX_MAC_DINH.Description() : LoaiHoSo.VX_BOSUNG.Description();
+								// A vaccine type of VX_MAC_DINH selects its table. Every other
+								// value selects VX_BOSUNG.
+								string tableName = LoaiVacXin.Value == LoaiHoSo.VX_MAC_DINH ? LoaiHoSo.VX_MAC_DINH.Description() : LoaiHoSo.VX_BOSUNG.Description();
 								IList hoso = new System.Collections.Generic.List<HSSK_TIEM_CHUNG> { data };
 
 								logValue = Newtonsoft.Json.JsonConvert.SerializeObject(data);
@@ -644,9 +644,9 @@ namespace Spark.Controllers
 								// The token owner is looked up for the audit entry only. Any
 								// failure here leaves username empty and must not stop the
 								// tracking write.
-								var spark = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
-								if (spark != null)
-									username = Newtonsoft.Json.JsonConvert.SerializeObject(spark);
+								var tokenData = TokenList.Where(x => x.TokenCode == token).FirstOrDefault();
+								if (tokenData != null)
+									username = Newtonsoft.Json.JsonConvert.SerializeObject(tokenData);
 							}
 							catch
 							{
